@@ -1,0 +1,334 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.Serialization;
+
+namespace LogReader
+{
+    public partial class LinuxParser : IDisposable
+    {
+        private void M_ReaderWorkerProcessForLinux_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
+        {
+            try
+            {
+                bool bOnlyFirstTimeRead = true;
+                m_ObjCommonTasks.WriteNetAppLog("Enter M_ReaderWorkerProcessForLinux_DoWork ", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                string conPathRetrun = "";
+                bool bConnectionCreated = false;
+                CCommSett objCCommSett = new CCommSett();
+                CommonTasks objCommonTasks = new CommonTasks(m_FileServerInfo.DllCurrentPath);
+                do
+                {
+                    //if connection not established or removed then 
+                    if (m_ReaderWorkerProcess.CancellationPending == true)
+                    {
+                        WriteStatus("m_ReaderWorkerProcess.CancellationPending -> True");
+                        break;
+                    }
+                    int iConnFIRST = -1;
+                    if (conPathRetrun == "")
+                    {
+                        string getIPOrHost = m_FileServerInfo.FileServerIPOrName;
+                        //Check connection  here with true parameter
+                        if (objCommonTasks.CheckOrCreateConnection(m_FileServerInfo.FileServerIPOrName, m_FileServerInfo.LogVolumeName,
+                            m_FileServerInfo.DomainName, ref getIPOrHost, m_FileServerInfo.DomainUserName, m_FileServerInfo.DomainPassword,
+                            ref iConnFIRST, ref conPathRetrun) == false)
+                        {
+                            string strErroMessage = "";
+                            if (iConnFIRST == -1)
+                            {
+                                strErroMessage = "Ping failed : " + m_FileServerInfo.FileServerIPOrName + " or " + getIPOrHost;
+                            }
+                            else if (iConnFIRST == 0)
+                            {
+                                strErroMessage = "Connectionm make but LFSAgent folder access failed with " + m_FileServerInfo.FileServerIPOrName + " or " + getIPOrHost;
+                            }
+                            else
+                            {
+                                strErroMessage = "M_ReaderWorkerProcess_DoWork->CheckOrCreateConnection-> FirstAttempt->ErrorCode:" + iConnFIRST;
+                            }
+                            objCommonTasks.WriteNetAppLog(strErroMessage, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                            if (iConnFIRST == 1326 || iConnFIRST == 86 || iConnFIRST == 1330 || iConnFIRST == 1331 || iConnFIRST == 1327 || iConnFIRST == 1325 || iConnFIRST == 1324 || iConnFIRST == 1323)
+                            {
+                                m_bIsLogonConnectionFail = true;
+                            }
+                            bConnectionCreated = false;
+                            conPathRetrun = "";
+                            Thread.Sleep(30000);
+
+                            continue;
+                        }
+                        else
+                        {
+                            objCommonTasks.WriteNetAppLog("GetIP or Host:  " + getIPOrHost, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                            objCommonTasks.WriteNetAppLog("Connection make successfully with " + conPathRetrun, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                            m_bIsLogonConnectionFail = false;
+                            bConnectionCreated = true;
+                            if (m_FileServerInfo.FileServerIPOrName == "")
+                            {
+                                m_FileServerInfo.FileServerIPOrName = getIPOrHost;
+                            }
+                          
+                        }
+                    }
+                    else
+                    {
+                        if (Directory.Exists(conPathRetrun) == false)
+                        {
+                            objCommonTasks.WriteNetAppLog("Connection not found with " + conPathRetrun, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                            conPathRetrun = "";
+                            bConnectionCreated = false;
+                            Thread.Sleep(30000);
+                            continue;
+                        }
+                    }
+                    if (bConnectionCreated)
+                    {
+                        string strFullCopyPathAccumulatedLogs = conPathRetrun.TrimEnd(new char[] { '\\' });
+                        string strFilePathOfAccumulatedLogs = m_FileServerInfo.DllCurrentPath;
+
+                        if (Directory.Exists(conPathRetrun))
+                        {
+                            if (Directory.Exists(strFullCopyPathAccumulatedLogs) == false)
+                            {
+                                objCommonTasks.WriteNetAppLog("M_ReaderWorkerProcess_DoWork->LFSAgent folder access successfully but AuditLogs folder not found. It may have been uninstalled from Linux FileServer.", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                m_FileServerInfo.StopThread(false);
+                                try
+                                {
+                                    m_WriterWorkerProcess.CancelAsync();
+                                    break;
+                                }
+                                catch (Exception ex)
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            objCommonTasks.WriteNetAppLog("M_ReaderWorkerProcess_DoWork->LFSAgent folder not Access so retry after 30 Second.", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+
+                            Thread.Sleep(30000);
+                            continue;
+                        }
+                        if (Directory.Exists(strFilePathOfAccumulatedLogs) == false)
+                        {
+                            objCommonTasks.WriteNetAppLog(strFilePathOfAccumulatedLogs + " Destination Folder not Exist. ", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                            m_FileServerInfo.StopThread(false);
+                            try
+                            {
+                                m_WriterWorkerProcess.CancelAsync();
+                                break;
+                            }
+                            catch (Exception ex)
+                            {
+                                break;
+                            }
+                        }
+                        string idxCommettFilePath = conPathRetrun.TrimEnd(new char[] { '\\' }) + "\\CommSett.txt";
+                        if (CheckCommSettFileUpdate(idxCommettFilePath))
+                        {
+                            objCommonTasks.WriteNetAppLog("Comm SettFile updated found ", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                            try
+                            {
+                                objCCommSett = objCommonTasks.ReadCommSettFile(idxCommettFilePath);
+                                if (string.IsNullOrEmpty(objCCommSett.str_IPCOUNT) == false)
+                                {
+                                    objCommonTasks.WriteNetAppLog("IPCOUNT found in Commsett.txt  " + objCCommSett.str_IPCOUNT, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                    //Match All IP and get Index
+                                    string strLocalENIP = objCommonTasks.GetEnableLocalIPAddress();
+                                    objCommonTasks.WriteNetAppLog("LocalIP  " + strLocalENIP, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                    if (objCCommSett.List_IP.Contains(strLocalENIP) == false)
+                                    {
+                                        objCommonTasks.WriteNetAppLog("Local System IP not found in CommSett.txt in linux Machine Share going to compare all IP list " + strLocalENIP, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                        List<string> pNamess = objCommonTasks.GetAllLocalIPAddress();
+                                        var myC = objCCommSett.List_IP.Intersect(pNamess);
+                                        int iAnyIPFoundOrNot = myC.Count();
+                                        if (iAnyIPFoundOrNot == 0)
+                                        {
+                                            objCommonTasks.WriteNetAppLog("local ip not found or Any local system ip not found in commsett.txt", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                            m_FileServerInfo.StopThread(false);
+                                            try
+                                            {
+                                                m_WriterWorkerProcess.CancelAsync();
+                                            }
+                                            catch (Exception ex)
+                                            {
+                                            }
+                                            break;
+                                        }
+                                        else
+                                        {
+                                            objCommonTasks.WriteNetAppLog("After list compare some ip found commsett.txt so not exit", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        objCommonTasks.WriteNetAppLog("Local system IP found and write index in ServerCommIP.txt " + strLocalENIP, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                        int iIndex = objCCommSett.List_IP.IndexOf(strLocalENIP);
+                                        if (iIndex == -1)
+                                        {
+                                            iIndex = 0;
+                                        }
+                                        string commettFilePath = conPathRetrun.TrimEnd(new char[] { '\\' }) + "\\ServerCommIP.txt";
+                                        using (var writer = new BinaryWriter(File.Open(commettFilePath, FileMode.Create)))
+                                        {
+                                            writer.Write(iIndex);
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    objCommonTasks.WriteNetAppLog("CommSett.txt file not read successfully ", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                objCommonTasks.WriteNetAppLog("Exception in read COMMSETT.TXT FILE ON LINUX SHARE FOLDER  " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                            }
+                        }
+                        if (bOnlyFirstTimeRead == true)
+                        {
+                            try
+                            {
+                                string ruleFile = strFilePathOfAccumulatedLogs.TrimEnd(new char[] { '\\' }) + "\\Sett.ndr";
+                                bOnlyFirstTimeRead = false;
+                                if (File.Exists(ruleFile) == false)
+                                {
+                                    string ruleFileLinuxShare = conPathRetrun.TrimEnd(new char[] { '\\' }) + "\\Sett.ndr";
+                                    bool bnCopy = File.Exists(ruleFileLinuxShare);
+                                    if (bnCopy == true)
+                                    {
+                                        File.Copy(ruleFileLinuxShare, ruleFile);
+                                        if (File.Exists(ruleFile) == false)
+                                        {
+                                            objCommonTasks.WriteNetAppLog("Rule File Sett.Ndr does not exist in setting folder.", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                            continue;
+                                        }
+
+                                    }
+                                    else
+                                    {
+                                        objCommonTasks.WriteNetAppLog("Rule File Sett.Ndr does not exist in setting folder.", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                        continue;
+                                    }
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                objCommonTasks.WriteNetAppLog("Exception in bOnlyFirstTimeRead  " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                            }
+                        }
+                        string strSourceFullPath = strFilePathOfAccumulatedLogs.TrimEnd(new char[] { '\\' }) + "\\LFSAgent";
+                        if (Directory.Exists(strSourceFullPath) == false)
+                        {
+                            Directory.CreateDirectory(strSourceFullPath);
+                        }
+
+                        DirectoryInfo d = new DirectoryInfo(strFullCopyPathAccumulatedLogs);
+                        FileInfo[] Files = d.GetFiles("*LEP*.tgz");
+
+                        var filesOrderedByCreated = Files
+                            .OrderBy(file => file.CreationTime.DayOfYear)
+                            .ThenBy(file => file.CreationTime.TimeOfDay)
+                            .ToList();
+                        foreach (FileInfo filetgz in filesOrderedByCreated)
+                        {
+                            string strSearchFile = filetgz.Name;
+                            strSearchFile = strSearchFile.Replace("LEP", "");
+                            string strSourceFullFileNamePath = strSourceFullPath.TrimEnd(new char[] { '\\' }) + "\\" + strSearchFile;
+
+                            string strErrorMsg = "";
+                            string folderName = strSourceFullPath.TrimEnd(new char[] { '\\' });
+
+                            bool bMove = objCommonTasks.MoveRemoteFile(filetgz.FullName, strSourceFullFileNamePath, ref strErrorMsg);
+                            if (bMove)
+                            {
+                                //decompress the file into folder
+
+                                string strOnlyFileWithoutExt = Regex.Replace(strSearchFile, filetgz.Extension, "");
+                                string strFullPath = folderName.TrimEnd(new char[] { '\\' }) + "\\" + strOnlyFileWithoutExt;
+                                if (Directory.Exists(strFullPath))
+                                {
+                                    Directory.Delete(strFullPath, true);
+                                }
+                                Directory.CreateDirectory(strFullPath);
+                                bool bDecompress = objCommonTasks.DecompressLogTGZFile(m_FileServerInfo.DllCurrentPath, strSourceFullFileNamePath, strFullPath);
+                                if (bDecompress)
+                                {
+                                    string strNormalLogName = strFullPath.TrimEnd(new char[] { '\\' }) + "\\" + strOnlyFileWithoutExt + ".log";
+                                    string strInterplatedLogName = strFullPath.TrimEnd(new char[] { '\\' }) + "\\" + strOnlyFileWithoutExt + "i.log";
+                                    //read decompressed file
+                                    if (File.Exists(strNormalLogName))
+                                    {
+                                        if (File.Exists(strInterplatedLogName))
+                                        {
+                                            FileInfo fiFirst = new FileInfo(strNormalLogName);
+                                            FileInfo fiSecond = new FileInfo(strInterplatedLogName);
+                                            if (fiFirst.Length > 0 && fiSecond.Length > 0)
+                                            {
+                                                ReadLinuxLogAndFillQueue(strNormalLogName, strInterplatedLogName);
+                                            }
+                                            else
+                                            {
+                                                objCommonTasks.WriteNetAppLog("File Size not greater then 0 of any both File: " + strNormalLogName, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                            }
+                                        }
+                                        else
+                                        {
+                                            objCommonTasks.WriteNetAppLog("Interpreted File Exist failed so not go to ReadLinuxLogAndFillQueue:- " + strInterplatedLogName, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        objCommonTasks.WriteNetAppLog("File Exist failed so not go to ReadLinuxLogAndFillQueue:- " + strNormalLogName, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                    }
+                                }
+                                else
+                                {
+                                    objCommonTasks.WriteNetAppLog("DecompressLogTGZFile failed for " + strSourceFullFileNamePath, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                }
+                            }
+                            else
+                            {
+                                objCommonTasks.WriteNetAppLog("Move Failed: " + strErrorMsg, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                if (File.Exists(strSourceFullFileNamePath))
+                                {
+                                    File.Delete(strSourceFullFileNamePath);
+                                }
+                                break;
+                            }
+                        }
+                        d = new DirectoryInfo(strFullCopyPathAccumulatedLogs);
+                        Files = d.GetFiles("*LEP*.tgz");
+
+                        if (Files.Count() == 0)
+                        {
+                            Thread.Sleep(10000);
+                        }
+                    }
+                    GC.Collect();
+                } while (m_FileServerInfo.ThreadRunning);
+                if (m_FileServerInfo.ThreadRunning == false)
+                {
+                    try
+                    {
+                        m_ReaderWorkerProcess.CancelAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        m_ObjCommonTasks.WriteNetAppLog("M_ReaderWorkerProcessForLinux_DoWork Error : " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                    }
+                }
+                m_ObjCommonTasks.WriteNetAppLog("Exit M_ReaderWorkerProcessForLinux_DoWork ", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+    }
+}
