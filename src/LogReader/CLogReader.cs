@@ -14,13 +14,13 @@ namespace LogReader
 {
     public partial class CLogReader : IDisposable
     {
-        void TrackChanges(FileServerInfo ObjFileServerInfo, CommonTasks objCommonTasks, string strFileDumpName, string strFileDumpNameTemp)
+        void TrackChanges(FileServerInfo ObjFileServerInfo, CommonTasks objCommonTasks, string strFileDumpName, string strFileDumpNameTemp, List<CEventDetail> lstEventDetail)
         {
             int iEventCount = 0;
             int iTempEventCount = 0;
             try
             {
-                Parallel.ForEach(m_pEventDetail, (objEventDetail, state) =>
+                Parallel.ForEach(lstEventDetail, (objEventDetail, state) =>
                 {
                     Thread.CurrentThread.Priority = System.Threading.ThreadPriority.AboveNormal;       //To minimize delay on change detection and notification
                     if (string.IsNullOrEmpty(objEventDetail.dateTime) || string.IsNullOrEmpty(objEventDetail.What) || string.IsNullOrEmpty(objEventDetail.NewPath))
@@ -292,7 +292,7 @@ namespace LogReader
                                                             }
                                                             catch (Exception e2)
                                                             {
-                                                                objCommonTasks.WriteNetAppLog((data_to_send) + " File not Write for send ERROR: " + e2.Message, m_FileServerInfo.FileServerIPOrName, ManageOntap.OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+                                                                objCommonTasks.WriteNetAppLog((data_to_send) + " File not Write for send ERROR: " + e2.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
                                                             }
                                                         }
 
@@ -553,7 +553,7 @@ namespace LogReader
                                         }
                                         catch (Exception e2)
                                         {
-                                            objCommonTasks.WriteNetAppLog((data_to_send) + " File not Write for send ERROR: " + e2.Message, m_FileServerInfo.FileServerIPOrName, ManageOntap.OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+                                            objCommonTasks.WriteNetAppLog((data_to_send) + " File not Write for send ERROR: " + e2.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
                                         }
                                     }
                                     if (iTempEventCount > 1000)

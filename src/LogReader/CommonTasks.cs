@@ -409,6 +409,36 @@ namespace LogReader
             }            
         }
 
+        /// <summary>
+        /// Filters a parsed event by the rules and writes the record of a passing one
+        /// </summary>
+        public void ApplyNetAppRules(CRulesData ObjCRulesData, CSysLogData ObjCSysLogData, FileServerInfo ObjFileServerInfo, CLogReader ObjLogReader, String strFileDumpName, String strPermissionChange)
+        {
+            String strPriority = "0";
+            CEventDetail objEventDetail = ObjCSysLogData.ObjEventDetail;
+            if (new CFilterEvents().IsFilterPass(ObjCRulesData, objEventDetail, ref strPriority, ObjFileServerInfo))
+            {
+                if (strFileDumpName == "")
+                {
+                    strFileDumpName = ObjFileServerInfo.DllCurrentPath + "\\Logs\\EventInfo.ini";
+                }
+                String strRecord = objEventDetail.dateTime + "|" + objEventDetail.UserName + "|" + objEventDetail.What + "|" + objEventDetail.NewPath + "|" + objEventDetail.OldPath + "|" + objEventDetail.ProcessName + "|" + strPriority + "|" + objEventDetail.Where + "|" + strPermissionChange + "#";
+                lock (ObjLogReader.thisLockForEventInfo)
+                {
+                    ReadWriteEventINIFile(strFileDumpName, ref strRecord, false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the record of an event that could not be read, with its reason and rule action
+        /// </summary>
+        public void SendDataToAmDataTable(CEventDetail objEventDetail, FileServerInfo ObjFileServerInfo)
+        {
+            String strRecord = objEventDetail.dateTime + "|" + objEventDetail.UserName + "|" + objEventDetail.What + "|" + objEventDetail.NewPath + "|" + objEventDetail.OldPath + "|" + objEventDetail.ProcessName + "|" + objEventDetail.i_RuleActionTypeId + "|" + objEventDetail.str_Reason + "#";
+            ReadWriteEventINIFile(ObjFileServerInfo.DllCurrentPath + "\\Logs\\EventInfo.ini", ref strRecord, false);
+        }
+
         private readonly Object thisLockForEnAndDequeue = new Object();
         public bool EnqueueAndDequeueData(Queue ObjQueue, ref CEventDetail objEventDetail, Boolean bIsEnqueue)
         {

@@ -496,6 +496,19 @@ namespace LogReader
             m_ObjCommonTasks.WriteNetAppLog("Exit GetACLSecurityDetail ", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
             return objACLInfo;
         }
+
+        /// <summary>
+        /// Owner and group columns of an ls -l style line: drwxrwxr-x+ 2 alice staff ...
+        /// </summary>
+        private void GetBasicOwnerGroupFromString(string str_Line, ref string str_Owner, ref string str_Group)
+        {
+            string[] arrColumns = str_Line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (arrColumns.Length > 3)
+            {
+                str_Owner = arrColumns[2];
+                str_Group = arrColumns[3];
+            }
+        }
         #endregion
 
         #endregion

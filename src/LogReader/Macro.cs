@@ -177,6 +177,19 @@ namespace LogReader
     NHigher,
   };
 
+  public enum NetAppRuleAction
+  {
+    EnableAuditingWrite,
+    EnableAudittingRead,
+  }
+
+  public enum Enum_Config_Mode
+  {
+    ManualSett,
+    Automatic,
+    AutoDetect,
+  }
+
   public enum OperatingSystem
   {
     Windows = 0,

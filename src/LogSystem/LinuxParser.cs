@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -328,6 +329,87 @@ namespace LogReader
             }
             catch (Exception ex)
             {
+            }
+        }
+
+        /// <summary>
+        /// Reads the raw and the interpreted (ausearch -i) logs of one bundle, records grouped by ---- lines,
+        /// makes an event of each group and queues the ones that convert
+        /// </summary>
+        private void ReadLinuxLogAndFillQueue(string str_NormalLogPath, string str_InterpretedLogPath)
+        {
+            try
+            {
+                Dictionary<string, string> pInterpretedEvent = new Dictionary<string, string>();
+                foreach (string strEvent in Regex.Split(File.ReadAllText(str_InterpretedLogPath), "----"))
+                {
+                    Match objMatch = Regex.Match(strEvent, @"msg=audit\([^)]*:(\d+)\)");
+                    if (objMatch.Success)
+                    {
+                        pInterpretedEvent[objMatch.Groups[1].Value] = strEvent;
+                    }
+                }
+
+                foreach (string strRawEvent in Regex.Split(File.ReadAllText(str_NormalLogPath), "----"))
+                {
+                    Match objMatch = Regex.Match(strRawEvent, @"msg=audit\([^)]*:(\d+)\)");
+                    if (!objMatch.Success || !pInterpretedEvent.ContainsKey(objMatch.Groups[1].Value))
+                    {
+                        continue;
+                    }
+
+                    CLinuxEventDetail objCLinuxEventDetail = new CLinuxEventDetail();
+                    objCLinuxEventDetail.EventID = objMatch.Groups[1].Value;
+                    objCLinuxEventDetail.SysCall = new CSYSCALL();
+                    objCLinuxEventDetail.SysCall.pFieldValuePair = new List<FieldValuePair>();
+                    objCLinuxEventDetail.Cwd = new CCWD();
+                    objCLinuxEventDetail.pPath = new List<CPATH>();
+
+                    foreach (string strLine in Regex.Split(pInterpretedEvent[objCLinuxEventDetail.EventID], "\n"))
+                    {
+                        int iIndex = strLine.IndexOf(") : ");
+                        if (iIndex < 0)
+                        {
+                            continue;
+                        }
+                        string strValue = strLine.Substring(iIndex + 4).Trim();
+                        if (strLine.StartsWith("type=SYSCALL"))
+                        {
+                            objCLinuxEventDetail.SysCall.pFieldValuePair = GetFieldValuePairFromSysCall(strValue);
+                        }
+                        else if (strLine.StartsWith("type=CWD"))
+                        {
+                            objCLinuxEventDetail.Cwd.pFieldValuePair = GetFieldValuePairFromCWD(strValue);
+                        }
+                        else if (strLine.StartsWith("type=PATH"))
+                        {
+                            CPATH objCPATH = new CPATH();
+                            objCPATH.pFieldValuePair = GetFieldValuePairFromPATH(strValue);
+                            objCLinuxEventDetail.pPath.Add(objCPATH);
+                        }
+                    }
+
+                    //time->Tue Dec  1 10:00:00 2026 of the raw log, in the form the writer turns into 'yyyy-MM-ddTHH:mm:ss'
+                    string strDateTime = GetCorrectDateTime(strRawEvent, ":" + objCLinuxEventDetail.EventID + ")").Trim();
+                    DateTime dtEvent;
+                    if (DateTime.TryParseExact(strDateTime, "ddd MMM d HH:mm:ss yyyy", CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out dtEvent))
+                    {
+                        strDateTime = dtEvent.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
+                    }
+                    objCLinuxEventDetail.EventDateTime = strDateTime;
+                    objCLinuxEventDetail.bIsCompleteEvent = objCLinuxEventDetail.SysCall.pFieldValuePair.Count > 0;
+
+                    bool bSkipLocalEvent = false;
+                    CEventDetail objEventDetail = ConvertRawEventToEventDetail(objCLinuxEventDetail, ref bSkipLocalEvent, str_NormalLogPath);
+                    if (objEventDetail != null)
+                    {
+                        m_pEventDetail.Enqueue(objEventDetail);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_ObjCommonTasks.WriteNetAppLog("ReadLinuxLogAndFillQueue Error : " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
             }
         }
     }

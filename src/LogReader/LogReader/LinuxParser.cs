@@ -3,7 +3,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Collections;
 using System.Diagnostics;
-using ManageOntap.Parser;
 using System.Linq;
 
 using System.Threading;
@@ -12,8 +11,6 @@ using System.ComponentModel;
 using System.Net.Sockets;
 using System.Data.SqlClient;
 using System.Collections.Generic;
-using ManageOntap.Auth;
-using NetAppEvents;
 
 namespace LogReader
 {
@@ -46,6 +43,7 @@ namespace LogReader
         private object lockDataFlow = new object();
 
         private ErrorDetail m_ObjErrorDetail = new ErrorDetail();
+        private Queue m_pEventDetail;
 
         private SqlConnection m_SecuritySqlConnection;
         public string m_InstanceUID = Guid.NewGuid().ToString();

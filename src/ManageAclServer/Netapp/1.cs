@@ -16,9 +16,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
 using ManageOntap;
-using CommonTasks = ClearAccess.CStorage.CommonTasks;
-using FileServerInfo = ClearAccess.CStorage.Parser.FileServerInfo;
-using Scanner = ClearAccess.CStorage.Parser.Scanner;
 
 
 namespace LogReader
@@ -87,7 +84,7 @@ namespace LogReader
             }
             catch (Exception e)
             {
-                m_ObjCommonTasks.WriteNetAppLog("Catch  CheckNetAvailability   " + e.Message, m_FileServerInfo.FileServerIPOrName, ClearAccess.CStorage.OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+                m_ObjCommonTasks.WriteNetAppLog("Catch  CheckNetAvailability   " + e.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
             }
 
             return isServer;
@@ -167,7 +164,7 @@ namespace LogReader
             catch (Exception ex)
             {
                 bIsSuccess = false;
-                m_ObjCommonTasks.WriteNetAppLog("Catch  ReadXMLContent   " + ex.Message, m_FileServerInfo.FileServerIPOrName, ClearAccess.CStorage.OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+                m_ObjCommonTasks.WriteNetAppLog("Catch  ReadXMLContent   " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
 
             }
             GC.Collect();
@@ -206,7 +203,7 @@ namespace LogReader
                 }
                 catch (Exception ex)
                 {
-                    m_ObjCommonTasks.WriteNetAppLog("Catch  ReadXMLFile   ", "", ClearAccess.CStorage.OperatingSystem.NetApp, "");
+                    m_ObjCommonTasks.WriteNetAppLog("Catch  ReadXMLFile   ", "", OperatingSystem.NetApp, "");
 
                     int iErrorIndex = strFileContent.LastIndexOf("</Event>");
 
@@ -226,7 +223,7 @@ namespace LogReader
             }
             catch (Exception ex1)
             {
-                m_ObjCommonTasks.WriteNetAppLog(ex1.Message, "", ClearAccess.CStorage.OperatingSystem.NetApp, "");
+                m_ObjCommonTasks.WriteNetAppLog(ex1.Message, "", OperatingSystem.NetApp, "");
             }
 
             return bIsSuccess;
@@ -300,7 +297,7 @@ namespace LogReader
             }
             catch (Exception ex)
             {
-                m_ObjCommonTasks.WriteNetAppLog("Catch  ReadXMLFile   ", "", ClearAccess.CStorage.OperatingSystem.NetApp, "");
+                m_ObjCommonTasks.WriteNetAppLog("Catch  ReadXMLFile   ", "", OperatingSystem.NetApp, "");
 
                 int iErrorIndex = strFileContent.LastIndexOf("</Event>");
 

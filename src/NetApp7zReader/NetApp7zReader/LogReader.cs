@@ -238,7 +238,7 @@ namespace LogReader
             }
             catch (Exception ex)
             {
-                m_ObjCommonTasks.WriteNetAppLog("catch bIsDuplicateEvent Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, CEnumerations.OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+                m_ObjCommonTasks.WriteNetAppLog("catch bIsDuplicateEvent Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
             }
 
             return bIsDuplicate;

@@ -289,6 +289,8 @@ namespace LogReader
 
 
         public bool bDataDump { get; set; }
+
+        public bool bSkipEventLog { get; set; }
     }
 
     public class CSQLCredentialDetail

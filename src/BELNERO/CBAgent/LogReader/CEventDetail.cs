@@ -116,6 +116,12 @@ namespace LogReader
 
         public string bIsQtree { get; set; }
 
+        public string strComputer { get; set; }
+
+        public string str_Reason { get; set; }
+
+        public int i_RuleActionTypeId { get; set; }
+
     }
 
 }

@@ -7,8 +7,6 @@ namespace LogReader
 {
     public partial class LinuxParser : IDisposable
     {
-        CommonTasks m_ObjCommonTasks;
-        ErrorDetail m_ObjErrorDetail;
 
         private CEventDetail ConvertRawEventToEventDetail(CLinuxEventDetail objCLinuxEventDetail, ref bool bSkipLocalEvent, string str_LinuxLogFilepath)
         {

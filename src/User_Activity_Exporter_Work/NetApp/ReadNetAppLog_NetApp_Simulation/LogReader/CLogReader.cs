@@ -9,7 +9,6 @@ using System.IO.Compression;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
-using ManageOntap.Volumes;
 using System.Threading;
 using System.Net.Sockets;
 
