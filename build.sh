@@ -1,5 +1,6 @@
 #!/bin/bash
-# Builds the solution and the C stand-ins of stubs/ (gcc), and places them beside LogReader.dll.
+# Builds the C stand-ins of stubs/ (gcc), then the solution; the stand-ins are copied beside LogReader.dll.
 set -eo pipefail
 cd "$(dirname "$0")"
+gcc -shared -fPIC -O2 -o stubs/mpr/libmpr.so stubs/mpr/mpr.c
 dotnet build Security.sln -nologo -v q

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -44,6 +45,76 @@ namespace LogReader.Tests
             }
             Directory.CreateDirectory(strPath);
             return strPath;
+        }
+
+        /// <summary>
+        /// The agent's folder (DllCurrentPath) for the filer ADDRESS, and the filer's folder with its log volume c$/auditlog
+        /// </summary>
+        public static string NetAppAgent(string strAddress)
+        {
+            NewFolder("/" + strAddress);
+            Directory.CreateDirectory("/" + strAddress + "/c$/auditlog");
+            return NewFolder(Path.Combine(Path.GetTempPath(), "agent-tests", strAddress));
+        }
+
+        /// <summary>
+        /// FileServerInfo of a NetApp filer without management access, auditing c$\auditlog, as the host fills it
+        /// </summary>
+        public static FileServerInfo NetAppServer(string strAddress, string strAgentFolder)
+        {
+            FileServerInfo objServer = new FileServerInfo();
+            objServer.FileServerIPOrName = strAddress;
+            objServer.AddedFileServerName = "filer";
+            objServer.ServerOperatingSystem = OperatingSystem.NetApp;
+            objServer.Opration_Name = "StartAudit";
+            objServer.LogVolumeName = "auditlog";
+            objServer.DomainName = "CORP";
+            objServer.DomainUserName = "CORP\\agent";
+            objServer.DomainPassword = "secret";
+            objServer.bIsManagementAccess = false;
+            objServer.NetAppFullVersion = "NetApp Release 9.1: Tue Feb 28 05:27:18 UTC 2017";
+            objServer.vsadmin = "vsadmin";
+            objServer.vsAdminPass = "secret";
+            objServer.AggregateName = "aggr1";
+            objServer.DllCurrentPath = strAgentFolder;
+            objServer.ObjSQLCredentialDetail = new CSQLCredentialDetail();
+            return objServer;
+        }
+
+        /// <summary>
+        /// An ONTAP audit log of the events
+        /// </summary>
+        public static string AuditLog(params string[] strEvents)
+        {
+            return "<Events xmlns=\"http://www.netapp.com/schemas/ONTAP/2007/AuditLog\">\n" + string.Join("\n", strEvents) + "\n</Events>\n";
+        }
+
+        /// <summary>
+        /// A file event of USER on OBJECT (ONTAP form "(volume);/path") at 2026-12-01 10:00:SECOND UTC
+        /// </summary>
+        public static string AuditEvent(string strEventName, string strUser, string strObject, int iSecond, string strHandleId, string strExtraData)
+        {
+            return "<Event><System><Provider Name=\"NetApp-Security-Auditing\"/><EventID>4663</EventID><EventName>" + strEventName + "</EventName>" +
+                "<Version>1</Version><Source>CIFS</Source><Level>0</Level><Opcode>0</Opcode><Keywords>0x8020000000000000</Keywords>" +
+                "<Result>Audit Success</Result><TimeCreated SystemTime=\"2026-12-01T10:00:" + iSecond.ToString("00") + ".000Z\"/>" +
+                "<Correlation/><Channel>Security</Channel><Computer>vs1</Computer><Security/></System><EventData>" +
+                "<Data Name=\"SubjectIP\" IPVersion=\"4\">127.0.0.50</Data><Data Name=\"SubjectUserSid\">S-1-5-21-1001</Data>" +
+                "<Data Name=\"SubjectDomainName\">CORP</Data><Data Name=\"SubjectUserName\">" + strUser + "</Data>" +
+                "<Data Name=\"ObjectServer\">Security</Data><Data Name=\"ObjectType\">File</Data><Data Name=\"HandleID\">" + strHandleId + "</Data>" +
+                "<Data Name=\"ObjectName\">" + strObject + "</Data>" + strExtraData + "</EventData></Event>";
+        }
+
+        public static string WriteEvent(string strUser, string strObject, int iSecond)
+        {
+            return AuditEvent("Write Object", strUser, strObject, iSecond, "00000000000401;00;00000060;0a3b8f2e",
+                "<Data Name=\"AccessList\">%%4417 </Data><Data Name=\"DesiredAccess\">Write Data; Add File; </Data>");
+        }
+
+        public static string CreateEvent(string strUser, string strObject, int iSecond)
+        {
+            return AuditEvent("Open Object", strUser, strObject, iSecond, "00000000000402;00;00000061;0a3b8000",
+                "<Data Name=\"DesiredAccess\">Read Data; List Directory; Write Data; Add File; Append Data; Read Attributes; Write Attributes; </Data>" +
+                "<Data Name=\"Attributes\">Set Attributes; Create; Fail if exists; Open a non-directory; </Data>");
         }
 
         /// <summary>

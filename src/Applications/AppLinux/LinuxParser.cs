@@ -351,6 +351,7 @@ namespace LogReader
                                         WriteStatus(file.FullName + ":Started Reading. && objLinuxParserEchangeInfo.iTotalLogFileCount ==>" + iTotalLogFileCount);
                                         File.Copy(file.FullName, strAuditLogFolder + "\\" + file.Name);
                                         WriteStatus("Copy File <--" + strLFSAgentFolder + "\\" + file.Name + " --> " + strAuditLogFolder);
+                                        ObjLogReader.ReadXMLFileFirst(m_SecuritySqlConnection, strAuditLogFolder + "\\" + file.Name, m_FileServerInfo);
 
                                         if (File.Exists(file.FullName))
                                         {

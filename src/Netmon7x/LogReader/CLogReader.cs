@@ -386,7 +386,7 @@ namespace LogReader
 
                         }
 
-
+                        TrackChanges(m_FileServerInfo, objCommonTasks, m_strFileDumpName, m_strFileDumpNameTemp, lstEvetDetail);
 
                         Parallel.ForEach(lstEvetDetail, new ParallelOptions { MaxDegreeOfParallelism = m_WriterThreadCount }, (ObjTempEventDetail1, loopState) =>
                         {

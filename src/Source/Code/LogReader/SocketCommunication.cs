@@ -198,7 +198,7 @@ namespace LogReader
                     }
 
                     //Send data
-                    string strEncryptedText = Encoding.Default.GetString(byteArray);
+                    string strEncryptedText = Encoding.GetEncoding(28591).GetString(byteArray);
                     rc = SendExact(m_Socket, strEncryptedText, nFileSize);
                     if (rc == 0 || rc == -1 || rc != nFileSize)
                     {
@@ -502,7 +502,7 @@ namespace LogReader
                 long lpDataLength = nDataLength;
                 long lSendLength;
                 bool bFail = false;
-                byte[] bData = Encoding.Default.GetBytes(strData);
+                byte[] bData = Encoding.GetEncoding(28591).GetBytes(strData);
                 //pad or trim to the fixed length
                 Array.Resize(ref bData, (int)lpDataLength);
                 //Send the whole data

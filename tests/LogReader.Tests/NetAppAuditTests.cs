@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace LogReader.Tests
+{
+    public class NetAppAuditTests
+    {
+        [Fact]
+        public void StartAuditSendsRecordsOfTheEventsTheRulesPassOnly()
+        {
+            string strAgent = TestFiles.NetAppAgent("127.0.0.21");
+            File.WriteAllText(strAgent + "/Sett.ndr", TestFiles.Rules("alice", "fin\\reports", "Create", "Modify"));
+            File.WriteAllText(strAgent + "/ShareInfo.txt", "vol_fin#fin#fin\r\nvol_hr#hr#hr\r\n");
+            File.WriteAllText("/127.0.0.21/c$/auditlog/audit_vs1.xml", TestFiles.AuditLog(
+                TestFiles.CreateEvent("alice", "(vol_fin);/reports/budget.xlsx", 1),
+                TestFiles.WriteEvent("alice", "(vol_fin);/reports/q4.xlsx", 5),
+                TestFiles.WriteEvent("bob", "(vol_fin);/reports/q3.xlsx", 9),
+                TestFiles.WriteEvent("alice", "(vol_hr);/staff/salaries.xlsx", 13)));
+
+            using (Listener objListener = new Listener(strAgent))
+            {
+                FileServerInfo objServer = TestFiles.NetAppServer("127.0.0.21", strAgent);
+                LinuxParser objParser = new LinuxParser(objServer, new ErrorDetail());
+                objParser.StartAudit();
+                List<string> pRecords = objListener.WaitFor("Record: ", 3, 30);
+                objParser.StopThread(false);
+                objParser.StopInstance(true);
+
+                Assert.Equal("Success : ", File.ReadAllText(strAgent + "/Result.log"));
+                Assert.Equal(2, pRecords.Count);
+                Assert.StartsWith("Record: '2026-12-01T10:00:01'|CORP\\alice|CRZ|\\\\127.0.0.21\\fin\\reports\\budget.xlsx|", pRecords[0]);
+                Assert.StartsWith("Record: '2026-12-01T10:00:05'|CORP\\alice|MDZ|\\\\127.0.0.21\\fin\\reports\\q4.xlsx|", pRecords[1]);
+                Assert.Contains("|7|", pRecords[1]);
+                Assert.False(File.Exists("/127.0.0.21/c$/auditlog/audit_vs1.xml"));
+            }
+        }
+    }
+}
