@@ -42,6 +42,7 @@ namespace AgentHost
             Console.WriteLine("Result.log: " + (File.Exists(strResultFile) ? File.ReadAllText(strResultFile) : "(none)"));
             ErrorDetail objErrorDetail = objParser.GetErrorDetail();
             Console.WriteLine("ErrorDetail: bIsSuccess=" + objErrorDetail.bIsSuccess + " strErrorMessage=" + objErrorDetail.strErrorMessage);
+            Console.WriteLine("LogVolumeName: " + objFileServerInfo.LogVolumeName);
             if (objFileServerInfo.Opration_Name != "StartAudit" || !objParser.bIsAuditInProgress())
             {
                 return objErrorDetail.bIsSuccess ? 0 : 1;

@@ -35,5 +35,33 @@ namespace LogReader.Tests
                 Assert.False(File.Exists("/127.0.0.21/c$/auditlog/audit_vs1.xml"));
             }
         }
+
+        [Fact]
+        public void WithManagementAccessTheSharesComeFromTheFiler()
+        {
+            string strAgent = TestFiles.NetAppAgent("127.0.0.22");
+            TestFiles.Filer("127.0.0.22", "NetApp Release 9.1: Tue Feb 28 05:27:18 UTC 2017",
+                "<volume name=\"vol_fin\" junction-path=\"/fin\" aggregate=\"aggr1\" creation-time=\"1700000000\"/>" +
+                "<cifs-share share-name=\"finance\" path=\"/fin\" share-properties=\"browsable\"/>" +
+                "<cifs-share share-name=\"c$\" path=\"/\" share-properties=\"browsable\"/>");
+            Directory.CreateDirectory("/127.0.0.22/c$/auditlog");
+            File.WriteAllText(strAgent + "/Sett.ndr", TestFiles.Rules("alice", "finance\\reports", "Modify"));
+            File.WriteAllText("/127.0.0.22/c$/auditlog/audit_vs1.xml", TestFiles.AuditLog(TestFiles.WriteEvent("alice", "(vol_fin);/reports/q4.xlsx", 5)));
+
+            using (Listener objListener = new Listener(strAgent))
+            {
+                FileServerInfo objServer = TestFiles.NetAppServer("127.0.0.22", strAgent);
+                objServer.bIsManagementAccess = true;
+                LinuxParser objParser = new LinuxParser(objServer, new ErrorDetail());
+                objParser.StartAudit();
+                List<string> pRecords = objListener.WaitFor("Record: ", 1, 30);
+                objParser.StopThread(false);
+                objParser.StopInstance(true);
+
+                Assert.Equal("vol_fin#fin#finance\r\n", File.ReadAllText(strAgent + "/ShareInfo.txt"));
+                Assert.Single(pRecords);
+                Assert.StartsWith("Record: '2026-12-01T10:00:05'|CORP\\alice|MDZ|\\\\127.0.0.22\\finance\\reports\\q4.xlsx|", pRecords[0]);
+            }
+        }
     }
 }
