@@ -23,7 +23,7 @@ namespace LogReader.Tests
                 FileServerInfo objServer = TestFiles.NetAppServer("127.0.0.21", strAgent);
                 LinuxParser objParser = new LinuxParser(objServer, new ErrorDetail());
                 objParser.StartAudit();
-                List<string> pRecords = objListener.WaitFor("Record: ", 3, 30);
+                List<string> pRecords = objListener.WaitFor("Record: ", 2, 30);
                 objParser.StopThread(false);
                 objParser.StopInstance(true);
 

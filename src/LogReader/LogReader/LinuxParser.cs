@@ -137,6 +137,16 @@ namespace LogReader
                     }
 
                 }
+                else
+                {
+                    m_ReaderWorkerProcess.DoWork += new DoWorkEventHandler(M_ReaderWorkerProcessForLinux_DoWork);
+                    m_WriterWorkerProcess.DoWork += new DoWorkEventHandler(M_WriterWorkerProcessForLinux_DoWork);
+                    m_SenderWorkerProcess.DoWork += new DoWorkEventHandler(M_SenderWorkerProcessForLinux_DoWork);
+
+                    m_ReaderWorkerProcess.RunWorkerCompleted += new RunWorkerCompletedEventHandler(M_ReaderRunWorkerCompletedForLinux);
+                    m_WriterWorkerProcess.RunWorkerCompleted += new RunWorkerCompletedEventHandler(M_WriterRunWorkerCompletedForLinux);
+                    m_SenderWorkerProcess.RunWorkerCompleted += new RunWorkerCompletedEventHandler(M_SenderRunWorkerCompletedForLinux);
+                }
 
             }
             catch
@@ -446,6 +456,18 @@ namespace LogReader
                     }
                     m_FileServerInfo.bAllThreadRunning = true;
                     IExUser = new List<string>();
+
+                    if (m_FileServerInfo.ServerOperatingSystem == OperatingSystem.Linux)
+                    {
+                        m_pEventDetail = Queue.Synchronized(new Queue());
+                        m_FileServerInfo.ThreadRunning = true;
+                        m_ReaderWorkerProcess.RunWorkerAsync();
+                        m_WriterWorkerProcess.RunWorkerAsync();
+                        m_SenderWorkerProcess.RunWorkerAsync();
+                        WriteStatus("Start -> Linux Reader, Writer and Sender Worker Process .");
+                        WriteErrorLog(true, "");
+                        return;
+                    }
 
                     NetAppApi NacNetAppApi = new NetAppApi();
                     string sNetAppFulVersion = "";
