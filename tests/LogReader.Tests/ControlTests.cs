@@ -77,9 +77,7 @@ namespace LogReader.Tests
             TestFiles.NewFolder("/127.0.0.53");
             File.WriteAllText("/127.0.0.53/logon", "CORP\\agent right\n");
             string strAgent = TestFiles.NewFolder(Path.Combine(Path.GetTempPath(), "agent-tests", "127.0.0.53"));
-            FileServerInfo objServer = new FileServerInfo { FileServerIPOrName = "127.0.0.53", AddedFileServerName = "linux", ServerOperatingSystem = OperatingSystem.Linux,
-                Opration_Name = "StartAudit", LogVolumeName = "LFSAgent", DomainName = "CORP", DomainUserName = "CORP\\agent", DomainPassword = "wrong",
-                DllCurrentPath = strAgent, ObjSQLCredentialDetail = new CSQLCredentialDetail() };
+            FileServerInfo objServer = TestFiles.LinuxServer("127.0.0.53", strAgent, "wrong");
             LinuxParser objParser = new LinuxParser(objServer, new ErrorDetail());
             objParser.StartAudit();
 

@@ -48,18 +48,7 @@ namespace LogReader.Tests
             using (Listener objListener = new Listener(strAgent))
             {
                 File.Copy(strAgent + "/CommSett.txt", strShare + "/CommSett.txt");
-                FileServerInfo objServer = new FileServerInfo();
-                objServer.FileServerIPOrName = strAddress;
-                objServer.AddedFileServerName = "linux";
-                objServer.ServerOperatingSystem = OperatingSystem.Linux;
-                objServer.Opration_Name = "StartAudit";
-                objServer.LogVolumeName = "LFSAgent";
-                objServer.DomainName = "CORP";
-                objServer.DomainUserName = "CORP\\agent";
-                objServer.DomainPassword = "secret";
-                objServer.DllCurrentPath = strAgent;
-                objServer.ObjSQLCredentialDetail = new CSQLCredentialDetail();
-                LinuxParser objParser = new LinuxParser(objServer, new ErrorDetail());
+                LinuxParser objParser = new LinuxParser(TestFiles.LinuxServer(strAddress, strAgent, "secret"), new ErrorDetail());
                 objParser.StartAudit();
                 List<string> pRecords = objListener.WaitFor("Record: ", iRecords, 60);
                 objParser.StopThread(false);

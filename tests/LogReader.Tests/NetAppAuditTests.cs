@@ -24,6 +24,7 @@ namespace LogReader.Tests
                 LinuxParser objParser = new LinuxParser(objServer, new ErrorDetail());
                 objParser.StartAudit();
                 List<string> pRecords = objListener.WaitFor("Record: ", 2, 30);
+                pRecords.Sort(System.StringComparer.Ordinal);
                 objParser.StopThread(false);
                 objParser.StopInstance(true);
 

@@ -82,6 +82,25 @@ namespace LogReader.Tests
         }
 
         /// <summary>
+        /// FileServerInfo of a Linux file server with its agent share LFSAgent, as the host fills it
+        /// </summary>
+        public static FileServerInfo LinuxServer(string strAddress, string strAgentFolder, string strPassword)
+        {
+            FileServerInfo objServer = new FileServerInfo();
+            objServer.FileServerIPOrName = strAddress;
+            objServer.AddedFileServerName = "linux";
+            objServer.ServerOperatingSystem = OperatingSystem.Linux;
+            objServer.Opration_Name = "StartAudit";
+            objServer.LogVolumeName = "LFSAgent";
+            objServer.DomainName = "CORP";
+            objServer.DomainUserName = "CORP\\agent";
+            objServer.DomainPassword = strPassword;
+            objServer.DllCurrentPath = strAgentFolder;
+            objServer.ObjSQLCredentialDetail = new CSQLCredentialDetail();
+            return objServer;
+        }
+
+        /// <summary>
         /// An ONTAP audit log of the events
         /// </summary>
         public static string AuditLog(params string[] strEvents)
