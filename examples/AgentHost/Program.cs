@@ -33,12 +33,7 @@ namespace AgentHost
             Console.WriteLine("StartAudit: " + objFileServerInfo.Opration_Name + " on " + objParser.AddedServerName);
             objParser.StartAudit();
 
-            string strFolder = objFileServerInfo.DllCurrentPath.TrimEnd('\\');
-            if (!strFolder.EndsWith(objFileServerInfo.FileServerIPOrName))
-            {
-                strFolder += "\\" + objFileServerInfo.FileServerIPOrName;
-            }
-            string strResultFile = strFolder + "\\Result.log";
+            string strResultFile = objParser.m_NetAppFilerFolderPath + "\\Result.log";
             Console.WriteLine("Result.log: " + (File.Exists(strResultFile) ? File.ReadAllText(strResultFile) : "(none)"));
             ErrorDetail objErrorDetail = objParser.GetErrorDetail();
             Console.WriteLine("ErrorDetail: bIsSuccess=" + objErrorDetail.bIsSuccess + " strErrorMessage=" + objErrorDetail.strErrorMessage);

@@ -397,7 +397,6 @@ namespace LogReader
                         strDateTime = dtEvent.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
                     }
                     objCLinuxEventDetail.EventDateTime = strDateTime;
-                    objCLinuxEventDetail.bIsCompleteEvent = objCLinuxEventDetail.SysCall.pFieldValuePair.Count > 0;
 
                     bool bSkipLocalEvent = false;
                     CEventDetail objEventDetail = ConvertRawEventToEventDetail(objCLinuxEventDetail, ref bSkipLocalEvent, str_NormalLogPath);

@@ -62,22 +62,12 @@ namespace LogReader.Tests
         /// </summary>
         public static FileServerInfo NetAppServer(string strAddress, string strAgentFolder)
         {
-            FileServerInfo objServer = new FileServerInfo();
-            objServer.FileServerIPOrName = strAddress;
-            objServer.AddedFileServerName = "filer";
-            objServer.ServerOperatingSystem = OperatingSystem.NetApp;
-            objServer.Opration_Name = "StartAudit";
-            objServer.LogVolumeName = "auditlog";
-            objServer.DomainName = "CORP";
-            objServer.DomainUserName = "CORP\\agent";
-            objServer.DomainPassword = "secret";
+            FileServerInfo objServer = Server(strAddress, strAgentFolder, "filer", OperatingSystem.NetApp, "auditlog", "secret");
             objServer.bIsManagementAccess = false;
             objServer.NetAppFullVersion = "NetApp Release 9.1: Tue Feb 28 05:27:18 UTC 2017";
             objServer.vsadmin = "vsadmin";
             objServer.vsAdminPass = "secret";
             objServer.AggregateName = "aggr1";
-            objServer.DllCurrentPath = strAgentFolder;
-            objServer.ObjSQLCredentialDetail = new CSQLCredentialDetail();
             return objServer;
         }
 
@@ -86,12 +76,20 @@ namespace LogReader.Tests
         /// </summary>
         public static FileServerInfo LinuxServer(string strAddress, string strAgentFolder, string strPassword)
         {
+            return Server(strAddress, strAgentFolder, "linux", OperatingSystem.Linux, "LFSAgent", strPassword);
+        }
+
+        /// <summary>
+        /// FileServerInfo of a server the agent audits with StartAudit through the share VOLUME, logging on as CORP\agent
+        /// </summary>
+        private static FileServerInfo Server(string strAddress, string strAgentFolder, string strAddedName, OperatingSystem eSystem, string strVolume, string strPassword)
+        {
             FileServerInfo objServer = new FileServerInfo();
             objServer.FileServerIPOrName = strAddress;
-            objServer.AddedFileServerName = "linux";
-            objServer.ServerOperatingSystem = OperatingSystem.Linux;
+            objServer.AddedFileServerName = strAddedName;
+            objServer.ServerOperatingSystem = eSystem;
             objServer.Opration_Name = "StartAudit";
-            objServer.LogVolumeName = "LFSAgent";
+            objServer.LogVolumeName = strVolume;
             objServer.DomainName = "CORP";
             objServer.DomainUserName = "CORP\\agent";
             objServer.DomainPassword = strPassword;
