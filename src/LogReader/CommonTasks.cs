@@ -474,12 +474,10 @@ namespace LogReader
 
             try
             {
-                FileStream sourceFile = File.OpenRead(str_SourceFilePath);
-
-                FileStream destinationFile = File.Create(str_DestinationFilePath);
-
-                GZipStream compressionStream = new GZipStream(destinationFile, CompressionMode.Compress);
-
+                using (FileStream sourceFile = File.OpenRead(str_SourceFilePath))
+                using (FileStream destinationFile = File.Create(str_DestinationFilePath))
+                using (GZipStream compressionStream = new GZipStream(destinationFile, CompressionMode.Compress))
+                {
                 byte[] dataBuffer = new byte[1024 * 1024];
 
                 int bytesRead;
@@ -491,12 +489,13 @@ namespace LogReader
 
                 sourceFile.Close();
 
-                if (File.Exists(str_SourceFilePath))
-                    File.Delete(str_SourceFilePath);
-
                 compressionStream.Close();
 
                 destinationFile.Close();
+                }
+
+                if (File.Exists(str_SourceFilePath))
+                    File.Delete(str_SourceFilePath);
 
                 bIsSuccess = true;
 
@@ -604,8 +603,9 @@ namespace LogReader
                     }
                     else
                     {
-                        System.Threading.Thread.Sleep(1000);
-                        oProcess.Kill();
+                        while (!System.IO.File.Exists(strSucessFileLocation) && !System.IO.File.Exists(strFailFileLocation) && !oProcess.WaitForExit(1000)) { }
+                        if (oProcess.HasExited == false)
+                            oProcess.Kill();
                     }
                 }
 
@@ -634,23 +634,25 @@ namespace LogReader
                         }
                         else
                         {
-                            System.Threading.Thread.Sleep(1000);
-                            oProcess.Kill();
+                            while (!System.IO.File.Exists(strFileISucessLocation) && !System.IO.File.Exists(strFileIFailLocation) && !oProcess.WaitForExit(1000)) { }
+                            if (oProcess.HasExited == false)
+                                oProcess.Kill();
                         }
                     }
                     else
                     {
-                        System.Threading.Thread.Sleep(1000);
-                        oProcess.Kill();
+                        while (!((System.IO.File.Exists(strFileSucessLocation) || System.IO.File.Exists(strFileFailLocation)) && (System.IO.File.Exists(strFileISucessLocation) || System.IO.File.Exists(strFileIFailLocation))) && !oProcess.WaitForExit(1000)) { }
+                        if (oProcess.HasExited == false)
+                            oProcess.Kill();
                     }
                 }
 
-                if (File.Exists(str_SourceFilePath))
-                    File.Delete(str_SourceFilePath);
+                if (File.Exists(str_SourceFilePath.Trim('"')))
+                    File.Delete(str_SourceFilePath.Trim('"'));
                
 
-                if (File.Exists(strExtraceFileLocation))
-                    File.Delete(strExtraceFileLocation);
+                if (File.Exists(strExtraceFileLocation.Trim('"')))
+                    File.Delete(strExtraceFileLocation.Trim('"'));
 
                 if (File.Exists(strFileSucessLocation) && File.Exists(strFileISucessLocation))
                 {
@@ -1571,10 +1573,16 @@ namespace LogReader
                 Int32 nNetAppShare = pNetAppShare.Count();
                 for (int i = 0; i < nNetAppShare; i++)
                 {
+                    try
+                    {
                     String[] strFileName = Directory.GetFiles(pNetAppShare[i].strNetAppShareFullPath, "audit_*.xml", SearchOption.TopDirectoryOnly);
                     if (strFileName.Length > 0)
                     {
                         return pNetAppShare[i].strNetAppShareFullPath;
+                    }
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
             }
@@ -1763,6 +1771,8 @@ namespace LogReader
                                 for (int j = 0; j < iTotalgateway; j++)
                                 {
                                     string strt = IPAddresOFGateway.ElementAt(j);
+                                    if (strt.LastIndexOf(".") == -1)
+                                        continue;
                                     string s = IPAddresOFGateway.ElementAt(j).Remove(IPAddresOFGateway.ElementAt(j).LastIndexOf("."));
 
                                     if (uipai.Address.ToString().Contains(s))
@@ -2020,7 +2030,7 @@ namespace LogReader
                     {
                         str_SmallVal = str_HexaValue.Substring(i - 6, 6);
                     }
-                    str_OctalValue = Convert.ToString(Convert.ToInt32(str_SmallVal, 16), 8) + str_OctalValue;
+                    str_OctalValue = Convert.ToString(Convert.ToInt32(str_SmallVal, 16), 8).PadLeft(i > 6 ? 8 : 0, '0') + str_OctalValue;
                 }
             }
             catch (Exception ex)

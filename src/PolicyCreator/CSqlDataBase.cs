@@ -127,6 +127,7 @@ namespace LogReader
             }
             catch (Exception ex)
             {
+                m_ObjCommonTasks.WriteNetAppLog("Catch GetSecurityDetail Error -> " + ex.Message, "", OperatingSystem.NetApp, "");
                 if (ex.Message.StartsWith("A transport-level error has occurred when receiving results from the server"))
                 {
                     Thread.Sleep(60000);
@@ -154,7 +155,7 @@ namespace LogReader
 
                 using (SqlCommand command = sqlConnection.CreateCommand())
                 {
-                    string Query = "SELECT object_path FROM " + str_TableName + " WHERE object_path = @path AND whent = @creationDate;";
+                    string Query = "SELECT object_path FROM " + str_TableName + " WHERE object_path = @path AND object_creation_date = @creationDate;";
                     command.CommandText = Query;
                     command.Parameters.AddWithValue("@path", str_FilePath ?? "");
                     command.Parameters.AddWithValue("@creationDate", str_Item_CreationDate);
@@ -170,8 +171,9 @@ namespace LogReader
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                m_ObjCommonTasks.WriteNetAppLog("Catch GetFileOrFolderPath Error -> " + ex.Message, "", OperatingSystem.NetApp, "");
             }
 
             return GetPath;

@@ -28,6 +28,8 @@ namespace LogReader.Tests
             File.WriteAllText(strAgent + "/ShareInfo.txt", "vol_fin#fin#fin\r\n");
             using (Listener objListener = new Listener(strAgent))
             {
+                // the console's first address refuses: the status goes through the next one
+                File.WriteAllText(strAgent + "/CommSett.txt", File.ReadAllText(strAgent + "/CommSett.txt").Replace("<IP0>127.0.0.1", "<IP0>127.0.0.9"));
                 LinuxParser objParser = new LinuxParser(TestFiles.NetAppServer("127.0.0.51", strAgent), new ErrorDetail());
                 objParser.StartAudit();
                 Assert.True(objParser.bIsAuditInProgress());

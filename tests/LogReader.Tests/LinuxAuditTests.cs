@@ -55,6 +55,8 @@ namespace LogReader.Tests
                 objParser.StopInstance(true);
                 Assert.Equal("Success : ", File.ReadAllText(strAgent + "/Result.log"));
                 Assert.False(File.Exists(strShare + "/20261201LEP.tgz"));
+                Assert.False(File.Exists(strAgent + "/LFSAgent/20261201.tgz"));
+                Assert.False(File.Exists(strAgent + "/LFSAgent/20261201/20261201.tar"));
                 return pRecords;
             }
         }
@@ -86,6 +88,7 @@ namespace LogReader.Tests
             Event(204, 13, "fchmodat", "/usr/bin/chmod", "alice", "a1=0x55d0 a2=0x1c0", "0|/srv/fin/q1|dir,755|bob|staff|NORMAL");
 
             List<string> pRecords = Audit("127.0.0.42", 3);
+            Assert.Equal("100000000", new CommonTasks().HexaDecimalToOctal("1000000"));
 
             Assert.Equal(new[] {
                 "Record: '2026-12-01T10:00:01'|alice|FCR|\\srv\\fin\\q1||/usr/sbin/smbd|7|NA|755-X-alice-X-staff%LNX%755-X-alice-X-staff#",

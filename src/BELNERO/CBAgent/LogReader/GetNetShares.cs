@@ -169,7 +169,7 @@ namespace LogReader
 
             SESSION_INFO_502[] arr = new SESSION_INFO_502[] { };
 
-            nStatus = NetSessionEnum(null, null, null, 502, out PtrInfo, -1, ref EntriesRead, ref TotalEntries, ref Resume);
+            nStatus = NetSessionEnum(server, null, null, 502, out PtrInfo, -1, ref EntriesRead, ref TotalEntries, ref Resume);
 
             arr = new SESSION_INFO_502[EntriesRead];
 
@@ -201,7 +201,7 @@ namespace LogReader
 
             }
 
-            Marshal.FreeHGlobal(PtrInfo);
+            NetApiBufferFree(PtrInfo);
 
             return sessions;
 

@@ -102,14 +102,14 @@ namespace LogReader
                     //First try connection with own ip
                     IPAddress remoteIPAddress = IPAddress.Parse(strOwnConnectionServer);
                     IPEndPoint remoteEndPoint = new IPEndPoint(remoteIPAddress, nPort);
-                    m_Socket.Connect(remoteEndPoint);
+                    try { m_Socket.Connect(remoteEndPoint); } catch (SocketException) { }
                     if (!m_Socket.Connected)
                     {
                         //Connection with localhost
                         IPHostEntry hostInfo1 = System.Net.Dns.Resolve("localhost");
                         IPAddress address1 = hostInfo1.AddressList[0];
                         IPEndPoint remoteEP1 = new IPEndPoint(address1, nPort);
-                        m_Socket.Connect(remoteEP1);
+                        try { m_Socket.Connect(remoteEP1); } catch (SocketException) { }
 
                         if (!m_Socket.Connected)
                         {
@@ -117,7 +117,7 @@ namespace LogReader
                             IPHostEntry hostInfo = System.Net.Dns.Resolve(strConnectionServer);
                             IPAddress address = hostInfo.AddressList[0];
                             IPEndPoint remoteEP = new IPEndPoint(address, nPort);
-                            m_Socket.Connect(remoteEP);
+                            try { m_Socket.Connect(remoteEP); } catch (SocketException) { }
 
                             if (!m_Socket.Connected && (strOwnConnectionServer != strLocalIPAddress))
                             {
@@ -132,6 +132,7 @@ namespace LogReader
                 catch (Exception ex)
                 {
                     ObjCommonTasks.WriteNetAppLog("Catch SendLogToServer Error -> " + ex.Message, "", OperatingSystem.NetApp,"");
+                    m_Socket.Close();
                     m_Socket = null;
                     return false;
                 }
@@ -342,14 +343,14 @@ namespace LogReader
                     //First try connection with own ip
                     IPAddress remoteIPAddress = IPAddress.Parse(strOwnConnectionServer);
                     IPEndPoint remoteEndPoint = new IPEndPoint(remoteIPAddress, nPort);
-                    m_Socket.Connect(remoteEndPoint);
+                    try { m_Socket.Connect(remoteEndPoint); } catch (SocketException) { }
                     if (!m_Socket.Connected)
                     {
                         //Connection with localhost
                         IPHostEntry hostInfo1 = System.Net.Dns.Resolve("localhost");
                         IPAddress address1 = hostInfo1.AddressList[0];
                         IPEndPoint remoteEP1 = new IPEndPoint(address1, nPort);
-                        m_Socket.Connect(remoteEP1);
+                        try { m_Socket.Connect(remoteEP1); } catch (SocketException) { }
 
                         if (!m_Socket.Connected)
                         {
@@ -357,7 +358,7 @@ namespace LogReader
                             IPHostEntry hostInfo = System.Net.Dns.Resolve(strConnectionServer);
                             IPAddress address = hostInfo.AddressList[0];
                             IPEndPoint remoteEP = new IPEndPoint(address, nPort);
-                            m_Socket.Connect(remoteEP);
+                            try { m_Socket.Connect(remoteEP); } catch (SocketException) { }
 
                             if (!m_Socket.Connected && (strOwnConnectionServer != strLocalIPAddress))
                             {
@@ -372,6 +373,7 @@ namespace LogReader
                 catch (Exception ex)
                 {
                     ObjCommonTasks.WriteNetAppLog("Catch 1 SendLogToServer Error -> " + ex.Message, "", OperatingSystem.NetApp, "");
+                    m_Socket.Close();
                     m_Socket = null;
                     return false;
                 }
