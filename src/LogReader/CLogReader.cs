@@ -23,6 +23,8 @@ namespace LogReader
                 Parallel.ForEach(lstEventDetail, (objEventDetail, state) =>
                 {
                     Thread.CurrentThread.Priority = System.Threading.ThreadPriority.AboveNormal;       //To minimize delay on change detection and notification
+                    try
+                    {
                     if (string.IsNullOrEmpty(objEventDetail.dateTime) || string.IsNullOrEmpty(objEventDetail.What) || string.IsNullOrEmpty(objEventDetail.NewPath))
                     {
                         objEventDetail = null;
@@ -82,7 +84,6 @@ namespace LogReader
                                     }
                                     else if (m_pNetAppShare[i].pMultiShare.Count() > 1 && m_pNetAppShare[i].pMultiShare.Contains(strshare))
                                     {
-                                        DateTime dt = DateTime.Parse(objEventDetail.dateTime);
                                         for (int iSharelength = 0; iSharelength < m_pNetAppShare[i].pMultiShare.Count(); iSharelength++)
                                         {
                                             string strMultishareFilePath = m_pNetAppShare[i].pMultiShare[iSharelength] + strFilePathNoShare;
@@ -101,7 +102,7 @@ namespace LogReader
                                                 {
 
                                                     objEventDetail.dateTime = objEventDetail.dateTime.Replace("'", "");
-                                                    objEventDetail.dateTime = string.Format("{0:yyyy/MM/dd HH:mm:ss}", dt);
+                                                    objEventDetail.dateTime = string.Format("{0:yyyy/MM/dd HH:mm:ss}", DateTime.Parse(objEventDetail.dateTime));
                                                     objEventDetail.dateTime = objEventDetail.dateTime.Replace(" ", "T").Replace("/", "-");
                                                     objEventDetail.dateTime = "'" + objEventDetail.dateTime + "'";
                                                 }
@@ -250,7 +251,7 @@ namespace LogReader
                                                                     ReadLPDDC(strMultiModifyNewPath, ref strNewContentType, ref strNewRiskLevel, ref strNewFileOwner, ref strNewFileOwnerEmail);
                                                                     data_to_send = data_to_send + "<IXDELOR_SEN>" + strNewContentType + "<IXDELOR_SEP1>" + strNewFileOwnerEmail + "<IXDELOR_SEP1>" + strNewRiskLevel + "<IXDELOR_SEP1>" + strNewFileOwner;
                                                                 }
-                                                                else { data_to_send = ""; objEventDetail = null; }
+                                                                else { data_to_send = ""; }
                                                             }
                                                             else
                                                             {
@@ -582,9 +583,17 @@ namespace LogReader
                             }
                         }
                     }
+                    }
+                    catch (Exception ex)
+                    {
+                        objCommonTasks.WriteNetAppLog("Catch TrackChanges Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+                    }
                 });
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                objCommonTasks.WriteNetAppLog("Catch TrackChanges Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+            }
         }
     }
 }

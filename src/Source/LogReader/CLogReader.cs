@@ -426,7 +426,7 @@ namespace LogReader
                                 }
                                 else if (UserPermissionList[iCount].iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Added_Permissions)
                                 {
-                                    str_NewData = str_NewData + " # # Access permission(s) added user with following details: :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- Access Allowed\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].User_Permission;
+                                    str_NewData = str_NewData + " # # Access permission(s) added user with following details: :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- " + (UserPermissionList[iCount].Permission_Type == "  Permission Type :- Allow  " ? "Access Allowed" : "Access Denied") + "\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].User_Permission;
                                 }
                             }
                         }
@@ -642,10 +642,11 @@ namespace LogReader
             {
                 for (int _count = 0; _count < pUserPermissionNotFound.Count(); _count++)
                 {
-                    if (!pUserPermissionNotFound[_count].Permission_Type.Trim().Equals(ObjUserPermission.Permission_Type.Trim(), StringComparison.OrdinalIgnoreCase) ||
-                        !pUserPermissionNotFound[_count].User_Name.Trim().Equals(ObjUserPermission.User_Name.Trim(), StringComparison.OrdinalIgnoreCase))
-                        pUserPermissionNotFound.Add(ObjUserPermission);
+                    if (pUserPermissionNotFound[_count].Permission_Type.Trim().Equals(ObjUserPermission.Permission_Type.Trim(), StringComparison.OrdinalIgnoreCase) &&
+                        pUserPermissionNotFound[_count].User_Name.Trim().Equals(ObjUserPermission.User_Name.Trim(), StringComparison.OrdinalIgnoreCase))
+                        return pUserPermissionNotFound;
                 }
+                pUserPermissionNotFound.Add(ObjUserPermission);
             }
             catch
             { }
@@ -746,7 +747,7 @@ namespace LogReader
                         string strOutPut = "";
                         int out_nRiskLevel = 0;
                         int out_nMonVal = 0;
-                        if (objFileInfo.Length > 200)
+                        if (str_FilePath.Length > 200)
                         {
                             str_FilePath = GetWin32LongPath(str_FilePath);
                         }
@@ -757,8 +758,9 @@ namespace LogReader
                             strOutPut = GetSensitiveInfo(pFilePath, 1, out out_nRiskLevel, out out_nMonVal);
                             Marshal.FreeHGlobal(pFilePath);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            m_ObjCommonTasks.WriteNetAppLog("Catch ReadLPDDC Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
                         }
 
                         string[] arrOfKey = strOutPut.Split('\n');

@@ -187,7 +187,7 @@ namespace LogReader
                 {
                     ObjPermissionDetail.bIsFolder = false;
 
-                    if (ObjRawEventDetail.ItemName == "CR")
+                    if (ObjRawEventDetail.EventName == "CR")
                     {
                         if (File.Exists(ObjRawEventDetail.NewPath))
                         {
@@ -334,8 +334,9 @@ namespace LogReader
                                 m_SecuritySqlConnection.Open();
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            m_ObjCommonTasks.WriteNetAppLog("Catch InsertFiltredData Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
                         }
                         if (m_SecuritySqlConnection != null && m_SecuritySqlConnection.State.ToString() == "Open")
                         {

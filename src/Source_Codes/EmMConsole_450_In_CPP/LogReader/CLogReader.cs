@@ -28,6 +28,8 @@ namespace LogReader
 
                 while (pExtraEventDetail.Count > 0)
                 {
+                    try
+                    {
                     if (!m_FileServerInfo.ThreadRunning && pExtraEventDetail.Count == 0)
                         break;
                     if (pExtraEventDetail == null)
@@ -75,7 +77,7 @@ namespace LogReader
                         pEventDetail.OldPath = pEventDetail.OldPath.Replace("\\\\?\\UNC\\", "\\\\");
                         string[] pOldStrRemoveDrive = pEventDetail.OldPath.Split('\\');                        
                         string strOldReplacePath = "\\\\" + pOldStrRemoveDrive[2] + "\\" + pOldStrRemoveDrive[3];
-                        strOldFilePath = pEventDetail.OldPath.Replace(strReplacePath, "");
+                        strOldFilePath = pEventDetail.OldPath.Replace(strOldReplacePath, "");
                     }
 
                     bool bFilterResult = false;
@@ -291,7 +293,7 @@ namespace LogReader
                                                         }
                                                         else
                                                         {
-                                                            strResult += "<LEP_SEN>" + ExistsPDDCFFile1.ContentType + "<LEP_SEP1>" + ExistsPDDCFFile1.RiskLevel;
+                                                            strResult += "<LEP_SEN>" + ExistsPDDCFFile1.ContentType + "<LEP_SEP1>" + "<LEP_SEP1>" + ExistsPDDCFFile1.RiskLevel + "<LEP_SEP1>";
                                                         }
 
 
@@ -576,7 +578,7 @@ namespace LogReader
                                 }
                                 else
                                 {
-                                    strResult += "<LEP_SEN>" + ExistsPDDCFFile1.ContentType + "<LEP_SEP1>" + ExistsPDDCFFile1.RiskLevel;
+                                    strResult += "<LEP_SEN>" + ExistsPDDCFFile1.ContentType + "<LEP_SEP1>" + "<LEP_SEP1>" + ExistsPDDCFFile1.RiskLevel + "<LEP_SEP1>";
                                 }
 
 
@@ -660,6 +662,11 @@ namespace LogReader
                             break;
                     }
 
+                    }
+                    catch (Exception ex)
+                    {
+                        m_ObjCommonTasks.WriteNetAppLog("Catch WriteExtraEvent Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+                    }
                 }
 
                 var bVal = MoveLogFiles(strFileDumpPath, m_FileServerInfo.DllCurrentPath + "\\Logs");
@@ -670,7 +677,11 @@ namespace LogReader
                
 
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                m_ObjCommonTasks.WriteNetAppLog("Catch WriteExtraEvent Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+                m_iThreadCount--;
+            }
         }
 
         private bool MoveLogFiles(string str_Source, string str_Destination)
