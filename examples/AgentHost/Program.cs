@@ -25,6 +25,11 @@ namespace AgentHost
                     continue;
                 }
                 PropertyInfo objProperty = typeof(FileServerInfo).GetProperty(arrSetting[0].Trim());
+                if (objProperty == null)
+                {
+                    Console.Error.WriteLine("Unknown setting: " + arrSetting[0].Trim());
+                    return 2;
+                }
                 string strValue = arrSetting[1].Trim();
                 objProperty.SetValue(objFileServerInfo, objProperty.PropertyType.IsEnum ? Enum.Parse(objProperty.PropertyType, strValue) : Convert.ChangeType(strValue, objProperty.PropertyType));
             }

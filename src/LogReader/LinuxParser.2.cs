@@ -34,7 +34,7 @@ namespace LogReader
             {
                 string[] arrLogsLines = System.Text.RegularExpressions.Regex.Split(strLastEventData, @"\n");
                 int iIndexIs = arrLogsLines.Count() - 2;
-                string strLine = arrLogsLines[iIndexIs];
+                string strLine = arrLogsLines[Math.Max(iIndexIs, 0)];
 
                 for (int iLoopCount = arrLogsLines.Count() - 1; iLoopCount >= 0; iLoopCount--)
                 {
@@ -51,6 +51,7 @@ namespace LogReader
                         strDateToWrite = strDateToWrite.TrimStart(':');
                         string[] strDate = strDateToWrite.Split('.');
                         strDateToWrite = strDateToWrite.Replace('.' + strDate.Last(), "");
+                        break;
                     }
                 }
             } catch (Exception ex)
@@ -415,6 +416,8 @@ namespace LogReader
                             objEventDetail = (CEventDetail)m_pEventDetail.Dequeue();
                         }
 
+                        try
+                        {
                         if (objEventDetail != null)
                         {
                             if (string.IsNullOrEmpty(objEventDetail.dateTime) || string.IsNullOrEmpty(objEventDetail.What))
@@ -745,6 +748,11 @@ namespace LogReader
                             }
 
                             GC.Collect();
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            m_ObjCommonTasks.WriteNetAppLog("M_WriterWorkerProcessForLinux_DoWork Error : " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, "");
                         }
                     }
                     else

@@ -30,7 +30,8 @@ namespace LogReader
                 else if (e.Error != null)
                 {
                     m_ObjCommonTasks.WriteNetAppLog("Linux Thread got Error : " + e.Error.Message + "  ", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
-                    m_ReaderWorkerProcess.RunWorkerAsync();
+                    if (m_FileServerInfo.ThreadRunning)
+                        m_ReaderWorkerProcess.RunWorkerAsync();
                 }
                 else
                 {
@@ -412,6 +413,7 @@ namespace LogReader
                 str_Security = str_Security.Replace('r', '1');
                 str_Security = str_Security.Replace('w', '1');
                 str_Security = str_Security.Replace('x', '1');
+                str_Security = str_Security.Replace('s', '1').Replace('t', '1').Replace('S', '0').Replace('T', '0');
 
                 if (str_Security.Length == 9)
                 {

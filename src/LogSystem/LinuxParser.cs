@@ -89,7 +89,7 @@ namespace LogReader
                     }
                     if (bConnectionCreated)
                     {
-                        string strFullCopyPathAccumulatedLogs = conPathRetrun.TrimEnd(new char[] { '\\' });
+                        string strFullCopyPathAccumulatedLogs = conPathRetrun.TrimEnd(new char[] { '\\' }) + "\\AuditLogs";
                         string strFilePathOfAccumulatedLogs = m_FileServerInfo.DllCurrentPath;
 
                         if (Directory.Exists(conPathRetrun))
@@ -234,7 +234,7 @@ namespace LogReader
                         FileInfo[] Files = d.GetFiles("*LEP*.tgz");
 
                         var filesOrderedByCreated = Files
-                            .OrderBy(file => file.CreationTime.DayOfYear)
+                            .OrderBy(file => file.CreationTime.Date)
                             .ThenBy(file => file.CreationTime.TimeOfDay)
                             .ToList();
                         foreach (FileInfo filetgz in filesOrderedByCreated)
@@ -329,6 +329,7 @@ namespace LogReader
             }
             catch (Exception ex)
             {
+                m_ObjCommonTasks.WriteNetAppLog("M_ReaderWorkerProcessForLinux_DoWork Error : " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
             }
         }
 

@@ -92,7 +92,7 @@ namespace LogReader.Tests
 
             objParser.SendUpdatedCredenctial("CORP", "CORP\\agent", "right");
             Assert.Equal("right", objServer.DomainPassword);
-            Directory.CreateDirectory("/127.0.0.53/LFSAgent");
+            Directory.CreateDirectory("/127.0.0.53/LFSAgent/AuditLogs");
             Assert.True(Within(45, () => !objParser.GetConnectionStatus()));
             objParser.StopThread(false);
             objParser.StopInstance(true);

@@ -43,7 +43,7 @@ namespace LogReader.Tests
             string strLogs = TestFiles.NewFolder(Path.Combine(Path.GetTempPath(), "ausearch-" + strAddress));
             File.WriteAllText(strLogs + "/20261201.log", m_Raw.ToString());
             File.WriteAllText(strLogs + "/20261201i.log", m_Interpreted.ToString());
-            Process.Start("tar", "-C " + strLogs + " -czf " + strShare + "/20261201LEP.tgz 20261201.log 20261201i.log").WaitForExit();
+            Process.Start("tar", "-C " + strLogs + " -czf " + Directory.CreateDirectory(strShare + "/AuditLogs").FullName + "/20261201LEP.tgz 20261201.log 20261201i.log").WaitForExit();
 
             using (Listener objListener = new Listener(strAgent))
             {
@@ -54,7 +54,7 @@ namespace LogReader.Tests
                 objParser.StopThread(false);
                 objParser.StopInstance(true);
                 Assert.Equal("Success : ", File.ReadAllText(strAgent + "/Result.log"));
-                Assert.False(File.Exists(strShare + "/20261201LEP.tgz"));
+                Assert.False(File.Exists(strShare + "/AuditLogs/20261201LEP.tgz"));
                 Assert.False(File.Exists(strAgent + "/LFSAgent/20261201.tgz"));
                 Assert.False(File.Exists(strAgent + "/LFSAgent/20261201/20261201.tar"));
                 return pRecords;

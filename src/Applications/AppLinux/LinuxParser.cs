@@ -191,7 +191,7 @@ namespace LogReader
 
                                         if (File.Exists(m_FileServerInfo.DllCurrentPath + "\\ExUser.txt") == false)
                                         {
-                                            File.Create(m_FileServerInfo.DllCurrentPath + "\\ExUser.txt");
+                                            File.Create(m_FileServerInfo.DllCurrentPath + "\\ExUser.txt").Close();
                                         }
                                         else
                                         {
@@ -318,7 +318,7 @@ namespace LogReader
                                 List<FileInfo> filteredFiles;
                                 files = dir.GetFiles("*.xml*");
 
-                                filteredFiles = files.OrderBy(file => file.CreationTime.DayOfYear).ThenBy(file => file.CreationTime.TimeOfDay).ToList();
+                                filteredFiles = files.OrderBy(file => file.CreationTime.Date).ThenBy(file => file.CreationTime.TimeOfDay).ToList();
                                 int iTotalLogFileCount = filteredFiles.Count();
                                 if (iTotalLogFileCount > 3)
                                 {
@@ -444,7 +444,7 @@ namespace LogReader
                         }
                         DirectoryInfo dir = new DirectoryInfo(strXmlLogFolderPath);
                         FileInfo[] files = dir.GetFiles("*.ini");
-                        List<FileInfo> filteredFiles = files.OrderBy(file => file.CreationTime.DayOfYear).ThenBy(file => file.CreationTime.TimeOfDay).ToList();
+                        List<FileInfo> filteredFiles = files.OrderBy(file => file.CreationTime.Date).ThenBy(file => file.CreationTime.TimeOfDay).ToList();
 
 
                         foreach (FileInfo file in filteredFiles)
@@ -546,7 +546,7 @@ namespace LogReader
                             }
                             DirectoryInfo dir = new DirectoryInfo(strXmlLogFolderPath);
                             FileInfo[] files = dir.GetFiles("*.ini");
-                            List<FileInfo> filteredFiles = files.OrderBy(file => file.CreationTime.DayOfYear).ThenBy(file => file.CreationTime.TimeOfDay).ToList();
+                            List<FileInfo> filteredFiles = files.OrderBy(file => file.CreationTime.Date).ThenBy(file => file.CreationTime.TimeOfDay).ToList();
                             foreach (FileInfo file in filteredFiles)
                             {
                                 if (m_FileServerInfo.ThreadRunning == false)

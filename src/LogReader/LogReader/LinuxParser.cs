@@ -318,6 +318,7 @@ namespace LogReader
             {
                 m_ObjErrorDetail.bIsSuccess = false;
                 m_ObjErrorDetail.strErrorMessage = ex.Message;
+                return false;
              }
 
             return true;
@@ -641,7 +642,7 @@ namespace LogReader
                     m_ObjErrorDetail.bIsSuccess = false;
                     m_ObjErrorDetail.strErrorMessage = ("FileServerInfo object is not initialize. ");
                     WriteErrorLog(false, m_ObjErrorDetail.strErrorMessage);
-                    m_ObjCommonTasks.WriteNetAppLog("FileServerInfo object is not initialize. ", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                    m_ObjCommonTasks.WriteNetAppLog("FileServerInfo object is not initialize. ", "", OperatingSystem.Linux, "");
                 }
                 WriteStatus("Exit from StartAudit .");
             }

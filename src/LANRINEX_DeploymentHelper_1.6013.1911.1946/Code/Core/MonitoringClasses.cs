@@ -371,7 +371,8 @@ namespace LogReader
             }
             catch (Exception ObjEx)
             {
-
+                m_ObjCommonTasks.WriteNetAppLog("ConvertRawEventToEventDetail Error : " + ObjEx.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                objEventDetail_out = null;
             }
 
             GC.Collect();
