@@ -112,7 +112,7 @@ namespace LogReader
                                 else if (usrPolNode.Name == "Policy_Rule")
                                 {
                                     CPolicy_Rule l_CPolicy_Rule = new CPolicy_Rule();
-                                    List<CPolicy_Rule> l_CPolicy_Rules = new List<CPolicy_Rule>();
+                                    List<CPolicy_Rule> l_CPolicy_Rules = l_CUser_Policy.Policy_Rule ?? new List<CPolicy_Rule>();
                                     foreach (XmlNode polRuleNode in usrPolNode.ChildNodes)
                                     {
                                         #region l_CPolicy_Rule Object
@@ -176,7 +176,8 @@ namespace LogReader
                                                     }
                                                     else
                                                     {
-                                                        l_CDirectories.Directory.Add("");
+                                                        directoryNames.Add("");
+                                                        l_CDirectories.Directory = directoryNames;
                                                     }
                                                 }
                                                 #endregion
@@ -237,7 +238,8 @@ namespace LogReader
                                                     }
                                                     else
                                                     {
-                                                        l_CEvent.File_Event.Add("");
+                                                        fileEventsNames.Add("");
+                                                        l_CEvent.File_Event = fileEventsNames;
                                                     }
                                                 }
                                                 else if (eventsNode.Name == "Folder_Event")
@@ -249,7 +251,8 @@ namespace LogReader
                                                     }
                                                     else
                                                     {
-                                                        l_CEvent.Folder_Event.Add("");
+                                                        folderEventsNames.Add("");
+                                                        l_CEvent.Folder_Event = folderEventsNames;
                                                     }
                                                 }
                                                 #endregion
@@ -313,7 +316,8 @@ namespace LogReader
                                                     }
                                                     else
                                                     {
-                                                        l_CFile_Name.Name.Add("");
+                                                        fileNames.Add("");
+                                                        l_CFile_Name.Name = fileNames;
                                                     }
                                                 }
                                                 #endregion
@@ -374,7 +378,8 @@ namespace LogReader
                                                     }
                                                     else
                                                     {
-                                                        l_CFile_Type.Type.Add("");
+                                                        l_FileTypes.Add("");
+                                                        l_CFile_Type.Type = l_FileTypes;
                                                     }
                                                 }
                                                 #endregion
@@ -434,7 +439,8 @@ namespace LogReader
                                                     }
                                                     else
                                                     {
-                                                        l_CProcess.ProcessNames.Add("");
+                                                        processNames.Add("");
+                                                        l_CProcess.ProcessNames = processNames;
                                                     }
                                                 }
                                                 #endregion
@@ -591,7 +597,7 @@ namespace LogReader
 
             return l_CRulesData;
         }
-        public bool bIsNotFileUsing(string str_DestinationFilePath)
+        public bool bIsNotFileUsing(string str_DestinationFilePath, int iRetryCount = 0)
         {
             bool isFileReady = false;
             try
@@ -613,8 +619,11 @@ namespace LogReader
             catch (Exception ex)
             {
                 m_ObjCommonTasks.WriteNetAppLog("Catch bIsNotFileUsing Error -> " + ex.Message, "", OperatingSystem.NetApp, "");
-                Thread.Sleep(1000);
-                isFileReady = bIsNotFileUsing(str_DestinationFilePath);
+                if (iRetryCount < 60)
+                {
+                    Thread.Sleep(1000);
+                    isFileReady = bIsNotFileUsing(str_DestinationFilePath, iRetryCount + 1);
+                }
             }
             return isFileReady;
         }

@@ -77,7 +77,7 @@ namespace LogReader
                             CUser_Policy ObjDefaultCUserPolicy = ObjCRules.User_Policy[M];
                             string strMPolicyUser = ObjDefaultCUserPolicy.Users;
                             strMPolicyUser = strMPolicyUser.Split('\\').Last<string>();
-                            if (strMPolicyUser.Equals(strEventUser))
+                            if (strMPolicyUser.Equals(strEventUser, StringComparison.OrdinalIgnoreCase))
                             {
                                 bIncludeUser = true;
                                 break;
@@ -319,23 +319,22 @@ namespace LogReader
                         }
                         strFilePath = strFilePath.TrimEnd('\\');
                         strFilePath = strFilePath + @"\";
-                        ObjCDirectories.Directory[i] = ObjCDirectories.Directory[i].Trim('\\');
-                        ObjCDirectories.Directory[i] = ObjCDirectories.Directory[i] + @"\";
-                        if (ObjCDirectories.Directory[i] == @"\")
+                        string strDirectory = ObjCDirectories.Directory[i].Trim('\\') + @"\";
+                        if (strDirectory == @"\")
                         {
                             bIsDirectory = true;
                         }
-                        else if (strFilePath.ToLower() == ObjCDirectories.Directory[i].ToLower() && ObjCEventDetail.bIsDir == "File")
+                        else if (strFilePath.ToLower() == strDirectory.ToLower() && ObjCEventDetail.bIsDir == "File")
                         {
                         }
-                        else if (strFilePath.ToLower().StartsWith(ObjCDirectories.Directory[i].ToLower()))
+                        else if (strFilePath.ToLower().StartsWith(strDirectory.ToLower()))
                         {
                             bIsDirectory = true;
                         }
-                        else if (strFilePath.ToLower().EndsWith(ObjCDirectories.Directory[i].ToLower()) && ObjCEventDetail.bIsDir == "File")
+                        else if (strFilePath.ToLower().EndsWith(strDirectory.ToLower()) && ObjCEventDetail.bIsDir == "File")
                         {
                         }
-                        else if (("\\" + strFilePath.ToLower()).Contains("\\" + ObjCDirectories.Directory[i].ToLower()))
+                        else if (("\\" + strFilePath.ToLower()).Contains("\\" + strDirectory.ToLower()))
                         {
                             bIsDirectory = true;
                         }
@@ -452,6 +451,8 @@ namespace LogReader
                     for (int i = 0; i < iListName; i++)
                     {
                         string strListName = ObjCFile_Name.Name[i];                        
+                        strOldFile = ObjCEventDetail.OldPath.ToLower();
+                        strNewFile = ObjCEventDetail.NewPath.ToLower();
                         if (strListName.StartsWith(@"\\"))
                         {
                             if (strListName.Equals(strOldFile, StringComparison.OrdinalIgnoreCase))
@@ -503,7 +504,7 @@ namespace LogReader
                                 }
                                 else if (strListName.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase))
                                 {
-                                    if ((strOldFile.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase)) || (strNewFile.StartsWith(".lnk", StringComparison.OrdinalIgnoreCase)))
+                                    if ((strOldFile.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase)) || (strNewFile.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase)))
                                     {
                                         bIsMatch =true;
                                         break;
@@ -511,7 +512,7 @@ namespace LogReader
                                 }
                                 else if (strListName.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase))
                                 {
-                                    if ((strOldFile.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase)) || (strNewFile.StartsWith(".tmp", StringComparison.OrdinalIgnoreCase)))
+                                    if ((strOldFile.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase)) || (strNewFile.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase)))
                                     {
                                         bIsMatch = true;
                                         break;
@@ -519,7 +520,7 @@ namespace LogReader
                                 }
                                 else if (strListName.Contains("."))
                                 {
-                                    if ((strOldFile.EndsWith(strListName, StringComparison.OrdinalIgnoreCase)) || (strNewFile.StartsWith(strListName, StringComparison.OrdinalIgnoreCase)))
+                                    if ((strOldFile.EndsWith(strListName, StringComparison.OrdinalIgnoreCase)) || (strNewFile.EndsWith(strListName, StringComparison.OrdinalIgnoreCase)))
                                     {
                                         bIsMatch = true;
                                         break;
@@ -658,7 +659,7 @@ namespace LogReader
                             }
                             else if (strListName.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase))
                             {
-                                if ((strOldFile.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase)) || (strNewFile.StartsWith(".lnk", StringComparison.OrdinalIgnoreCase)))
+                                if ((strOldFile.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase)) || (strNewFile.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase)))
                                 {
                                     bIsMatch =true;
                                     break;
@@ -670,7 +671,7 @@ namespace LogReader
                             }
                             else if (strListName.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase))
                             {
-                                if ((strOldFile.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase)) || (strNewFile.StartsWith(".tmp", StringComparison.OrdinalIgnoreCase)))
+                                if ((strOldFile.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase)) || (strNewFile.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase)))
                                 {
                                     bIsMatch = true;
                                     break;
@@ -682,7 +683,7 @@ namespace LogReader
                             }
                             else if (strListName.Contains("."))
                             {
-                                if ((strOldFile.EndsWith(strListName, StringComparison.OrdinalIgnoreCase)) || (strNewFile.StartsWith(strListName, StringComparison.OrdinalIgnoreCase)))
+                                if ((strOldFile.EndsWith(strListName, StringComparison.OrdinalIgnoreCase)) || (strNewFile.EndsWith(strListName, StringComparison.OrdinalIgnoreCase)))
                                 {
                                     bIsMatch = true;
                                     break;
@@ -819,7 +820,7 @@ namespace LogReader
                     DateTime dtEventTime = DateTime.Parse(strEventDateTime);
                     TimeSpan diffEventTime = dtEventTime - dtStartTime;
                     TimeSpan diffEndTime = dtEndTime - dtEventTime;
-                    if(diffEventTime.Hours >= 0 && diffEndTime.TotalMilliseconds >= 0)
+                    if(diffEventTime.TotalMilliseconds >= 0 && diffEndTime.TotalMilliseconds >= 0)
                     {
                         return true;
                     }
@@ -858,7 +859,7 @@ namespace LogReader
                             {
                                 TimeSpan diffEventTime = dtEventTime - dtStartTime;
                                 TimeSpan diffEndTime = dtEndTime - dtEventTime;
-                                if (diffEventTime.Hours >= 0 && diffEndTime.TotalMilliseconds >= 0)
+                                if (diffEventTime.TotalMilliseconds >= 0 && diffEndTime.TotalMilliseconds >= 0)
                                 {
                                     return true;
                                 }
@@ -903,7 +904,7 @@ namespace LogReader
                                 {
                                     TimeSpan diffEventTime = dtEventTime - dtStartTime;
                                     TimeSpan diffEndTime = dtEndTime - dtEventTime;
-                                    if (diffEventTime.Hours >= 0 && diffEndTime.TotalMilliseconds >= 0)
+                                    if (diffEventTime.TotalMilliseconds >= 0 && diffEndTime.TotalMilliseconds >= 0)
                                     {
                                         return true;
                                     }
@@ -965,14 +966,14 @@ namespace LogReader
                                 {
                                     sWeek = "Last";
                                 }
-                                if (sWeek == strOccurence)
+                                if (sWeek == strOccurence || (strOccurence == "Last" && dtEventTime.Day + 7 > DateTime.DaysInMonth(dtEventTime.Year, dtEventTime.Month)))
                                 {
                                     string strWeekDay = ((dtEventTime.DayOfWeek)).ToString();
                                     if(strWeekDay == strDayOfWeek)
                                     {
                                         TimeSpan diffEventTime = dtEventTime - dtStartTime;
                                         TimeSpan diffEndTime = dtEndTime - dtEventTime;
-                                        if (diffEventTime.Hours >= 0 && diffEndTime.TotalMilliseconds >= 0)
+                                        if (diffEventTime.TotalMilliseconds >= 0 && diffEndTime.TotalMilliseconds >= 0)
                                         {
                                             return true;
                                         }
@@ -1007,7 +1008,7 @@ namespace LogReader
                     {
                         TimeSpan diffEventTime = dtEventTime - dtStartDateTime;
                         TimeSpan diffEndDateTime = dtEndDateTime - dtEventTime;
-                        if (diffEventTime.Hours >= 0 && diffEndDateTime.TotalMilliseconds >= 0)
+                        if (diffEventTime.TotalMilliseconds >= 0 && diffEndDateTime.TotalMilliseconds >= 0)
                         {
                             return true;
                         }
