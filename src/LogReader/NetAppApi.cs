@@ -156,7 +156,7 @@ namespace LogReader
             {
                 return null;
             }
-            NaElement objConfig = objResult.GetChildByName("attributes-list").GetChildByName("fileservice-audit-config");
+            NaElement objConfig = objResult.GetChildByName("attributes-list")?.GetChildByName("fileservice-audit-config");
             if (objConfig == null)
             {
                 ObjErrorDetail.bIsSuccess = false;
@@ -228,7 +228,7 @@ namespace LogReader
             }
 
             CAuditConfigDetail objAuditConfig = GetAuditConfig(objNaServer, ObjErrorDetail);
-            if (objAuditConfig == null && ObjErrorDetail.strErrorMessage == "Failed invoking API")
+            if (objAuditConfig == null && ObjErrorDetail.strErrorMessage != "Auditing is not configured on the NetApp file server")
             {
                 return;
             }

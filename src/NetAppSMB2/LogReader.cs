@@ -25,7 +25,7 @@ namespace LogReader
 
                 String strBuffer = "";
                 int iBufferCount = 0;
-                string sConcurrent = m_FileServerInfo.DllCurrentPath + "\\DumpData";
+                string sConcurrent = m_FileServerInfo?.DllCurrentPath + "\\DumpData";
                 string sFilePath = sConcurrent + ".txt";
                 if (m_FileServerInfo != null)
                 {

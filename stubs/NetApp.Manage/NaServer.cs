@@ -10,6 +10,7 @@
 // No folder or no file: the call fails as for an unreachable filer (a WebException of the transport);
 // a wrong user or password: ONTAPI refuses the login (NaException). Calls that change the filer write
 // the file back; a created volume also gets its folder under /SERVER/c$ at its junction path.
+// An iterator that finds no record answers without attributes-list, as ONTAPI does.
 using System;
 using System.IO;
 using System.Linq;
@@ -148,7 +149,10 @@ namespace NetApp.Manage
 
         private static NaElement Iter(NaElement results, NaElement list)
         {
-            results.AddChildElement(list);
+            if (list.GetChildren().Count > 0)
+            {
+                results.AddChildElement(list);
+            }
             results.AddNewChild("num-records", list.GetChildren().Count.ToString());
             return results;
         }

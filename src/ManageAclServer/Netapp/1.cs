@@ -109,10 +109,10 @@ namespace LogReader
                 {
                     if (i != exas.LineNumber - 1)
                     {
-                        strFileContent += strArray[i];
+                        strFileContent += strArray[i] + "\n";
                     }
                 }
-                ReplaceInvalidXMLRow(strFileContent);
+                strFileContent = ReplaceInvalidXMLRow(strFileContent);
             }
 
             return strFileContent;
@@ -152,7 +152,7 @@ namespace LogReader
 
                     strFileContent = ReplaceInvalidXMLRow(strFileContent);
 
-                    ReadXMLContent(strFileContent);
+                    return ReadXMLContent(strFileContent);
                 }
 
                 if (nodeListEvents == null)
@@ -211,7 +211,7 @@ namespace LogReader
                     {
                         strFileContent = strFileContent.Remove(iErrorIndex + 8);
 
-                        this.ReadXMLContent(strFileContent);
+                        bIsSuccess = this.ReadXMLContent(strFileContent);
                     }
                     else
                     {
@@ -249,7 +249,7 @@ namespace LogReader
                 if (!strFileContent.StartsWith("<Events"))
                 {
                     int iindexOfFirstEvent = strFileContent.IndexOf("<Event>");
-                    if (iindexOfFirstEvent > 0)
+                    if (iindexOfFirstEvent >= 0)
                     {
                         strFileContent = strFileContent.Remove(0, iindexOfFirstEvent);
 
@@ -286,7 +286,7 @@ namespace LogReader
                 {
                     strFileContent = ReplaceInvalidXMLRow(strFileContent);
 
-                    ReadXMLContent(strFileContent);
+                    return ReadXMLContent(strFileContent);
                 }
 
                 if (nodeListEvents == null)
@@ -305,7 +305,7 @@ namespace LogReader
                 {
                     strFileContent = strFileContent.Remove(iErrorIndex + 8);
 
-                    this.ReadXMLContent(strFileContent);
+                    bIsSuccess = this.ReadXMLContent(strFileContent);
                 }
                 else
                 {
@@ -322,6 +322,7 @@ namespace LogReader
         private string TryReplaceInvaludTag(string strFileContent, XmlException exas)
         {
             string strnull = "";
+            bool bIsRemoved = false;
             try
             {
                 string[] arrfile = System.Text.RegularExpressions.Regex.Split(strFileContent, "\n");
@@ -331,6 +332,7 @@ namespace LogReader
                     if (arrfile[0][exas.LinePosition] == '<' || arrfile[0][exas.LinePosition] == '>')
                     {
                         arrfile[0] = arrfile[0].Remove(exas.LinePosition, 1);
+                        bIsRemoved = true;
 
                     }
                 }
@@ -341,6 +343,7 @@ namespace LogReader
                     if (c == '<' || c == '>')
                     {
                         arrfile[exas.LineNumber - 1] = arrfile[exas.LineNumber - 1].Remove(exas.LinePosition - 2, 1);
+                        bIsRemoved = true;
                     }
                 }
 
@@ -360,6 +363,10 @@ namespace LogReader
             }
             catch (XmlException exa1)
             {
+                if (bIsRemoved == false)
+                {
+                    return strnull;
+                }
                 string strResult = TryReplaceInvaludTag(strFileContent, exa1);
                 return strResult;
             }

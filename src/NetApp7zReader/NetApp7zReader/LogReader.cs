@@ -34,7 +34,7 @@ namespace LogReader
                     if (ObjNewEvent.What == ObjOldEvent.What)
                     {
                         ObjOldEvent.dateTime = ObjOldEvent.dateTime.Replace("'", "").Replace("T", " ");
-                        if (DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).Seconds <= 2)
+                        if (Math.Abs(DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).TotalSeconds) <= 2)
                             if (ObjNewEvent.bIsDir == ObjOldEvent.bIsDir)
                                 if (ObjNewEvent.NewPath == ObjOldEvent.NewPath)
                                     if (ObjNewEvent.Status == ObjOldEvent.Status)
@@ -48,7 +48,7 @@ namespace LogReader
                     else if (ObjNewEvent.What == "MS" && ObjOldEvent.What == "MD")
                     {
                         ObjOldEvent.dateTime = ObjOldEvent.dateTime.Replace("'", "").Replace("T", " ");
-                        if (DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).Seconds <= 2)
+                        if (Math.Abs(DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).TotalSeconds) <= 2)
                             if (ObjNewEvent.bIsDir == ObjOldEvent.bIsDir)
                                 if (ObjNewEvent.NewPath == ObjOldEvent.NewPath)
                                     if (ObjNewEvent.Status == ObjOldEvent.Status)
@@ -62,7 +62,7 @@ namespace LogReader
                     else if (ObjNewEvent.What == "!FMV" && ObjOldEvent.What == "!FOP")
                     {
                         ObjOldEvent.dateTime = ObjOldEvent.dateTime.Replace("'", "").Replace("T", " ");
-                        if (DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).Seconds <= 2)
+                        if (Math.Abs(DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).TotalSeconds) <= 2)
                             if (ObjNewEvent.bIsDir == ObjOldEvent.bIsDir)
                                 if (ObjNewEvent.NewPath.Contains(ObjOldEvent.NewPath))
                                     if (ObjNewEvent.Status == ObjOldEvent.Status)
@@ -78,7 +78,7 @@ namespace LogReader
                         if (ObjNewEvent.What == "!FOP" && (ObjOldEvent.What == "!FMV" || ObjOldEvent.What == "Move"))
                         {
                             ObjOldEvent.dateTime = ObjOldEvent.dateTime.Replace("'", "").Replace("T", " ");
-                            if (DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).Seconds <= 2)
+                            if (Math.Abs(DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).TotalSeconds) <= 2)
                                 if (ObjNewEvent.bIsDir == ObjOldEvent.bIsDir)
                                     if (ObjOldEvent.NewPath.Contains(ObjNewEvent.NewPath))
                                         if (ObjNewEvent.Status == ObjOldEvent.Status)
@@ -92,7 +92,7 @@ namespace LogReader
                         if ((ObjNewEvent.What.Contains("MS")) && (ObjOldEvent.What == "Create" || ObjOldEvent.What.Contains("CR")))
                         {
                             ObjOldEvent.dateTime = ObjOldEvent.dateTime.Replace("'", "").Replace("T", " ");
-                            if (DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).Seconds == 0)
+                            if (Math.Abs(DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).TotalSeconds) < 1)
                                 if (ObjNewEvent.bIsDir == ObjOldEvent.bIsDir)
                                     if (ObjNewEvent.NewPath == ObjOldEvent.NewPath)
                                         if (ObjNewEvent.Status == ObjOldEvent.Status)
@@ -109,7 +109,7 @@ namespace LogReader
                             {
                                 ObjOldEvent.dateTime = ObjOldEvent.dateTime.Replace("'", "").Replace("T", " ");
 
-                                if (DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).Seconds <= 2)
+                                if (Math.Abs(DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).TotalSeconds) <= 2)
                                     if (ObjNewEvent.OldPath.EndsWith(".tmp") == ObjOldEvent.NewPath.EndsWith(".tmp"))
                                     if (ObjNewEvent.bIsDir == ObjOldEvent.bIsDir)
                                             if (ObjNewEvent.Status == ObjOldEvent.Status)
@@ -127,7 +127,7 @@ namespace LogReader
                         if (ObjOldEvent.What == "RE" && ObjOldEvent.OldPath.EndsWith(".tmp") && ObjOldEvent.NewPath == ObjNewEvent.NewPath && ObjNewEvent.What == "MS")
                         {
                             ObjOldEvent.dateTime = ObjOldEvent.dateTime.Replace("'", "").Replace("T", " ");
-                            if (DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).Seconds <= 2)
+                            if (Math.Abs(DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).TotalSeconds) <= 2)
                                 if (ObjNewEvent.bIsDir == ObjOldEvent.bIsDir)
                                     if (ObjNewEvent.Status == ObjOldEvent.Status)
                                         if (ObjNewEvent.Where == ObjOldEvent.Where)
@@ -142,7 +142,7 @@ namespace LogReader
                         else if(ObjOldEvent.What =="MS" && ObjNewEvent.What =="RE" && ObjOldEvent.NewPath.EndsWith(".tmp"))
                         {
                             ObjOldEvent.dateTime = ObjOldEvent.dateTime.Replace("'", "").Replace("T", " ");
-                            if (DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).Seconds <= 2)
+                            if (Math.Abs(DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).TotalSeconds) <= 2)
                                 if (ObjNewEvent.bIsDir == ObjOldEvent.bIsDir)
                                     if (ObjNewEvent.Status == ObjOldEvent.Status)
                                         if (ObjNewEvent.Where == ObjOldEvent.Where)
@@ -160,7 +160,7 @@ namespace LogReader
                         else if (ObjNewEvent.What.Contains("MS") && ObjOldEvent.What == "Modify")
                         {
                             ObjOldEvent.dateTime = ObjOldEvent.dateTime.Replace("'", "").Replace("T", " ");
-                            if (DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).Seconds <= 2)
+                            if (Math.Abs(DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).TotalSeconds) <= 2)
                                 if (ObjNewEvent.bIsDir == ObjOldEvent.bIsDir)
                                     if (ObjNewEvent.Status == ObjOldEvent.Status)
                                         if (ObjNewEvent.NewPath == ObjOldEvent.NewPath)
@@ -174,7 +174,7 @@ namespace LogReader
                         else if (ObjNewEvent.What.Contains("DE") && ObjOldEvent.What == "Delete")
                         {
                             ObjOldEvent.dateTime = ObjOldEvent.dateTime.Replace("'", "").Replace("T", " ");
-                            if (DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).Seconds == 0)
+                            if (Math.Abs(DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).TotalSeconds) < 1)
                                 if (ObjNewEvent.bIsDir == ObjOldEvent.bIsDir)
                                     if (ObjNewEvent.NewPath == ObjOldEvent.NewPath)
                                         if (ObjNewEvent.Where == ObjOldEvent.Where)
@@ -203,7 +203,7 @@ namespace LogReader
                     if (ObjOldEvent.What == "RE" && ObjNewEvent.What == "RE" && ObjOldEvent.NewPath.EndsWith(".tmp"))
                     {
                         ObjOldEvent.dateTime = ObjOldEvent.dateTime.Replace("'", "").Replace("T", " ");
-                            if (DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).Seconds == 0)
+                            if (Math.Abs(DateTime.Parse(ObjNewEvent.dateTime).Subtract(DateTime.Parse(ObjOldEvent.dateTime)).TotalSeconds) < 1)
                                 if (ObjNewEvent.bIsDir == ObjOldEvent.bIsDir)
                                     if (ObjNewEvent.Status == ObjOldEvent.Status)
                                         if (ObjNewEvent.Where == ObjOldEvent.Where)
@@ -279,8 +279,9 @@ namespace LogReader
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                m_ObjCommonTasks.WriteNetAppLog("catch BisMultipleModify Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
             }
             return bIsMultipleModify;
         }
@@ -344,8 +345,9 @@ namespace LogReader
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                m_ObjCommonTasks.WriteNetAppLog("catch BisMultipleModify Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
             }
             return bIsMultipleModify;
 

@@ -51,7 +51,7 @@ namespace LogReader
                     if (dir.Exists)
                     {
                         FileInfo[] files = dir.GetFiles();
-                        List<FileInfo> lstFiles = files.OrderBy(file => file.CreationTime.DayOfYear)
+                        List<FileInfo> lstFiles = files.OrderBy(file => file.CreationTime.Date)
                             .ThenBy(file => file.LastWriteTime.TimeOfDay)
                             .ToList();
                         foreach (FileInfo file in lstFiles)
@@ -205,7 +205,7 @@ namespace LogReader
                                 
                                 DirectoryInfo dir = new DirectoryInfo(strDataDumpPath);
                                 FileInfo[] files = dir.GetFiles("*.netapp");
-                                List<FileInfo> lstFiles = files.OrderBy(file => file.CreationTime.DayOfYear)
+                                List<FileInfo> lstFiles = files.OrderBy(file => file.CreationTime.Date)
                                     .ThenBy(file => file.CreationTime.TimeOfDay)
                                     .ToList();
 
@@ -223,9 +223,16 @@ namespace LogReader
                                         if (dataArr124[iTot] != "" && dataArr124[iTot].EndsWith("</netapp>"))
                                         {
                                             XmlSerializer serializer1 = new XmlSerializer(typeof(CEventDetail));
+                                            try
+                                            {
                                             using (StringReader reader1 = new StringReader(dataArr124[iTot].Replace("&", "&amp;")))
                                             {
                                                 m_pEventDetail.Enqueue((CEventDetail)serializer1.Deserialize(reader1));
+                                            }
+                                            }
+                                            catch (Exception exDeserialize)
+                                            {
+                                                objCommonTasks.WriteNetAppLog("Dump record not read: " + exDeserialize.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
                                             }
                                         }
 
@@ -261,7 +268,7 @@ namespace LogReader
 
                                     DirectoryInfo dir = new DirectoryInfo(strDataDumpPath);
                                     FileInfo[] files = dir.GetFiles("*.netapp");
-                                    List<FileInfo> lstFiles = files.OrderBy(file => file.CreationTime.DayOfYear)
+                                    List<FileInfo> lstFiles = files.OrderBy(file => file.CreationTime.Date)
                                         .ThenBy(file => file.CreationTime.TimeOfDay)
                                         .ToList();
 
@@ -473,8 +480,6 @@ namespace LogReader
                         {
                             Thread.Sleep(100);
                         }
-
-                        objCommonTasks = null;
 
                         Dispose();
                         GC.SuppressFinalize(this);

@@ -49,7 +49,7 @@ namespace LogReader
                                     DateTime dt2 = DateTime.Parse(str_DateTime);
                                     TimeSpan objditffenr = dt2 - str_CreationTime;
                                     double dsaec = objditffenr.TotalSeconds;
-                                    if (dsaec < 10)
+                                    if (Math.Abs(dsaec) < 10)
                                     {
                                         str_ActualFullFilePath = strFullPath;
                                         return str_ActualFullFilePath;
@@ -70,7 +70,7 @@ namespace LogReader
                                     DateTime str_CreationTime = objDirFolder.CreationTime;
                                     DateTime dt2 = DateTime.Parse(str_DateTime);
                                     double dsaec = (dt2 - str_CreationTime).TotalSeconds;
-                                    if (dsaec < 10)
+                                    if (Math.Abs(dsaec) < 10)
                                     {
                                         str_ActualFullFilePath = strFullPath;
                                         return str_ActualFullFilePath;
@@ -493,7 +493,7 @@ namespace LogReader
                 {
                     return strFilePath;
                 }
-                else if (lstfinalPath.Count<string>() == 1)
+                else if (lstfinalPath.Count<string>() >= 1)
                 {
                     return lstfinalPath[0];
                 }
@@ -506,7 +506,7 @@ namespace LogReader
             return str_ActualFullFilePath;
         }
 
-        public bool bIsNotFileUsing(string str_DestinationFilePath)
+        public bool bIsNotFileUsing(string str_DestinationFilePath, int iRetryCount = 0)
         {
             bool bflag = false;
            
@@ -525,8 +525,11 @@ namespace LogReader
             catch (Exception)
             {
                 m_ObjCommonTasks.WriteNetAppLog("Catch bIsNotFileUsing", m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp,m_FileServerInfo.str_ErrorFilePath);
+                if (iRetryCount < 60)
+                {
                 System.Threading.Thread.Sleep(1000);
-                bflag = bIsNotFileUsing(str_DestinationFilePath);
+                bflag = bIsNotFileUsing(str_DestinationFilePath, iRetryCount + 1);
+                }
             }
             return bflag;
             

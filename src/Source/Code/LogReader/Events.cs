@@ -66,27 +66,27 @@ namespace LogReader
 
                   
 
-                    if (_eventData.Data.Select(itm => itm.data.EndsWith(".pslock")).LastOrDefault())
+                    if (_eventData.Data.Any(itm => itm.data.EndsWith(".pslock")))
                     {
                         EventData objEventData = null;
                         this._eventData = null;
                         return objEventData;
                     }
-                    if (_eventData.Data.Select(itm => itm.data.EndsWith(".~PSTMP")).LastOrDefault())
-                    {
-                        EventData objEventData = null;
-                        this._eventData = null;
-                        return objEventData;
-                    }
-
-                    if (_eventData.Data.Select(itm => itm.data.EndsWith("/.")).LastOrDefault())
+                    if (_eventData.Data.Any(itm => itm.data.EndsWith(".~PSTMP")))
                     {
                         EventData objEventData = null;
                         this._eventData = null;
                         return objEventData;
                     }
 
-                    if (_eventData.Data.Select(itm => itm.data.EndsWith(":")).LastOrDefault())
+                    if (_eventData.Data.Any(itm => itm.data.EndsWith("/.")))
+                    {
+                        EventData objEventData = null;
+                        this._eventData = null;
+                        return objEventData;
+                    }
+
+                    if (_eventData.Data.Any(itm => itm.data.EndsWith(":")))
                     {
                         EventData objEventData = null;
                         this._eventData = null;
@@ -131,10 +131,10 @@ namespace LogReader
 
                 if (_data != null)
                 {
-                    _data.RemoveAll(itm => itm.Name == "ObjectName" && itm.data.EndsWith("/"));
+                    _data.RemoveAll(itm => itm.Name == "ObjectName" && itm.data != null && itm.data.EndsWith("/"));
 
 
-                    _data.RemoveAll(itm => itm.Name == "ObjectName" && (itm.data.EndsWith("/") || itm.data.EndsWith("/.DS_Store") || itm.data.EndsWith("/.TemporaryItem") || itm.data.EndsWith(".~PSTMP") || itm.data.EndsWith(".pslock")));
+                    _data.RemoveAll(itm => itm.Name == "ObjectName" && itm.data != null && (itm.data.EndsWith("/") || itm.data.EndsWith("/.DS_Store") || itm.data.EndsWith("/.TemporaryItem") || itm.data.EndsWith(".~PSTMP") || itm.data.EndsWith(".pslock")));
                 }
 
                 return _data;

@@ -172,7 +172,7 @@ namespace LogReader
                                 str_LogDetail = str_LogDetail.Replace(strArLogDetail[i], "");
                             }
                         }
-                        if (strAr.Count() < 10)
+                        if (i == strArLogDetail.Count() - 1 && strAr.Count() < 10)
                         {
                             File.Delete(str_EventFilePath);
                         }
@@ -208,13 +208,13 @@ namespace LogReader
                         if (strArBaseDetail.Count() > 1)
                         {
                             CSecurityDetail ObjCSecurityDetail1 = new CSecurityDetail();
-                            string[] strArPath = Regex.Split(strArBaseDetail[0], "##");
+                            string[] strArPath = Regex.Split(strArBaseDetail[0].Trim('#'), "#");
                             Objweb.bIsFolder = Boolean.Parse(strArPath[0]);
                             Objweb.FileOrFolderPath = strArPath[1];
                             Objweb.bIsSecurityInsert = Boolean.Parse(strArPath[2]);
                             string[] strArUserDetail = Regex.Split(strArBaseDetail[1], "#UserPermDetail#");
 
-                            string[] strArSecurityDetail = Regex.Split(strArUserDetail[0], "##");
+                            string[] strArSecurityDetail = Regex.Split(strArUserDetail[0].Trim('#'), "#");
                             ObjCSecurityDetail1.bIsFolder = Boolean.Parse(strArPath[0]);
                             ObjCSecurityDetail1.CreationDateTime = DateTime.Parse(strArSecurityDetail[0]);
                             ObjCSecurityDetail1.LastAccessDateTime = DateTime.Parse(strArSecurityDetail[1]);
@@ -228,13 +228,13 @@ namespace LogReader
                                 if (strArduser.Count() > 1)
                                 {
 
-                                    string[] strArUsdDetail = Regex.Split(strArduser[0], "##");
+                                    string[] strArUsdDetail = Regex.Split(strArduser[0].Trim('#'), "#");
                                     ObjCUserPermDetail.AccessControlType = strArUsdDetail[0];
                                     ObjCUserPermDetail.FileAttributes = strArUsdDetail[1];
                                     ObjCUserPermDetail.PermissionDetail = strArUsdDetail[2];
 
                                     CUserdetail ObjUserdetail = new CUserdetail();
-                                    string[] strArUsdDetail1 = Regex.Split(strArduser[1], "##");
+                                    string[] strArUsdDetail1 = Regex.Split(strArduser[1].Trim('#'), "#");
                                     ObjUserdetail.IdentityReference = strArUsdDetail1[0];
                                     ObjUserdetail.InheritanceFlags = strArUsdDetail1[1];
                                     ObjUserdetail.IsInherited = strArUsdDetail1[2];
@@ -272,6 +272,10 @@ namespace LogReader
                                 File.Delete(str_SecurityDetailFilePath);
                             }
                         }
+                    }
+                    if (str_SecurityDetail != "")
+                    {
+                        File.WriteAllText(str_SecurityDetailFilePath, str_SecurityDetail);
                     }
                 }
             }
