@@ -20,21 +20,13 @@ namespace LogReader.Tests
                 TestFiles.WriteEvent("alice", "(vol_fin);/cards.xlsx", 5),
                 TestFiles.WriteEvent("alice", "(vol_fin);/menu.xlsx", 9)));
 
-            using (Listener objListener = new Listener(strAgent))
-            {
-                LinuxParser objParser = new LinuxParser(TestFiles.NetAppServer("127.0.0.61", strAgent), new ErrorDetail());
-                objParser.StartAudit();
-                List<string> pRecords = objListener.WaitFor("Record: ", 2, 30);
-                pRecords.Sort(System.StringComparer.Ordinal);
-                objParser.StopThread(false);
-                objParser.StopInstance(true);
+            List<string> pRecords = TestFiles.NetAppRecords(TestFiles.NetAppServer("127.0.0.61", strAgent), 2);
 
-                Assert.Equal(2, pRecords.Count);
-                Assert.Contains("\\\\127.0.0.61\\fin\\cards.xlsx|", pRecords[0]);
-                Assert.EndsWith("<IXDELOR_SEN>Credit Card Number<IXDELOR_SEP1>PCI DSS<LEP_SEP>GDPR<IXDELOR_SEP1>3<IXDELOR_SEP1>5000", pRecords[0]);
-                Assert.Contains("\\\\127.0.0.61\\fin\\menu.xlsx|", pRecords[1]);
-                Assert.EndsWith("<IXDELOR_SEN>No Sensitive Content<IXDELOR_SEP1>N/A<IXDELOR_SEP1>N/A<IXDELOR_SEP1>0", pRecords[1]);
-            }
+            Assert.Equal(2, pRecords.Count);
+            Assert.Contains("\\\\127.0.0.61\\fin\\cards.xlsx|", pRecords[0]);
+            Assert.EndsWith("<IXDELOR_SEN>Credit Card Number<IXDELOR_SEP1>PCI DSS<LEP_SEP>GDPR<IXDELOR_SEP1>3<IXDELOR_SEP1>5000", pRecords[0]);
+            Assert.Contains("\\\\127.0.0.61\\fin\\menu.xlsx|", pRecords[1]);
+            Assert.EndsWith("<IXDELOR_SEN>No Sensitive Content<IXDELOR_SEP1>N/A<IXDELOR_SEP1>N/A<IXDELOR_SEP1>0", pRecords[1]);
         }
     }
 }

@@ -20,26 +20,17 @@ namespace LogReader.Tests
                 TestFiles.CreateEvent("alice", "(vol_fin);/reports/plan.xlsx", 1).Replace("T10:00:01", "T10:20:01"),
                 TestFiles.CreateEvent("alice", "(vol_fin);/reports/plan.xlsx", 1).Replace("T10:00:01", "T10:30:01")));
 
-            using (Listener objListener = new Listener(strAgent))
-            {
-                FileServerInfo objServer = TestFiles.NetAppServer("127.0.0.21", strAgent);
-                LinuxParser objParser = new LinuxParser(objServer, new ErrorDetail());
-                objParser.StartAudit();
-                List<string> pRecords = objListener.WaitFor("Record: ", 4, 30);
-                pRecords.Sort(System.StringComparer.Ordinal);
-                objParser.StopThread(false);
-                objParser.StopInstance(true);
+            List<string> pRecords = TestFiles.NetAppRecords(TestFiles.NetAppServer("127.0.0.21", strAgent), 4);
 
-                Assert.Equal("Success : ", File.ReadAllText(strAgent + "/Result.log"));
-                Assert.Equal(4, pRecords.Count);
-                Assert.StartsWith("Record: '2026-12-01T10:00:01'|CORP\\alice|CRZ|\\\\127.0.0.21\\fin\\reports\\budget.xlsx|", pRecords[0]);
-                Assert.StartsWith("Record: '2026-12-01T10:00:05'|CORP\\alice|MDZ|\\\\127.0.0.21\\fin\\reports\\q4.xlsx|", pRecords[1]);
-                Assert.Contains("|7|", pRecords[1]);
-                // a file created again ten minutes later is no duplicate
-                Assert.StartsWith("Record: '2026-12-01T10:20:01'|CORP\\alice|CRZ|\\\\127.0.0.21\\fin\\reports\\plan.xlsx|", pRecords[2]);
-                Assert.StartsWith("Record: '2026-12-01T10:30:01'|CORP\\alice|CRZ|\\\\127.0.0.21\\fin\\reports\\plan.xlsx|", pRecords[3]);
-                Assert.False(File.Exists("/127.0.0.21/c$/auditlog/audit_vs1.xml"));
-            }
+            Assert.Equal("Success : ", File.ReadAllText(strAgent + "/Result.log"));
+            Assert.Equal(4, pRecords.Count);
+            Assert.StartsWith("Record: '2026-12-01T10:00:01'|CORP\\alice|CRZ|\\\\127.0.0.21\\fin\\reports\\budget.xlsx|", pRecords[0]);
+            Assert.StartsWith("Record: '2026-12-01T10:00:05'|CORP\\alice|MDZ|\\\\127.0.0.21\\fin\\reports\\q4.xlsx|", pRecords[1]);
+            Assert.Contains("|7|", pRecords[1]);
+            // a file created again ten minutes later is no duplicate
+            Assert.StartsWith("Record: '2026-12-01T10:20:01'|CORP\\alice|CRZ|\\\\127.0.0.21\\fin\\reports\\plan.xlsx|", pRecords[2]);
+            Assert.StartsWith("Record: '2026-12-01T10:30:01'|CORP\\alice|CRZ|\\\\127.0.0.21\\fin\\reports\\plan.xlsx|", pRecords[3]);
+            Assert.False(File.Exists("/127.0.0.21/c$/auditlog/audit_vs1.xml"));
         }
 
         [Fact]
@@ -50,19 +41,11 @@ namespace LogReader.Tests
             File.WriteAllText(strAgent + "/ShareInfo.txt", "vol_fin#fin#fin\r\nvol_fin#fin#finance\r\n");
             File.WriteAllText("/127.0.0.23/c$/auditlog/audit_vs1.xml", TestFiles.AuditLog(TestFiles.WriteEvent("alice", "(vol_fin);/reports/q4.xlsx", 5)));
 
-            using (Listener objListener = new Listener(strAgent))
-            {
-                LinuxParser objParser = new LinuxParser(TestFiles.NetAppServer("127.0.0.23", strAgent), new ErrorDetail());
-                objParser.StartAudit();
-                List<string> pRecords = objListener.WaitFor("Record: ", 2, 30);
-                pRecords.Sort(System.StringComparer.Ordinal);
-                objParser.StopThread(false);
-                objParser.StopInstance(true);
+            List<string> pRecords = TestFiles.NetAppRecords(TestFiles.NetAppServer("127.0.0.23", strAgent), 2);
 
-                Assert.Equal(2, pRecords.Count);
-                Assert.StartsWith("Record: '2026-12-01T10:00:05'|CORP\\alice|MDZ|\\\\127.0.0.23\\fin\\reports\\q4.xlsx|", pRecords[0]);
-                Assert.StartsWith("Record: '2026-12-01T10:00:05'|CORP\\alice|MDZ|\\\\127.0.0.23\\finance\\reports\\q4.xlsx|", pRecords[1]);
-            }
+            Assert.Equal(2, pRecords.Count);
+            Assert.StartsWith("Record: '2026-12-01T10:00:05'|CORP\\alice|MDZ|\\\\127.0.0.23\\fin\\reports\\q4.xlsx|", pRecords[0]);
+            Assert.StartsWith("Record: '2026-12-01T10:00:05'|CORP\\alice|MDZ|\\\\127.0.0.23\\finance\\reports\\q4.xlsx|", pRecords[1]);
         }
 
         [Fact]
@@ -77,20 +60,13 @@ namespace LogReader.Tests
             File.WriteAllText(strAgent + "/Sett.ndr", TestFiles.Rules("alice", "finance\\reports", "Modify"));
             File.WriteAllText("/127.0.0.22/c$/auditlog/audit_vs1.xml", TestFiles.AuditLog(TestFiles.WriteEvent("alice", "(vol_fin);/reports/q4.xlsx", 5)));
 
-            using (Listener objListener = new Listener(strAgent))
-            {
-                FileServerInfo objServer = TestFiles.NetAppServer("127.0.0.22", strAgent);
-                objServer.bIsManagementAccess = true;
-                LinuxParser objParser = new LinuxParser(objServer, new ErrorDetail());
-                objParser.StartAudit();
-                List<string> pRecords = objListener.WaitFor("Record: ", 1, 30);
-                objParser.StopThread(false);
-                objParser.StopInstance(true);
+            FileServerInfo objServer = TestFiles.NetAppServer("127.0.0.22", strAgent);
+            objServer.bIsManagementAccess = true;
+            List<string> pRecords = TestFiles.NetAppRecords(objServer, 1);
 
-                Assert.Equal("vol_fin#fin#finance\r\n", File.ReadAllText(strAgent + "/ShareInfo.txt"));
-                Assert.Single(pRecords);
-                Assert.StartsWith("Record: '2026-12-01T10:00:05'|CORP\\alice|MDZ|\\\\127.0.0.22\\finance\\reports\\q4.xlsx|", pRecords[0]);
-            }
+            Assert.Equal("vol_fin#fin#finance\r\n", File.ReadAllText(strAgent + "/ShareInfo.txt"));
+            Assert.Single(pRecords);
+            Assert.StartsWith("Record: '2026-12-01T10:00:05'|CORP\\alice|MDZ|\\\\127.0.0.22\\finance\\reports\\q4.xlsx|", pRecords[0]);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
@@ -55,6 +56,24 @@ namespace LogReader.Tests
             NewFolder("/" + strAddress);
             Directory.CreateDirectory("/" + strAddress + "/c$/auditlog");
             return NewFolder(Path.Combine(Path.GetTempPath(), "agent-tests", strAddress));
+        }
+
+        /// <summary>
+        /// Runs StartAudit for the NetApp filer and returns the records the console received (COUNT of them, or
+        /// those within 30 seconds), sorted: TrackChanges writes them in parallel
+        /// </summary>
+        public static List<string> NetAppRecords(FileServerInfo objServer, int iRecords)
+        {
+            using (Listener objListener = new Listener(objServer.DllCurrentPath))
+            {
+                LinuxParser objParser = new LinuxParser(objServer, new ErrorDetail());
+                objParser.StartAudit();
+                List<string> pRecords = objListener.WaitFor("Record: ", iRecords, 30);
+                pRecords.Sort(StringComparer.Ordinal);
+                objParser.StopThread(false);
+                objParser.StopInstance(true);
+                return pRecords;
+            }
         }
 
         /// <summary>
