@@ -198,6 +198,7 @@ namespace LogReader
                 if (File.Exists(str_SecurityDetailFilePath))
                 {
                     string str_SecurityDetail = File.ReadAllText(str_SecurityDetailFilePath);
+                    string strReadSecurityDetail = str_SecurityDetail;
                     string[] strArLogDetail = Regex.Split(str_SecurityDetail, "#LEP#");
 
                     for (int i = 0; i < strArLogDetail.Count(); i++)
@@ -273,7 +274,7 @@ namespace LogReader
                             }
                         }
                     }
-                    if (str_SecurityDetail != "")
+                    if (str_SecurityDetail != "" && str_SecurityDetail != strReadSecurityDetail)
                     {
                         File.WriteAllText(str_SecurityDetailFilePath, str_SecurityDetail);
                     }
