@@ -48,7 +48,7 @@ namespace LogReader
                             objEventDetail.OldPath = objEventDetail.OldPath.Replace("\\\\?\\UNC\\", "\\\\");
                             string[] strLocationOldPath = objEventDetail.OldPath.Split('\\');
                             string strshareOld = @"\\" + strLocationOldPath[2] + @"\" + strLocationOldPath[3];
-                            strOldFilePathNoShare = objEventDetail.OldPath.Replace(strshare, "");
+                            strOldFilePathNoShare = objEventDetail.OldPath.Replace(strshareOld, "");
                         }
 
                         bool bTemp = false;
