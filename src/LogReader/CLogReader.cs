@@ -1,599 +1,899 @@
 using System;
-using System.Text;
-using System.Threading;
-using ManageOntap;
 using System.Collections.Generic;
-using Microsoft.Win32;
-using System.Data;
-using System.Linq;
+using System.ComponentModel;
+using System.Data.SqlClient;
 using System.IO;
-using System.Threading.Tasks;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+using System.Xml.Serialization;
+using LogReader;
+using ManageOntap;
 
-
+using static ManageOntap.NaSecurity;
 namespace LogReader
 {
+    #region Dispose
     public partial class CLogReader : IDisposable
     {
-        void TrackChanges(FileServerInfo ObjFileServerInfo, CommonTasks objCommonTasks, string strFileDumpName, string strFileDumpNameTemp, List<CEventDetail> lstEventDetail)
+        /// <summary>
+        /// This Method can used by DDC dll for resource releasing only
+        /// </summary>
+        public void Dispose()
         {
-            int iEventCount = 0;
-            int iTempEventCount = 0;
             try
             {
-                Parallel.ForEach(lstEventDetail, (objEventDetail, state) =>
+                Dispose(true);
+                // Take yourself off the Finalization queue 
+                // to prevent finalization code for this object
+                // from executing a second time.
+                GC.SuppressFinalize(this);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// This Method can used by DDC dll for resource releasing only
+        /// </summary>
+        /// <param name="disposing"></param>
+        protected virtual void Dispose(bool disposing)
+        {
+            // Check to see if Dispose has already been called.
+            if (!disposed)
+            {
+                // If disposing equals true, dispose all managed 
+                // and unmanaged resources.
+                if (disposing)
                 {
-                    Thread.CurrentThread.Priority = System.Threading.ThreadPriority.AboveNormal;       //To minimize delay on change detection and notification
-                    try
+                    // Dispose managed resources.
+                    component.Dispose();
+                }
+            }
+            disposed = true;
+        }
+
+        DateTime datetime = DateTime.Now;
+        DateTime ReadDateTime = DateTime.Now;
+        DateTime dLastWriteTime = new DateTime();
+        DateTime dLastRuleReadTime = new DateTime();
+
+        CReadRules m_ObjCCReadRules = new CReadRules();
+        CRulesData m_ObjCRulesData = new CRulesData();
+        CEventDetail ObjOldCreateEvent = new CEventDetail();
+        CEventDetail ObjOldEvent = new CEventDetail();
+        CEventDetail ObjAttributeExtentedEvent = new CEventDetail();
+        DateTime dLastLogSendTime = DateTime.Now;
+        List<CEventDetail> IExtAttributeList = new List<CEventDetail>();
+        List<CEventDetail> IREExtAttributeList = new List<CEventDetail>();
+        CommonTasks m_ObjCommonTasks = new CommonTasks();
+        ErrorDetail m_ObjErrorDetail = new ErrorDetail();
+        CSqlDataBase ObjSqlDataBase = new CSqlDataBase();
+        CFilterEvents m_ObjCFilterEvents = new CFilterEvents();
+        string str_OwnerChange = "";
+        string[] pOldXMLValue = new string[14];
+        public List<NetAppShare> m_pNetAppShare = new List<NetAppShare>();
+        public List<DDCInfo> m_DDCInfoList = new List<DDCInfo>();
+        string m_str_SecurityDetailFilePath = "";
+        public int m_WriterThreadCount = 5;
+        private global::System.ComponentModel.Component component = new System.ComponentModel.Component();
+        string m_NetAppFilerFolderPath = "";
+        public Object thisLockForEventInfo = new Object();
+        public Object thisLockForExtraEventInfo = new Object();
+        public Object SQLLock = new Object();
+        public Object DDCLock = new Object();
+
+        #region Get List of All Permission from Temp And Deltmp file
+
+        /// <summary>
+        /// Get List of All Permission from Temp And Deltmp file
+        /// </summary>
+        /// <param name="pEventDetail">Event detail list</param>
+        /// <returns>List</returns>
+        public List<List<string>> GetPermissionDiff(List<string> pEventDetail)
+        {
+            List<List<string>> pPermisionDetail = new List<List<string>>();
+            try
+            {
+                string str_NewValue = pEventDetail[11];
+                string str_PermissionDetail = pEventDetail[10];
+
+                List<string> iPermissionDetail = new List<string>();
+                //Individual User and Permission detail saved in iPermissionDetail list
+                string str_permissionDetail = str_PermissionDetail;
+                string[] arrIPermissionDetial = str_permissionDetail.Split('#');
+                str_permissionDetail = "";
+                List<CUserPermission> UserPermissionIOld = new List<CUserPermission>();
+                List<CUserPermission> UserPermissionINew = new List<CUserPermission>();
+                CUserPermission ObjUserPermission = new CUserPermission();
+                List<CUserPermission> UserPermissionList = new List<CUserPermission>();
+
+                List<string> iTempUserNameOld = new List<string>();
+                List<string> iTempUserNameNew = new List<string>();
+
+
+
+                for (int iCount = 0; iCount < arrIPermissionDetial.Count(); iCount++)
+                {
+                    if (arrIPermissionDetial[iCount] != "")
+                        iPermissionDetail.Add(str_permissionDetail + arrIPermissionDetial[iCount]);
+                }
+
+
+                //Individual User and Permission detail saved in iNewPermissionDetail list
+                List<string> iNewPermissionDetail = new List<string>();
+                string str_permission = str_NewValue;
+                string[] arrINewPermissionDetial = str_permission.Split('#');
+                str_permission = "";
+                for (int iCount = 0; iCount < arrINewPermissionDetial.Count(); iCount++)
+                {
+                    if (arrINewPermissionDetial[iCount] != "")
+                        iNewPermissionDetail.Add(str_permission + arrINewPermissionDetial[iCount]);
+                }
+
+                //Set Old and New Security Detail in a List
+                pPermisionDetail.Add(iPermissionDetail);
+                pPermisionDetail.Add(iNewPermissionDetail);
+
+                //Get Permission change event type
+                pEventDetail[5] = GetPermissionEventName(pPermisionDetail);
+
+                if (pEventDetail[5].Contains("Security Change (Owner)"))
+                {
+                    pEventDetail[10] = iPermissionDetail[0];
+                    pEventDetail[11] = iNewPermissionDetail[0];
+                }
+                else if (pEventDetail[5].Contains("Property Modified"))
+                {
+                    pEventDetail[10] = iPermissionDetail[1];
+                    pEventDetail[11] = iNewPermissionDetail[1];
+                }
+                else
+                {
+                    for (int iCount = 2; iCount < iPermissionDetail.Count(); iCount++)
                     {
-                    if (string.IsNullOrEmpty(objEventDetail.dateTime) || string.IsNullOrEmpty(objEventDetail.What) || string.IsNullOrEmpty(objEventDetail.NewPath))
+                        if (iPermissionDetail[iCount].Trim().StartsWith("File Attributes"))
+                        {
+                            ObjUserPermission.File_Attributes = iPermissionDetail[iCount];
+                        }
+                        else if (iPermissionDetail[iCount].Trim().StartsWith("Permission Type"))
+                        {
+                            ObjUserPermission.Permission_Type = iPermissionDetail[iCount];
+                        }
+                        else if (iPermissionDetail[iCount].Trim().StartsWith("Object Name"))
+                        {
+                            if (!iTempUserNameOld.Contains(iPermissionDetail[iCount]))
+                                iTempUserNameOld.Add(iPermissionDetail[iCount]);
+                            ObjUserPermission.User_Name = iPermissionDetail[iCount];
+                        }
+                        else if (iPermissionDetail[iCount].Trim().StartsWith("User Permission"))
+                        {
+                            ObjUserPermission.User_Permission = iPermissionDetail[iCount];
+                            IEnumerable<CUserPermission> CommonItemList = from item in UserPermissionIOld where item.Permission_Type == ObjUserPermission.Permission_Type && item.User_Name == ObjUserPermission.User_Name select item;
+                            if (CommonItemList != null && CommonItemList.Count() > 0)
+                            {
+                                CUserPermission ObjTempUserPermission = CommonItemList.First();
+                                UserPermissionIOld.Remove(ObjTempUserPermission);
+                            }
+                            UserPermissionIOld.Add(ObjUserPermission);
+                            ObjUserPermission = new CUserPermission();
+                        }
+
+                    }
+                    for (int iCount = 2; iCount < iNewPermissionDetail.Count(); iCount++)
                     {
-                        objEventDetail = null;
+                        if (iNewPermissionDetail[iCount].Trim().StartsWith("File Attributes"))
+                        {
+                            ObjUserPermission.File_Attributes = iNewPermissionDetail[iCount];
+                        }
+                        else if (iNewPermissionDetail[iCount].Trim().StartsWith("Permission Type"))
+                        {
+                            ObjUserPermission.Permission_Type = iNewPermissionDetail[iCount];
+
+                        }
+                        else if (iNewPermissionDetail[iCount].Trim().StartsWith("Object Name"))
+                        {
+                            if (!iTempUserNameNew.Contains(iNewPermissionDetail[iCount]))
+                                iTempUserNameNew.Add(iNewPermissionDetail[iCount]);
+
+                            ObjUserPermission.User_Name = iNewPermissionDetail[iCount];
+                        }
+                        else if (iNewPermissionDetail[iCount].Trim().StartsWith("User Permission"))
+                        {
+                            ObjUserPermission.User_Permission = iNewPermissionDetail[iCount];
+                            IEnumerable<CUserPermission> CommonItemList = from item in UserPermissionINew where item.Permission_Type == ObjUserPermission.Permission_Type && item.User_Name == ObjUserPermission.User_Name select item;
+                            if (CommonItemList != null && CommonItemList.Count() > 0)
+                            {
+                                CUserPermission ObjTempUserPermission = CommonItemList.First();
+                                UserPermissionINew.Remove(ObjTempUserPermission);
+                            }
+                            UserPermissionINew.Add(ObjUserPermission);
+                            ObjUserPermission = new CUserPermission();
+                        }
+
                     }
 
-                    string strOperation = ""; if (objEventDetail != null) { strOperation = objEventDetail.What; if (string.IsNullOrEmpty(strOperation.Trim())) { objEventDetail = null; } }
-                    if (objEventDetail != null)
+                    if (UserPermissionIOld.Count > UserPermissionINew.Count)
                     {
-                        objEventDetail.NewPath = objEventDetail.NewPath.Replace("\\\\?\\UNC\\", "\\\\");
-                        string strWhat = GetEventTypeforRuleFile(strOperation);
+                        bool _newUserAdded = false;
+                        
 
-                        objEventDetail.What = strWhat;
-                        string strPriority = "0";
-                        string[] strLocationArray = objEventDetail.NewPath.Split('\\');
-                        string strshare = @"\\" + strLocationArray[2] + @"\" + strLocationArray[3];
-                        string strFilePathNoShare = objEventDetail.NewPath.Replace(strshare, "");
-                        string strOldFilePathNoShare = "";
-
-                        if (objEventDetail.What == "Rename" || objEventDetail.What == "Move")
+                        foreach (CUserPermission _userPermData in UserPermissionIOld)
                         {
-                            objEventDetail.OldPath = objEventDetail.OldPath.Replace("\\\\?\\UNC\\", "\\\\");
-                            string[] strLocationOldPath = objEventDetail.OldPath.Split('\\');
-                            string strshareOld = @"\\" + strLocationOldPath[2] + @"\" + strLocationOldPath[3];
-                            strOldFilePathNoShare = objEventDetail.OldPath.Replace(strshareOld, "");
-                        }
-
-                        bool bTemp = false;
-                        string strAdditionaltext = "";
-
-                        List<string> EventList = new List<string>();
-                        EventList = GetListFromEventObject(objEventDetail, strOperation);
-
-                        if ((EventList[5].Contains("Security Change (Permissions)")))
-                        {
-                            if (objEventDetail.NewSecurity == objEventDetail.OldSecurity)
+                            bool deletedIntoNewFile = false;
+                            foreach(CUserPermission _newUserPermission in UserPermissionINew)
                             {
-                                strAdditionaltext = "ACL changed";
-                            }
-                            else
-                            {
-                                CheckPropertyModifyEvent(EventList);
-                                if (EventList[5].Contains("Property Modified"))
+                                if (_userPermData.CompareTo(_newUserPermission))
                                 {
-                                    objEventDetail.What = "Property Change";
+                                    deletedIntoNewFile = true;
+                                    _newUserAdded = true;
+                                    break;
                                 }
+                            }
+
+                            
+
+                            if (deletedIntoNewFile == false)
+                            {
+                              if (!iTempUserNameNew.Contains(_userPermData.User_Name))
+                                {
+                                    _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Removed_Permissions;
+                                }
+                                else if (_userPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions)
+                                {
+                                    _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUser_NewPermission_Changed;
+                                }
+                              UserPermissionList.Add(_userPermData);
                             }
                         }
-                        if (bIsMultiShareMapped)
+                        if (_newUserAdded == false)
                         {
-                            for (int i = 0; i < m_pNetAppShare.Count(); i++)
+                            foreach (CUserPermission _newUserPermission in UserPermissionINew)
                             {
-                                if (m_pNetAppShare[i].pMultiShare != null)
-                                {
-                                    if (m_pNetAppShare[i].pMultiShare.Count() == 1 && objEventDetail.NewPath.StartsWith(m_pNetAppShare[i].pMultiShare[0]))
-                                    {
-                                        bTemp = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
-                                    }
-                                    else if (m_pNetAppShare[i].pMultiShare.Count() > 1 && m_pNetAppShare[i].pMultiShare.Contains(strshare))
-                                    {
-                                        for (int iSharelength = 0; iSharelength < m_pNetAppShare[i].pMultiShare.Count(); iSharelength++)
-                                        {
-                                            string strMultishareFilePath = m_pNetAppShare[i].pMultiShare[iSharelength] + strFilePathNoShare;
-                                            objEventDetail.NewPath = strMultishareFilePath;
-                                            if (objEventDetail.What == "Rename")
-                                            {
-                                                string strMultishareOldFilePath = m_pNetAppShare[i].pMultiShare[iSharelength] + strOldFilePathNoShare;
-                                                objEventDetail.OldPath = strMultishareOldFilePath;
-                                            }
-
-                                            bTemp = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
-
-                                            if (bTemp)
-                                            {
-                                                try
-                                                {
-
-                                                    objEventDetail.dateTime = objEventDetail.dateTime.Replace("'", "");
-                                                    objEventDetail.dateTime = string.Format("{0:yyyy/MM/dd HH:mm:ss}", DateTime.Parse(objEventDetail.dateTime));
-                                                    objEventDetail.dateTime = objEventDetail.dateTime.Replace(" ", "T").Replace("/", "-");
-                                                    objEventDetail.dateTime = "'" + objEventDetail.dateTime + "'";
-                                                }
-                                                catch
-                                                {
-                                                    objEventDetail.dateTime = objEventDetail.dateTime.Replace(" ", "T").Replace("/", "-");
-                                                }
-                                                string strOldPath = objEventDetail.OldPath;
-                                                strOldPath = strOldPath.Replace("/", "\\").TrimStart('/');
-                                                string strMultiModifyNewPath = objEventDetail.NewPath;
-                                                strMultiModifyNewPath = strMultiModifyNewPath.Replace("/", "\\").TrimStart('/');
-
-                                                List<string> EventListMultishare = new List<string>();
-                                                EventListMultishare = GetListFromEventObject(objEventDetail, strOperation);
-                                                if (strOperation == "!RD")
-                                                {
-                                                    strOperation = "!OP";
-                                                }
-                                                string strPermissionChange = "";
-                                                if (EventListMultishare[5].Contains("Security") || EventListMultishare[5].Contains("Property"))
-                                                {
-                                                    if (EventListMultishare[10] != "")
-                                                    {
-                                                        if (EventListMultishare[5].Contains("Security Change (Permissions)"))
-                                                        {
-                                                            GetPermissionDiff(EventListMultishare);
-
-                                                            if (EventListMultishare[5] == "Folder Security Change (Permissions)")
-                                                            {
-                                                                strOperation = "FDS";
-                                                            }
-                                                            else if (EventListMultishare[5] == "File Security Change (Permissions)")
-                                                            {
-                                                                strOperation = "DS";
-                                                            }
-                                                            else if (EventListMultishare[5] == "Folder Security Change (Owner)")
-                                                            {
-                                                                strOperation = "FOS";
-                                                            }
-                                                            else if (EventListMultishare[5] == "File Security Change (Owner)")
-                                                            {
-                                                                strOperation = "OS";
-                                                            }
-                                                            else if (EventListMultishare[5].Contains("Folder Property Modified"))
-                                                            {
-                                                                strOperation = "FPM";
-                                                            }
-                                                            else if (EventListMultishare[5] == "File Property Modified")
-                                                            {
-                                                                strOperation = "PM";
-                                                            }
-                                                        }
-                                                    }
-                                                    else
-                                                    {
-                                                        if (EventListMultishare[5] == "Folder Security Change (Permissions)")
-                                                        {
-                                                            strOperation = "FDS";
-                                                        }
-                                                        else if (EventListMultishare[5] == "File Security Change (Permissions)")
-                                                        {
-                                                            strOperation = "DS";
-                                                        }
-                                                    }
-                                                    strPermissionChange = GetCustomizedPermissionDetail(EventListMultishare[5], EventListMultishare[10], EventListMultishare[11]);
-                                                    strPermissionChange = strPermissionChange.Replace("|", ":");
-                                                }
-
-                                                if (!objEventDetail.dateTime.Contains("T"))
-                                                {
-                                                    objEventDetail.dateTime = objEventDetail.dateTime.Replace(" ", "T");
-                                                    objEventDetail.dateTime = "'" + objEventDetail.dateTime + "'";
-                                                }
-                                                string data_to_send = objEventDetail.dateTime + "|" + objEventDetail.UserName + "|" + strOperation + "Z|";
-                                                if (strOperation.Contains("RE") || strOperation.Contains("MV"))
-                                                {
-                                                    data_to_send += strOldPath + "|" + strMultiModifyNewPath + "|";
-                                                }
-                                                else
-                                                {
-                                                    data_to_send += strMultiModifyNewPath + "|" + strOldPath + "|";
-                                                }
-                                                data_to_send += objEventDetail.ProcessName + "|" + strPriority + "|" + objEventDetail.Where + "|" + strPermissionChange + "#";
-
-
-                                                bool bOp = false;
-                                                try
-                                                {
-                                                    System.Threading.Monitor.Enter(DDCLock, ref bOp);
-                                                    //Read PII file mime-type contain
-                                                    if (strOperation == "MD" || strOperation == "CR" || strOperation == "MV" || strOperation == "RE")
-                                                    {
-                                                        string strContentType = "", strRiskLevel = "", strFileOwner = "", strFileOwnerEmail = "";
-                                                        ReadLPDDC(strMultiModifyNewPath, ref strContentType, ref strRiskLevel, ref strFileOwner, ref strFileOwnerEmail);
-                                                        data_to_send = data_to_send + "<IXDELOR_SEN>" + strContentType + "<IXDELOR_SEP1>" + strFileOwnerEmail + "<IXDELOR_SEP1>" + strRiskLevel + "<IXDELOR_SEP1>" + strFileOwner;
-                                                        DDCInfo objDDC = new DDCInfo();
-                                                        objDDC.FilePath = strMultiModifyNewPath;
-                                                        objDDC.ContentType = strContentType;
-                                                        objDDC.RiskLevel = strRiskLevel;
-                                                        DDCInfo DDCFileContent = m_DDCInfoList.Find(dd => dd.FilePath == strMultiModifyNewPath && dd.ContentType == strContentType && dd.RiskLevel == strRiskLevel);
-                                                        if (DDCFileContent == null)
-                                                        {
-                                                            if (m_DDCInfoList.Count() > 10000)
-                                                            {
-                                                                m_DDCInfoList.RemoveRange(0, 5000);
-                                                            }
-                                                            m_DDCInfoList.Add(objDDC);
-                                                        }
-                                                    }
-                                                    else if (strOperation == "DE")
-                                                    {
-                                                        data_to_send = data_to_send + "<IXDELOR_SEN>";
-                                                        DDCInfo FilePII = m_DDCInfoList.FindLast(dd => dd.FilePath == strMultiModifyNewPath);
-                                                        if (FilePII != null)
-                                                        {
-                                                            m_DDCInfoList.Remove(FilePII);
-                                                        }
-                                                    }
-                                                    else
-                                                    {
-
-                                                        DDCInfo FilePII = m_DDCInfoList.FindLast(dd => dd.FilePath == strMultiModifyNewPath);
-                                                        if (FilePII == null)
-                                                        {
-                                                            string strNewContentType = "", strNewRiskLevel = "", strNewFileOwner = "", strNewFileOwnerEmail = "";
-                                                            ReadLPDDC(strMultiModifyNewPath, ref strNewContentType, ref strNewRiskLevel, ref strNewFileOwner, ref strNewFileOwnerEmail);
-                                                            data_to_send = data_to_send + "<IXDELOR_SEN>" + strNewContentType + "<IXDELOR_SEP1>" + strNewFileOwnerEmail + "<IXDELOR_SEP1>" + strNewRiskLevel + "<IXDELOR_SEP1>" + strNewFileOwner;
-
-                                                            DDCInfo objDDC = new DDCInfo();
-                                                            objDDC.FilePath = strMultiModifyNewPath;
-                                                            objDDC.ContentType = strNewContentType;
-                                                            objDDC.RiskLevel = strNewRiskLevel;
-                                                            if (m_DDCInfoList.Count() > 10000)
-                                                            {
-                                                                m_DDCInfoList.RemoveRange(0, 5000);
-                                                            }
-                                                            m_DDCInfoList.Add(objDDC);
-                                                        }
-                                                        else
-                                                        {
-                                                            string strNewContentType = "", strNewRiskLevel = "", strNewFileOwner = "", strNewFileOwnerEmail = "";
-                                                            if (strOperation == "RU")
-                                                            {
-                                                                if (objEventDetail.UserName != ObjFileServerInfo.DomainUserName) // change by domain user+password
-                                                                {
-                                                                    ReadLPDDC(strMultiModifyNewPath, ref strNewContentType, ref strNewRiskLevel, ref strNewFileOwner, ref strNewFileOwnerEmail);
-                                                                    data_to_send = data_to_send + "<IXDELOR_SEN>" + strNewContentType + "<IXDELOR_SEP1>" + strNewFileOwnerEmail + "<IXDELOR_SEP1>" + strNewRiskLevel + "<IXDELOR_SEP1>" + strNewFileOwner;
-                                                                }
-                                                                else { data_to_send = ""; }
-                                                            }
-                                                            else
-                                                            {
-                                                                ReadLPDDC(strMultiModifyNewPath, ref strNewContentType, ref strNewRiskLevel, ref strNewFileOwner, ref strNewFileOwnerEmail);
-                                                                data_to_send = data_to_send + "<IXDELOR_SEN>" + strNewContentType + "<IXDELOR_SEP1>" + strNewFileOwnerEmail + "<IXDELOR_SEP1>" + strNewRiskLevel + "<IXDELOR_SEP1>" + strNewFileOwner;
-                                                            }
-                                                        }
-                                                    }
-                                                }
-                                                finally { if (bOp) { System.Threading.Monitor.Exit(DDCLock); } }
-
-                                                lock (thisLockForEventInfo)
-                                                {
-                                                    if (data_to_send != "")
-                                                    {
-                                                        iTempEventCount++;
-                                                        iEventCount++;
-                                                        try
-                                                        {
-                                                            int length = data_to_send.Length;
-                                                            using (BinaryWriter bw = new BinaryWriter(File.Open(strFileDumpName, FileMode.Append)))
-                                                            {
-                                                                bw.Write(length);
-                                                                byte[] buffer = Encoding.Unicode.GetBytes(data_to_send);
-                                                                bw.Write(buffer);
-                                                            }
-                                                        }
-                                                        catch (Exception e1)
-                                                        {
-                                                            try
-                                                            {
-                                                                int length = data_to_send.Length;
-                                                                using (BinaryWriter bw = new BinaryWriter(File.Open(strFileDumpNameTemp, FileMode.Append)))
-                                                                {
-                                                                    bw.Write(length);
-                                                                    byte[] buffer = Encoding.Unicode.GetBytes(data_to_send);
-                                                                    bw.Write(buffer);
-                                                                }
-                                                            }
-                                                            catch (Exception e2)
-                                                            {
-                                                                objCommonTasks.WriteNetAppLog((data_to_send) + " File not Write for send ERROR: " + e2.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
-                                                            }
-                                                        }
-
-                                                        if (iTempEventCount > 1000)
-                                                        {
-                                                            double size = m_ObjCommonTasks.GetFileSizeInMB(strFileDumpName);
-                                                            if (size > 3)
-                                                            {
-                                                                string strNewFilename = m_ObjCommonTasks.GetNewFileLocation(strFileDumpName);
-                                                                File.Move(strFileDumpName, strNewFilename);
-                                                            }
-                                                            double size2 = m_ObjCommonTasks.GetFileSizeInMB(strFileDumpNameTemp);
-                                                            if (size2 > 3)
-                                                            {
-                                                                string strNewFilename = m_ObjCommonTasks.GetNewFileLocation(strFileDumpNameTemp);
-                                                                File.Move(strFileDumpNameTemp, strNewFilename);
-                                                            }
-                                                        }
-                                                    }
-                                                }
-
-                                                if (!m_FileServerInfo.ThreadRunning &&
-                                                    m_pEventDetail.Count==0)
-                                                {
-                                                    break;
-                                                }
-                                                GC.Collect();
-                                            }
-                                        }
-
-                                        objEventDetail = null;
-                                        break; 
-                                    }
-                                    
-                                }
-
+                                _newUserPermission.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Added_Permissions;
+                                UserPermissionList.Add(_newUserPermission);
                             }
                         }
-                        else if (!bIsMultiShareMapped)
+
+                        //After Merging of two user list in one its Deny type Permission was added in wrong location required to correct it.
+                        for (int iCount = 0; iCount < UserPermissionList.Count(); iCount++)
                         {
-                            bTemp = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
+                            if (UserPermissionList[iCount].Permission_Type == "  Permission Type :- Deny  ")
+                            {
+                                UserPermissionList[iCount].Added_User_Permission = UserPermissionList[iCount].Removed_User_Permission;
+                                UserPermissionList[iCount].Removed_User_Permission = "";
+                            }
                         }
-                        if (objEventDetail != null && objEventDetail.bIsQtree.Equals("true", StringComparison.OrdinalIgnoreCase))
+                    }
+                    else if (UserPermissionIOld.Count == UserPermissionINew.Count)
+                    {
+
+                        foreach (CUserPermission ObjUserPermissionI in UserPermissionINew)
                         {
-                            bTemp = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
+                            ObjUserPermissionI.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Added_Permissions;
+                            UserPermissionList.Add(ObjUserPermissionI);
                         }
-                        if (!bTemp)
+
+                        foreach (CUserPermission ObjUserPermissionI in UserPermissionIOld)
                         {
-                            objEventDetail = null;
+                            ObjUserPermissionI.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Removed_Permissions;
+                            UserPermissionList.Add(ObjUserPermissionI);
                         }
-                        if (objEventDetail != null)
+                        if (UserPermissionList.Count != UserPermissionIOld.Count)
                         {
-                            try
-                            {
+                            UserPermissionList = new List<CUserPermission>();
 
-                                objEventDetail.dateTime = objEventDetail.dateTime.Replace("'", "");
-                                DateTime dt = DateTime.Parse(objEventDetail.dateTime);
-                                objEventDetail.dateTime = string.Format("{0:yyyy/MM/dd HH:mm:ss}", dt);
-                                objEventDetail.dateTime = objEventDetail.dateTime.Replace(" ", "T").Replace("/", "-");
-                                objEventDetail.dateTime = "'" + objEventDetail.dateTime + "'";
-                            }
-                            catch
+                            foreach (CUserPermission _userPermData in UserPermissionINew)
                             {
-                                objEventDetail.dateTime = objEventDetail.dateTime.Replace(" ", "T").Replace("/", "-");
-                            }
-                            string strOldPath = objEventDetail.OldPath;
-                            strOldPath = strOldPath.Replace("/", "\\").TrimStart('/');
-                            string strModifyNewPath = objEventDetail.NewPath;
-                            strModifyNewPath = objEventDetail.NewPath.Replace("/", "\\").TrimStart('/');
-
-                            List<string> EventDetailList = new List<string>();
-                            EventDetailList = GetListFromEventObject(objEventDetail, strOperation);
-
-                            string strPermissionChange = "";
-                            if (strOperation == "!RD")
-                            {
-                                strOperation = "!OP";
-                            }
-                            if (EventDetailList[5].Contains("Security") || EventDetailList[5].Contains("Property"))
-                            {
-                                if (EventDetailList[10] != "")
+                                bool deletedIntoNewFile = false;
+                                foreach (CUserPermission _newUserPermission in UserPermissionIOld)
                                 {
-                                    if (EventDetailList[5].Contains("Security Change (Permissions)"))
+                                    if (_userPermData.CompareTo(_newUserPermission))
                                     {
-                                        GetPermissionDiff(EventDetailList);
-
-                                        if (EventDetailList[5] == "Folder Security Change (Permissions)")
-                                        {
-                                            strOperation = "FDS";
-                                        }
-                                        else if (EventDetailList[5] == "File Security Change (Permissions)")
-                                        {
-                                            strOperation = "DS";
-                                        }
-                                        else if (EventDetailList[5] == "Folder Security Change (Owner)")
-                                        {
-                                            strOperation = "FOS";
-                                        }
-                                        else if (EventDetailList[5] == "File Security Change (Owner)")
-                                        {
-                                            strOperation = "OS";
-                                        }
-                                        else if (EventDetailList[5].Contains("Folder Property Modified"))
-                                        {
-                                            strOperation = "FPM";
-                                        }
-                                        else if (EventDetailList[5] == "File Property Modified")
-                                        {
-                                            strOperation = "PM";
-                                        }
+                                        deletedIntoNewFile = true;
+                                        break;
                                     }
                                 }
-                                else
+                                if (deletedIntoNewFile == false)
                                 {
-                                    if (EventDetailList[5] == "Folder Security Change (Permissions)")
+                                    if (!iTempUserNameOld.Contains(_userPermData.User_Name))
                                     {
-                                        strOperation = "FDS";
+                                        _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Added_Permissions;
                                     }
-                                    else if (EventDetailList[5] == "File Security Change (Permissions)")
+                                    else if (_userPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions
+                                        || _userPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Added_Permissions)
                                     {
-                                        strOperation = "DS";
+                                        _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUserWithNewPermission_Changed;
+                                    }
+                                    UserPermissionList.Add(_userPermData);
+                                }
+                            }
+
+
+                        }
+
+                        int _iMatchCount = 0;
+                        foreach(CUserPermission _newUserPermission in UserPermissionINew)
+                        {
+                            for(int _count=0;_count < UserPermissionList.Count();_count++)
+                            {
+                                if (_newUserPermission.User_Name == UserPermissionList[_count].User_Name)
+                                {
+                                    _iMatchCount++;
+                                }
+                            }
+                        }
+
+                        if (_iMatchCount != UserPermissionINew.Count())
+                        {
+                            foreach (CUserPermission _userPermData in UserPermissionIOld)
+                            {
+
+                                bool deletedIntoNewFile = false;
+                                foreach (CUserPermission _newUserPermission in UserPermissionINew)
+                                {
+                                    if (_userPermData.CompareTo(_newUserPermission))
+                                    {
+                                        deletedIntoNewFile = true;
+                                        break;
                                     }
                                 }
-                                strPermissionChange = GetCustomizedPermissionDetail(EventDetailList[5], EventDetailList[10], EventDetailList[11]);
-                                strPermissionChange = strPermissionChange.Replace("|", ":");
-                                if (objEventDetail.What == "Security Change (Permissions)" && strPermissionChange == "")
+                                if (deletedIntoNewFile == false)
                                 {
-                                    strPermissionChange = "ACL changed";
-                                }
-                                if (strAdditionaltext != "") {
-                                    strPermissionChange = strAdditionaltext;
-                                }
-                            }
-
-                            if (!objEventDetail.dateTime.Contains("T"))
-                            {
-                                objEventDetail.dateTime = objEventDetail.dateTime.Replace(" ", "T");
-                                objEventDetail.dateTime = "'" + objEventDetail.dateTime + "'";
-                            }
-                            string data_to_send = objEventDetail.dateTime + "|" + objEventDetail.UserName + "|" + strOperation + "Z|";
-                            if (strOperation.Contains("RE") || strOperation.Contains("MV"))
-                            {
-                                data_to_send += strOldPath + "|" + strModifyNewPath + "|";
-                            }
-                            else
-                            {
-                                data_to_send += strModifyNewPath + "|" + strOldPath + "|";
-                            }
-                            data_to_send += "CIFS|" + strPriority + "|" + objEventDetail.Where + "|" + strPermissionChange + "#";
-
-
-                            bool bOp = false;
-                            try
-                            {
-                                System.Threading.Monitor.Enter(DDCLock, ref bOp);
-                                //Read PII file mime-type contain
-                                if (strOperation == "MD" || strOperation == "CR" || strOperation == "MV" || strOperation == "RE")
-                                {
-                                    string strContentType = "", strRiskLevel = "", strFileOwner = "", strFileOwnerEmail = "";
-                                    ReadLPDDC(strModifyNewPath, ref strContentType, ref strRiskLevel, ref strFileOwner, ref strFileOwnerEmail);
-
-                                    data_to_send = data_to_send + "<IXDELOR_SEN>" + strContentType + "<IXDELOR_SEP1>" + strFileOwnerEmail + "<IXDELOR_SEP1>" + strRiskLevel + "<IXDELOR_SEP1>" + strFileOwner;
-
-                                    DDCInfo objDDC = new DDCInfo();
-                                    objDDC.FilePath = strModifyNewPath;
-                                    objDDC.ContentType = strContentType;
-                                    objDDC.RiskLevel = strRiskLevel;
-                                    DDCInfo DDCFileContent = m_DDCInfoList.FindLast(dd => dd.FilePath == strModifyNewPath && dd.ContentType == strContentType && dd.RiskLevel == strRiskLevel);
-                                    if (DDCFileContent == null)
+                                    if (!iTempUserNameNew.Contains(_userPermData.User_Name))
                                     {
-                                        if (m_DDCInfoList.Count() > 10000)
+                                        _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Removed_Permissions;
+                                    }
+                                    else if (_userPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions)
+                                    {
+                                        _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUser_NewPermission_Changed;
+                                    }
+                                    UserPermissionList = AddPermissionDetailInList(UserPermissionList, _userPermData);
+                                }
+                            }
+                        }
+                    }
+                    else
+                    {
+
+                       
+                        bool _userPermFound = false;
+                        foreach (CUserPermission _newUserPermission in UserPermissionINew)
+                        {
+                            bool deletedIntoNewFile = false;
+                            foreach (CUserPermission _userPermData in UserPermissionIOld)
+                            {
+                                if (_newUserPermission.CompareTo(_userPermData))
+                                {
+                                    _userPermFound = true;
+                                    deletedIntoNewFile = true;
+                                    break;
+                                }
+                            }
+                            if (deletedIntoNewFile == false)
+                            {
+                                if (!iTempUserNameOld.Contains(_newUserPermission.User_Name))
+                                {
+                                    _newUserPermission.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Added_Permissions;
+                                }
+                                else if (_newUserPermission.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions)
+                                {
+                                    _newUserPermission.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUserWithNewPermission_Changed;
+                                }
+                                UserPermissionList.Add(_newUserPermission);
+                             }
+                        }
+                        if (_userPermFound == false)
+                        {
+                            foreach (CUserPermission _userPermData in UserPermissionIOld)
+                            {
+                                bool _newUserFoundFlag = false;
+                                for (int iCount = 0; iCount < UserPermissionList.Count(); iCount++)
+                                {
+                                    if (_userPermData.User_Name == UserPermissionList[iCount].User_Name)
+                                    {
+                                        _newUserFoundFlag = true;
+                                        break;
+                                    }
+                                }
+                                if (_newUserFoundFlag == false)
+                                {
+                                    _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Removed_Permissions;
+                                    UserPermissionList.Add(_userPermData);
+                                }
+                            }
+                        }
+                    }
+                    string str_NewData = "";
+                    for (int iCount = 0; iCount < UserPermissionList.Count(); iCount++)
+                    {
+
+                        if ((UserPermissionList[iCount].Added_User_Permission == "" && UserPermissionList[iCount].Removed_User_Permission == "") || UserPermissionList[iCount].iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions)
+                        {
+                            if (UserPermissionList[iCount].User_Permission.Trim() != "|")
+                            {
+                                if (UserPermissionList[iCount].iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions)
+                                {
+                                    if (UserPermissionList[iCount].Permission_Type == "  Permission Type :- Allow  ")
+                                    {
+                                        str_NewData = str_NewData + " # # Access permission(s) user removed with following details :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- Access Allowed\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].User_Permission;
+                                    }
+                                    else
+                                        str_NewData = str_NewData + " # # Access permission(s) user removed with following details :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- Access Denied\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].User_Permission;
+                                }
+                                else if (UserPermissionList[iCount].iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Added_Permissions)
+                                {
+                                    str_NewData = str_NewData + " # # Access permission(s) added user with following details: :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- " + (UserPermissionList[iCount].Permission_Type == "  Permission Type :- Allow  " ? "Access Allowed" : "Access Denied") + "\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].User_Permission;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            if (UserPermissionList[iCount].Added_User_Permission == "")
+                            {
+                                if (UserPermissionList[iCount].Removed_User_Permission.Trim() != "|")
+                                {
+                                    if (UserPermissionList[iCount].Permission_Type == "  Permission Type :- Allow  ")
+                                    {
+                                        if (UserPermissionList[iCount].iNewUserAdded == ManageOntap.NaSecurity.PermissionType.NewUserWithNewPermission_Changed)
                                         {
-                                            m_DDCInfoList.RemoveRange(0, 5000);
+                                            str_NewData = str_NewData + " # # Access permission(s) added with following details :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- Access Allowed\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].Removed_User_Permission;
                                         }
-                                        m_DDCInfoList.Add(objDDC);
+                                        else
+                                            str_NewData = str_NewData + " # # Access permission(s) removed with following details :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- Access Allowed\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].Removed_User_Permission;
                                     }
-                                }
-                                else if (strOperation == "DE")
-                                {
-                                    data_to_send = data_to_send + "<IXDELOR_SEN>";
-                                    DDCInfo FilePII = m_DDCInfoList.FindLast(dd => dd.FilePath == strModifyNewPath);
-                                    if (FilePII != null)
+                                    else if (UserPermissionList[iCount].iNewUserAdded == ManageOntap.NaSecurity.PermissionType.NewUserWithNewPermission_Changed ||
+                                        UserPermissionList[iCount].iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Added_Permissions)
                                     {
-                                        m_DDCInfoList.Remove(FilePII);
-                                    }
-                                }
-                                else
-                                {
-                                    DDCInfo FilePII = m_DDCInfoList.FindLast(dd => dd.FilePath == strModifyNewPath);
-                                    if (FilePII == null)
-                                    {
-                                        string strNewContentType = "", strNewRiskLevel = "", strNewFileOwner = "", strNewFileOwnerEmail = "";
-                                        ReadLPDDC(strModifyNewPath, ref strNewContentType, ref strNewRiskLevel, ref strNewFileOwner, ref strNewFileOwnerEmail);
-                                        data_to_send = data_to_send + "<IXDELOR_SEN>" + strNewContentType + "<IXDELOR_SEP1>" + strNewFileOwnerEmail + "<IXDELOR_SEP1>" + strNewRiskLevel + "<IXDELOR_SEP1>" + strNewFileOwner;
-
-                                        DDCInfo objDDC = new DDCInfo();
-                                        objDDC.FilePath = strModifyNewPath;
-                                        objDDC.ContentType = strNewContentType;
-                                        objDDC.RiskLevel = strNewRiskLevel;
-                                        if (m_DDCInfoList.Count() > 10000)
-                                        {
-                                            m_DDCInfoList.RemoveRange(0, 5000);
-                                        }
-                                        m_DDCInfoList.Add(objDDC);
+                                        str_NewData = str_NewData + " # # Access permission(s) added with following details :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- Access Denied\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].Removed_User_Permission;
                                     }
                                     else
                                     {
-                                        string strNewContentType = "", strNewRiskLevel = "", strNewFileOwner = "", strNewFileOwnerEmail = "";
-                                        if (strOperation == "RU")
+                                        str_NewData = str_NewData + " # # Access permission(s) removed with following details :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- Access Denied\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].Removed_User_Permission;
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                if (UserPermissionList[iCount].Removed_User_Permission == "")
+                                {
+                                    if (UserPermissionList[iCount].Added_User_Permission.Trim() != "|")
+                                    {
+                                        if (UserPermissionList[iCount].iNewUserAdded == ManageOntap.NaSecurity.PermissionType.NewUserWithNewPermission_Changed)
                                         {
-                                            if (objEventDetail.UserName != ObjFileServerInfo.DomainUserName) // change by domain user+password
+                                            if (UserPermissionList[iCount].Permission_Type == "  Permission Type :- Allow  ")
                                             {
-                                                ReadLPDDC(strModifyNewPath, ref strNewContentType, ref strNewRiskLevel, ref strNewFileOwner, ref strNewFileOwnerEmail);
-                                                data_to_send = data_to_send + "<IXDELOR_SEN>" + strNewContentType + "<IXDELOR_SEP1>" + strNewFileOwnerEmail + "<IXDELOR_SEP1>" + strNewRiskLevel + "<IXDELOR_SEP1>" + strNewFileOwner;
+                                                str_NewData = str_NewData + " # # Access permission(s) added with following details :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- Access Allowed\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].Added_User_Permission;
                                             }
-                                            else { data_to_send = ""; objEventDetail = null; }
+                                            else
+                                            {
+                                                str_NewData = str_NewData + " # # Access permission(s) added with following details  :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- Access Denied\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].Added_User_Permission;
+                                            }
                                         }
                                         else
                                         {
-                                            ReadLPDDC(strModifyNewPath, ref strNewContentType, ref strNewRiskLevel, ref strNewFileOwner, ref strNewFileOwnerEmail);
-                                            data_to_send = data_to_send + "<IXDELOR_SEN>" + strNewContentType + "<IXDELOR_SEP1>" + strNewFileOwnerEmail + "<IXDELOR_SEP1>" + strNewRiskLevel + "<IXDELOR_SEP1>" + strNewFileOwner;
-                                        }
-                                    }
-                                }
-                            }
-                            finally { if (bOp) { System.Threading.Monitor.Exit(DDCLock); } }
-
-                            lock (thisLockForEventInfo)
-                            {
-                                if (data_to_send != "")
-                                {
-                                    iTempEventCount++;
-                                    iEventCount++;
-                                    try
-                                    {
-                                        int length = data_to_send.Length;
-                                        using (BinaryWriter bw = new BinaryWriter(File.Open(strFileDumpName, FileMode.Append)))
-                                        {
-                                            bw.Write(length);
-                                            byte[] buffer = Encoding.Unicode.GetBytes(data_to_send);
-                                            bw.Write(buffer);
-                                        }
-                                        
-                                        objEventDetail = null;
-                                    }
-                                    catch (Exception e1)
-                                    {
-                                        try
-                                        {
-                                            int length = data_to_send.Length;
-                                            using (BinaryWriter bw = new BinaryWriter(File.Open(strFileDumpNameTemp, FileMode.Append)))
+                                            if (UserPermissionList[iCount].Permission_Type == "  Permission Type :- Allow  ")
                                             {
-                                                bw.Write(length);
-                                                byte[] buffer = Encoding.Unicode.GetBytes(data_to_send);
-                                                bw.Write(buffer);
+                                                str_NewData = str_NewData + " # # Access permission(s) removed with following details :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- Access Allowed\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].Added_User_Permission;
                                             }
-                                            objEventDetail = null;
+                                            else
+                                            {
+                                                str_NewData = str_NewData + " # # Access permission(s) removed with following details :- \r\n\t\t\t\t" + UserPermissionList[iCount].User_Name.Trim() + " # Access Type :- Access Denied\r\n\t\t\t\tPermission(s):- " + UserPermissionList[iCount].Added_User_Permission;
+                                            }
                                         }
-                                        catch (Exception e2)
-                                        {
-                                            objCommonTasks.WriteNetAppLog((data_to_send) + " File not Write for send ERROR: " + e2.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
-                                        }
-                                    }
-                                    if (iTempEventCount > 1000)
-                                    {
-                                        double size = m_ObjCommonTasks.GetFileSizeInMB(strFileDumpName);
-                                        if (size > 3)
-                                        {
-                                            string strNewFilename = m_ObjCommonTasks.GetNewFileLocation(strFileDumpName);
-                                            File.Move(strFileDumpName, strNewFilename);
-                                        }
-                                        double size2 = m_ObjCommonTasks.GetFileSizeInMB(strFileDumpNameTemp);
-                                        if (size2 > 3)
-                                        {
-                                            string strNewFilename = m_ObjCommonTasks.GetNewFileLocation(strFileDumpNameTemp);
-                                            File.Move(strFileDumpNameTemp, strNewFilename);
-                                        }
-                                        iTempEventCount = 0;
+
                                     }
                                 }
-                            }
 
-                            if (!m_FileServerInfo.ThreadRunning &&
-                                                    m_pEventDetail.Count == 0)
-                            {
-                                state.Break();  // break the parallel.foreach
                             }
                         }
                     }
-                    }
-                    catch (Exception ex)
+
+                    str_NewData = str_NewData.Replace("User Permission :-", "");
+
+                    if (iPermissionDetail.Count() > 0)
+                        pEventDetail[10] = Regex.Replace(pEventDetail[10].Trim(), "#" + iPermissionDetail[1], string.Empty);
+                    pEventDetail[11] = str_NewData;
+                }
+
+                pEventDetail[9] = pEventDetail[5] + ":- " + pEventDetail[4];
+
+            }
+            catch (Exception ex)
+            { }
+            return pPermisionDetail;
+        }
+
+
+        /// <summary>
+        /// Set owner or property change event name and values
+        /// </summary>
+        /// <param name="pEventDetail">Event detail list</param>
+        public void CheckPropertyModifyEvent(List<string> pEventDetail)
+        {
+            List<List<string>> pPermisionDetail = new List<List<string>>();
+            try
+            {
+                string str_NewValue = pEventDetail[11];
+                string str_PermissionDetail = pEventDetail[10];
+
+                List<string> iPermissionDetail = new List<string>();
+                //Individual User and Permission detail saved in iPermissionDetail list
+                string str_permissionDetail = str_PermissionDetail;
+                string[] arrIPermissionDetial = str_permissionDetail.Split('#');
+                str_permissionDetail = "";
+
+                List<CUserPermission> UserPermissionIOld = new List<CUserPermission>();
+                List<CUserPermission> UserPermissionINew = new List<CUserPermission>();
+                CUserPermission ObjUserPermission = new CUserPermission();
+                List<CUserPermission> UserPermissionList = new List<CUserPermission>();
+
+                List<string> iTempUserNameOld = new List<string>();
+                List<string> iTempUserNameNew = new List<string>();
+
+
+
+                for (int iCount = 0; iCount < arrIPermissionDetial.Count(); iCount++)
+                {
+                    if (arrIPermissionDetial[iCount] != "")
+                        iPermissionDetail.Add(str_permissionDetail + arrIPermissionDetial[iCount]);
+                }
+
+
+                //Individual User and Permission detail saved in iNewPermissionDetail list
+                List<string> iNewPermissionDetail = new List<string>();
+                string str_permission = str_NewValue;
+                string[] arrINewPermissionDetial = str_permission.Split('#');
+                str_permission = "";
+                for (int iCount = 0; iCount < arrINewPermissionDetial.Count(); iCount++)
+                {
+                    if (arrINewPermissionDetial[iCount] != "")
+                        iNewPermissionDetail.Add(str_permission + arrINewPermissionDetial[iCount]);
+                }
+
+                //Set Old and New Security Detail in a List
+                pPermisionDetail.Add(iPermissionDetail);
+                pPermisionDetail.Add(iNewPermissionDetail);
+
+                //Get Permission change event type
+                pEventDetail[5] = GetPermissionEventName(pPermisionDetail);
+
+                if (pEventDetail[5].Contains("Security Change (Owner)"))
+                {
+                    pEventDetail[10] = iPermissionDetail[0];
+                    pEventDetail[11] = iNewPermissionDetail[0];
+                }
+                else if (pEventDetail[5].Contains("Property Modified"))
+                {
+                    pEventDetail[10] = iPermissionDetail[1];
+                    pEventDetail[11] = iNewPermissionDetail[1];
+                }
+            }
+            catch
+            { }
+        }
+
+        #endregion
+
+        #region To Identify Permission Changed 
+
+        /// <summary>
+        /// Get Permission Event Name
+        /// </summary>
+        /// <param name="pPermisionDetail"></param>
+        /// <returns></returns>
+        public string GetPermissionEventName(List<List<string>> pPermisionDetail)
+        {
+            string sEventName = "";
+            try
+            {
+                List<string> pOwnerDetail = new List<string>();
+                List<string> pNewOwnerDetail = new List<string>();
+                pOwnerDetail = pPermisionDetail[0];
+                pNewOwnerDetail = pPermisionDetail[1];
+
+                if (pOwnerDetail != null && pNewOwnerDetail != null && (pNewOwnerDetail[0] != ""))
+                {
+                    if (pOwnerDetail[0].StartsWith(" Owner : "))
+                        pOwnerDetail[0] = pOwnerDetail[0].Substring(9);
+                    if (pOwnerDetail[0] != pNewOwnerDetail[0])
                     {
-                        objCommonTasks.WriteNetAppLog("Catch TrackChanges Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+                        if (pOwnerDetail[1].Contains("Directory"))
+                            sEventName = "Folder Security Change (Owner)";
+                        else
+                            sEventName = "File Security Change (Owner)";
                     }
-                });
+                    else if (pOwnerDetail[1] != pNewOwnerDetail[1])
+                    {
+                        if (pOwnerDetail[1].Contains("Directory"))
+                            sEventName = "Folder Property Modified";
+                        else
+                            sEventName = "File Property Modified";
+                    }
+                    else if (pOwnerDetail[1].Contains("Directory"))
+                    {
+                        sEventName = "Folder Security Change (Permissions)";
+                    }
+                    else
+                    {
+                        sEventName = "File Security Change (Permissions)";
+                    }
+                }
+            }
+            catch (Exception ex)
+            { }
+            return sEventName;
+        }
+
+       
+
+        /// <summary>
+        /// method to Add permission detail in list
+        /// </summary>
+        /// <param name="pUserPermissionNotFound"></param>
+        /// <param name="ObjUserPermission"></param>
+        /// <returns></returns>
+        private List<CUserPermission> AddPermissionDetailInList(List<CUserPermission> pUserPermissionNotFound, CUserPermission ObjUserPermission)
+        {
+            try
+            {
+                for (int _count = 0; _count < pUserPermissionNotFound.Count(); _count++)
+                {
+                    if (pUserPermissionNotFound[_count].Permission_Type.Trim().Equals(ObjUserPermission.Permission_Type.Trim(), StringComparison.OrdinalIgnoreCase) &&
+                        pUserPermissionNotFound[_count].User_Name.Trim().Equals(ObjUserPermission.User_Name.Trim(), StringComparison.OrdinalIgnoreCase))
+                        return pUserPermissionNotFound;
+                }
+                pUserPermissionNotFound.Add(ObjUserPermission);
+            }
+            catch
+            { }
+            return pUserPermissionNotFound;
+        }
+
+        #endregion
+
+        #region Consolidated Log method
+
+        /// <summary>
+        /// This method is used to check current time and last log send time less then time interval or not
+        /// </summary>
+        /// <param name="iTimeIntervalInMin">Interval in min</param>
+        /// <returns></returns>
+        private bool CheckTimeIntervalInMin(int iTimeIntervalInMin)
+        {
+            bool bFlag = false;
+            try
+            {
+                if ((DateTime.Now - dLastWriteTime).TotalMinutes > iTimeIntervalInMin)
+                {
+                    bFlag = true;
+                    dLastWriteTime = DateTime.Now;
+                }
             }
             catch (Exception ex)
             {
-                objCommonTasks.WriteNetAppLog("Catch TrackChanges Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+                m_ObjCommonTasks.WriteNetAppLog("Catch CheckRuleFileUpdate Error -> " + ex.Message, "", OperatingSystem.NetApp, "");
+            }
+            return bFlag;
+        }
+
+        /// <summary>
+        /// This method is used to check whether the time interval in seconds has passed since the last rule read
+        /// </summary>
+        /// <param name="iTimeIntervalInSec">Interval in sec</param>
+        /// <returns></returns>
+        public bool CheckTimeIntervalInSec(int iTimeIntervalInSec)
+        {
+            bool bFlag = false;
+            try
+            {
+
+                if ((DateTime.Now - dLastRuleReadTime).TotalSeconds > iTimeIntervalInSec)
+                {
+                    bFlag = true;
+                    dLastRuleReadTime = DateTime.Now;
+                }
+            }
+            catch (Exception ex)
+            {
+                m_ObjCommonTasks.WriteNetAppLog("Catch CheckRuleFileUpdate Error -> " + ex.Message, "", OperatingSystem.NetApp, "");
+            }
+            return bFlag;
+        }
+
+        #endregion
+
+        private string GetWin32LongPath(string path)
+        {
+            try
+            {
+                if (!path.StartsWith(@"\\?\UNC\"))
+                {
+                    path = path.Replace(@"\\", @"\\?\UNC\");
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            return path;
+        }
+        #region ReadLPDDC
+
+        /// <summary>
+        /// This Method call Dll (MetaInfoDDC) and read value and return DDC Classification value 
+        /// using Recordkey of LP_DDC column name
+        /// </summary>
+        public void ReadLPDDC(string str_FilePath, ref string stringContentTypeStream, ref string stringRiskLevelStream, ref string strMonetaryVal, ref string strCompliance)
+        {
+            try
+            {
+                FileInfo objFileInfo = new FileInfo(str_FilePath);
+                
+                if (File.Exists(str_FilePath))
+                {
+                    if (objFileInfo.Length <= 0)
+                    {
+                        stringContentTypeStream = "No Sensitive Content";
+                        stringRiskLevelStream = "0";
+                        strMonetaryVal = "0";
+                        strCompliance = "N/A";
+                    }
+                    else
+                    {
+                        string strOutPut = "";
+                        int out_nRiskLevel = 0;
+                        int out_nMonVal = 0;
+                        if (str_FilePath.Length > 200)
+                        {
+                            str_FilePath = GetWin32LongPath(str_FilePath);
+                        }
+                        try
+                        {
+                            string KeyName = "lp_ddc";
+                            System.IntPtr pFilePath = Marshal.StringToHGlobalUni(str_FilePath + ":" + KeyName);
+                            strOutPut = GetSensitiveInfo(pFilePath, 1, out out_nRiskLevel, out out_nMonVal);
+                            Marshal.FreeHGlobal(pFilePath);
+                        }
+                        catch (Exception ex)
+                        {
+                            m_ObjCommonTasks.WriteNetAppLog("Catch ReadLPDDC Error -> " + ex.Message, m_FileServerInfo.FileServerIPOrName, OperatingSystem.NetApp, m_FileServerInfo.str_ErrorFilePath);
+                        }
+
+                        string[] arrOfKey = strOutPut.Split('\n');
+                        switch (arrOfKey.Count())
+                        {
+                            case 2:
+                                {
+                                    stringContentTypeStream = arrOfKey[0];
+                                    if (stringContentTypeStream.Length == 0)
+                                    {
+                                        stringContentTypeStream = "No Sensitive Content";
+                                        stringRiskLevelStream = "0";
+                                        strMonetaryVal = "0";
+                                        strCompliance = "N/A";
+                                    }
+                                    else
+                                    {
+                                        stringRiskLevelStream = out_nRiskLevel.ToString();
+                                        strMonetaryVal = out_nMonVal.ToString();
+                                        strCompliance = arrOfKey[1];
+                                        strCompliance = strCompliance.Replace("<LEP_CPS>", "<LEP_SEP>");
+                                        strCompliance = strCompliance.Remove(strCompliance.LastIndexOf("<LEP_SEP>"));
+                                    }
+                                }
+                                break;
+
+                            case 1:
+                                {
+                                    stringContentTypeStream = "No Sensitive Content";
+                                    stringRiskLevelStream = "0";
+                                    strMonetaryVal = "0";
+                                    strCompliance = "N/A";
+                                }
+                                break;
+                            case 0:
+                                {
+                                    stringContentTypeStream = "N/A";
+                                    stringRiskLevelStream = "0";
+                                    strMonetaryVal = "0";
+                                    strCompliance = "N/A";
+                                    break;
+                                }
+                        }
+                    }
+                    
+                    
+                }
+                else
+                {
+                    stringContentTypeStream = "No Sensitive Content";
+                    stringRiskLevelStream = "N/A";
+                    strMonetaryVal = "0";
+                    strCompliance = "N/A";
+                }
+
+                if (stringRiskLevelStream == "0")
+                {
+                    stringRiskLevelStream = "N/A";
+                }
+
+            }
+            catch
+            {
             }
         }
+        #endregion
+
+        #region Write log Debug
+        /// <summary>
+        /// This Method write individual FRM Extractor DDC status messages
+        /// </summary>
+        /// <param name="Data">Status Information that need to write in logs</param>
+        private void WriteStatus(string Data)
+        {
+            try
+            {
+                //if NetApp Filer folder path is null or empty then build it from the file server info
+                if (string.IsNullOrEmpty(m_NetAppFilerFolderPath))
+                {
+                    if (m_FileServerInfo.DllCurrentPath.EndsWith(@"\"))
+                    {
+                        if (m_FileServerInfo.DllCurrentPath.EndsWith(m_FileServerInfo.FileServerIPOrName))
+                            m_NetAppFilerFolderPath = m_FileServerInfo.DllCurrentPath;
+                        else
+                            m_NetAppFilerFolderPath = m_FileServerInfo.DllCurrentPath + m_FileServerInfo.FileServerIPOrName;
+                    }
+                    else
+                    {
+                        if (m_FileServerInfo.DllCurrentPath.EndsWith(m_FileServerInfo.FileServerIPOrName))
+                            m_NetAppFilerFolderPath = m_FileServerInfo.DllCurrentPath;
+                        else
+                            m_NetAppFilerFolderPath = m_FileServerInfo.DllCurrentPath + @"\" + m_FileServerInfo.FileServerIPOrName;
+                    }
+                }
+
+                File.AppendAllText(m_NetAppFilerFolderPath + @"\StatusLogs.txt", DateTime.Now.ToString() + "   " + Data + Environment.NewLine);
+
+                //delete log files greater then 1 MB
+                IEnumerable<string> files = Directory.EnumerateFiles(m_NetAppFilerFolderPath, "*.txt");
+                foreach (string file in files)
+                {
+                    if (File.Exists(file) && (GetFileSizeInMB(file) > Convert.ToDouble("1")))
+                    {
+                        File.Delete(file);
+                    }
+                }
+
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// This Method read log file Size in MB
+        /// </summary>
+        /// <returns>Log file size in MB</returns>
+        private double GetFileSizeInMB(string str_FilePath)
+        {
+            double fileMB = 0.0;
+            try
+            {
+                FileInfo fileArchive = new FileInfo(str_FilePath);
+                long FileSizeArchive = fileArchive.Length;
+                fileMB = FileSizeArchive / 1024.0f / 1024.0f;
+            }
+            catch (Exception)
+            {
+            }
+            return fileMB;
+        }
+       
+        #endregion
     }
+    #endregion
 }
