@@ -98,7 +98,7 @@ namespace LogReader
 
         public string GetSecurityDetail(SqlConnection sqlConnection, string str_TableName, string str_FilePath, string str_Item_CreationDate)
         {
-            string GetDetail = "";
+            string strDetail = "";
 
             try
             {
@@ -117,11 +117,11 @@ namespace LogReader
                     object oGetDetail = command.ExecuteScalar();
                     if (oGetDetail == null)
                     {
-                        GetDetail = "";
+                        strDetail = "";
                     }
                     else
                     {
-                        GetDetail = oGetDetail.ToString();
+                        strDetail = oGetDetail.ToString();
                     }
                 }
             }
@@ -131,20 +131,20 @@ namespace LogReader
                 if (ex.Message.StartsWith("A transport-level error has occurred when receiving results from the server"))
                 {
                     Thread.Sleep(60000);
-                    GetDetail = GetSecurityDetail(sqlConnection, str_TableName, str_FilePath, str_Item_CreationDate);
-                    if (GetDetail != "")
+                    strDetail = GetSecurityDetail(sqlConnection, str_TableName, str_FilePath, str_Item_CreationDate);
+                    if (strDetail != "")
                     {
-                        return GetDetail;
+                        return strDetail;
                     }
                 }
             }
 
-            return GetDetail;
+            return strDetail;
         }
 
         public string GetFileOrFolderPath(SqlConnection sqlConnection, string str_TableName, string str_FilePath, string str_Item_CreationDate)
         {
-            string GetPath = "";
+            string strObjectPath = "";
             str_Item_CreationDate = str_Item_CreationDate.Replace(" ", "T").Replace("/", "-");
             try
             {
@@ -163,11 +163,11 @@ namespace LogReader
                     object object_Path = command.ExecuteScalar();
                     if (object_Path == null)
                     {
-                        GetPath = "";
+                        strObjectPath = "";
                     }
                     else
                     {
-                        GetPath = object_Path.ToString();
+                        strObjectPath = object_Path.ToString();
                     }
                 }
             }
@@ -176,7 +176,7 @@ namespace LogReader
                 m_ObjCommonTasks.WriteNetAppLog("Catch GetFileOrFolderPath Error -> " + ex.Message, "", OperatingSystem.NetApp, "");
             }
 
-            return GetPath;
+            return strObjectPath;
         }
 
         public bool UpdateSecurityDetailInTable(SqlConnection sqlConnection, string str_TableName, string str_PermissionDetail, string str_FileOrFolderPath, string str_CreationDateTime, string str_LastAccessDateTime)

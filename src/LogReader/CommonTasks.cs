@@ -263,16 +263,16 @@ namespace LogReader
                 nr.sRemoteName = strShare1;
 
                 //Authenticate with IP - Server Name..
-                int nSts1 = WNetAddConnection2(ref nr, strPassword, strUserName, 4);
+                int nStatus = WNetAddConnection2(ref nr, strPassword, strUserName, Macro.CONNECT_TEMPORARY);
 
 
                 bool bConnectAttemptedWrong = false;
 
-                if (nSts1 == 0 || nSts1 == 1219)
+                if (nStatus == 0 || nStatus == 1219)
                 {                    
                     if (Directory.Exists(strShare1))
                     {
-                        nLogonstatus = nSts1;
+                        nLogonstatus = nStatus;
                         SuccessfulConnectedPath = strShare1;
                         bConnectAttemptedWrong = true;
                         return true;
@@ -285,17 +285,17 @@ namespace LogReader
 
                 if (strShare1 != strShare2)
                 { 
-                    if (!(nSts1 == 0 && bConnectAttemptedWrong))
+                    if (!(nStatus == 0 && bConnectAttemptedWrong))
                     {
                         nr.sRemoteName = strShare2;
 
-                        nSts1 = WNetAddConnection2(ref nr, strPassword, strUserName, 4);
+                        nStatus = WNetAddConnection2(ref nr, strPassword, strUserName, Macro.CONNECT_TEMPORARY);
 
-                        if (nSts1 == 0 || nSts1 == 1219)
+                        if (nStatus == 0 || nStatus == 1219)
                         {
                             if (Directory.Exists(strShare2))
                             {
-                                nLogonstatus = nSts1;
+                                nLogonstatus = nStatus;
                                 SuccessfulConnectedPath = strShare2;
                                 bConnectAttemptedWrong = true;
                                 return true;
@@ -313,12 +313,12 @@ namespace LogReader
                     }
                 }
 
-                if ((bConnectAttemptedWrong == false) && (nSts1 == 0))
+                if ((bConnectAttemptedWrong == false) && (nStatus == 0))
                 {
                     bIsSuccess = false;
                 }
 
-                nLogonstatus = nSts1;
+                nLogonstatus = nStatus;
 
                 
                 // TO confirm the authentication ....
@@ -609,11 +609,11 @@ namespace LogReader
                     }
                 }
 
-                String strExtraceFileLocation = str_DestinationFolderPath.TrimEnd('"') + @"\" + oFileInfoTemp.Name + "\"";
-                strExtraceFileLocation = Regex.Replace(strExtraceFileLocation, ".tgz\"", ".tar\"");
+                String strExtractFileLocation = str_DestinationFolderPath.TrimEnd('"') + @"\" + oFileInfoTemp.Name + "\"";
+                strExtractFileLocation = Regex.Replace(strExtractFileLocation, ".tgz\"", ".tar\"");
 
 
-                oProcessStartInfo.Arguments = "x " + strExtraceFileLocation + " -o" + str_DestinationFolderPath;
+                oProcessStartInfo.Arguments = "x " + strExtractFileLocation + " -o" + str_DestinationFolderPath;
                 oProcessStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
                 oProcess = Process.Start(oProcessStartInfo);
@@ -651,8 +651,8 @@ namespace LogReader
                     File.Delete(str_SourceFilePath.Trim('"'));
                
 
-                if (File.Exists(strExtraceFileLocation.Trim('"')))
-                    File.Delete(strExtraceFileLocation.Trim('"'));
+                if (File.Exists(strExtractFileLocation.Trim('"')))
+                    File.Delete(strExtractFileLocation.Trim('"'));
 
                 if (File.Exists(strFileSucessLocation) && File.Exists(strFileISucessLocation))
                 {
@@ -783,7 +783,7 @@ namespace LogReader
                 {
                     Int32 nTotRule = m_ObjCRulesData.pRule.Count() - 1;
                                         
-                    List<String> lsDirectoryNamesis = new List<String>();
+                    List<String> lsDirectoryNames = new List<String>();
                     
 
                     for (Int32 i = 0; i <= nTotRule; i++)
@@ -873,7 +873,7 @@ namespace LogReader
 
                                                 for (int iDirectory = 0; iDirectory <= nTotDirectoryCount; iDirectory++)
                                                 {
-                                                    if (!lsDirectoryNamesis.Contains(m_ObjCRulesData.pRule[i].User_Policy[j].Policy_Rule[iPolicyRule].Directories[iDirectories].Directory[iDirectory]))
+                                                    if (!lsDirectoryNames.Contains(m_ObjCRulesData.pRule[i].User_Policy[j].Policy_Rule[iPolicyRule].Directories[iDirectories].Directory[iDirectory]))
                                                     {
                                                         String[] strShareName = m_ObjCRulesData.pRule[i].User_Policy[j].Policy_Rule[iPolicyRule].Directories[iDirectories].Directory[iDirectory].Split('\\');
 
@@ -1027,17 +1027,17 @@ namespace LogReader
                 IdentityReference Everyone = sid.Translate(typeof(NTAccount));
 
 
-                for (int iTotRestIte = 0; iTotRestIte < RestItem.Count(); iTotRestIte++)
+                for (int iRestItem = 0; iRestItem < RestItem.Count(); iRestItem++)
                 {
                     IdentityReference Evryone1 = new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount));
 
 
-                    DirectoryInfo dInfo = new DirectoryInfo(RestItem[iTotRestIte]);
+                    DirectoryInfo dInfo = new DirectoryInfo(RestItem[iRestItem]);
 
                     DirectorySecurity dSecurity = dInfo.GetAccessControl(AccessControlSections.Audit);
                     dSecurity.AddAuditRule(new FileSystemAuditRule(Everyone, FileSystemRights.ReadData | FileSystemRights.WriteData | FileSystemRights.AppendData | FileSystemRights.WriteExtendedAttributes | FileSystemRights.DeleteSubdirectoriesAndFiles | FileSystemRights.WriteAttributes | FileSystemRights.Delete | FileSystemRights.ChangePermissions | FileSystemRights.TakeOwnership,
                                                                     InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.None, AuditFlags.Success | AuditFlags.Failure));
-                    Directory.SetAccessControl(RestItem[iTotRestIte], dSecurity);
+                    Directory.SetAccessControl(RestItem[iRestItem], dSecurity);
                 }
             }
             catch
@@ -1179,10 +1179,7 @@ namespace LogReader
                     CommonTasks objCommonTasks = new CommonTasks(m_FileServerInfo.DllCurrentPath);
                     List<NetAppShare> pNetAppShare = new List<NetAppShare>();
 
-                    List<CShareInfo> pObjShareInfo = new List<CShareInfo>();
-
-
-                    pObjShareInfo = objNetAppApi.GetShareInfo(m_FileServerInfo.FileServerIPOrName, m_FileServerInfo.vsadmin, m_FileServerInfo.vsAdminPass, m_ObjErrorDetail);
+                    List<CShareInfo> pObjShareInfo = objNetAppApi.GetShareInfo(m_FileServerInfo.FileServerIPOrName, m_FileServerInfo.vsadmin, m_FileServerInfo.vsAdminPass, m_ObjErrorDetail);
 
                     pNetAppShare = objCommonTasks.GetNetAppSharePath(m_FileServerInfo.FileServerIPOrName, pObjShareInfo);
 
@@ -1199,10 +1196,10 @@ namespace LogReader
                     {
                         List<String> pMultiShare = new List<String>();
 
-                        for (int ha = 0; ha < ObjLogReader.m_pNetAppShare.Count(); ha++)
+                        for (int iShare = 0; iShare < ObjLogReader.m_pNetAppShare.Count(); iShare++)
                         {
 
-                            if (pObjVolumeInfoList[i].junction_path == "/" + ObjLogReader.m_pNetAppShare[ha].strNetAppVolPath.Replace("\\", "/"))
+                            if (pObjVolumeInfoList[i].junction_path == "/" + ObjLogReader.m_pNetAppShare[iShare].strNetAppVolPath.Replace("\\", "/"))
                             {
                                 if (pObjVolumeInfoList[i].junction_path.StartsWith("("))
                                 {
@@ -1212,18 +1209,18 @@ namespace LogReader
 
                                     String strJunctionPath = strJunctionArray.First().Replace("(", "").Replace(")", "");
 
-                                    ObjLogReader.m_pNetAppShare[ha].junction_path = strJunctionPath;
+                                    ObjLogReader.m_pNetAppShare[iShare].junction_path = strJunctionPath;
 
 
-                                    ObjLogReader.m_pNetAppShare[ha].lVolCreationTime = pObjVolumeInfoList[i].creation_time;
+                                    ObjLogReader.m_pNetAppShare[iShare].lVolCreationTime = pObjVolumeInfoList[i].creation_time;
 
                                 }
                                 else
                                 {
-                                    ObjLogReader.m_pNetAppShare[ha].JunctionName = pObjVolumeInfoList[i].name;
-                                    ObjLogReader.m_pNetAppShare[ha].junction_path = pObjVolumeInfoList[i].junction_path;
+                                    ObjLogReader.m_pNetAppShare[iShare].JunctionName = pObjVolumeInfoList[i].name;
+                                    ObjLogReader.m_pNetAppShare[iShare].junction_path = pObjVolumeInfoList[i].junction_path;
 
-                                    ObjLogReader.m_pNetAppShare[ha].lVolCreationTime = pObjVolumeInfoList[i].creation_time;
+                                    ObjLogReader.m_pNetAppShare[iShare].lVolCreationTime = pObjVolumeInfoList[i].creation_time;
 
 
                                     for (int iCount = 0; iCount < ObjLogReader.m_pNetAppShare.Count(); iCount++)
@@ -1235,7 +1232,7 @@ namespace LogReader
                                                 pMultiShare.Add(ObjLogReader.m_pNetAppShare[iCount].strNetAppShareFullPath);
                                                 ObjLogReader.m_pNetAppShare[iCount].pMultiShare = pMultiShare;
 
-                                                ObjLogReader.m_pNetAppShare[ha].lVolCreationTime = pObjVolumeInfoList[i].creation_time;
+                                                ObjLogReader.m_pNetAppShare[iShare].lVolCreationTime = pObjVolumeInfoList[i].creation_time;
                                             }
                                             else
                                             {
@@ -1247,7 +1244,7 @@ namespace LogReader
 
                                     if (pObjVolumeInfoList[i].junction_path != "/" + pObjVolumeInfoList[i].name)
                                     {
-                                        ObjLogReader.m_pNetAppShare[ha].strNetAppVolPath = pObjVolumeInfoList[i].name;
+                                        ObjLogReader.m_pNetAppShare[iShare].strNetAppVolPath = pObjVolumeInfoList[i].name;
                                     }
                                 }
                             }
@@ -1257,43 +1254,43 @@ namespace LogReader
 
                     for (Int32 i = 0; i < pObjVolumeInfoList.Count(); i++)
                     {
-                        for (int ha = 0; ha < ObjLogReader.m_pNetAppShare.Count(); ha++)
+                        for (int iShare = 0; iShare < ObjLogReader.m_pNetAppShare.Count(); iShare++)
                         {
                             String strMountPath = pObjVolumeInfoList[i].junction_path + "/";
-                            String strPath = "/" + ObjLogReader.m_pNetAppShare[ha].strNetAppVolPath;
-                            if (strPath.StartsWith(strMountPath) && ObjLogReader.m_pNetAppShare[ha].junction_path == null)
+                            String strPath = "/" + ObjLogReader.m_pNetAppShare[iShare].strNetAppVolPath;
+                            if (strPath.StartsWith(strMountPath) && ObjLogReader.m_pNetAppShare[iShare].junction_path == null)
                             {
-                                ObjLogReader.m_pNetAppShare[ha].junction_path = "/" + pObjVolumeInfoList[i].junction_path;
-                                ObjLogReader.m_pNetAppShare[ha].JunctionName = pObjVolumeInfoList[i].junction_path;
-                                ObjLogReader.m_pNetAppShare[ha].lVolCreationTime = pObjVolumeInfoList[i].creation_time;
+                                ObjLogReader.m_pNetAppShare[iShare].junction_path = "/" + pObjVolumeInfoList[i].junction_path;
+                                ObjLogReader.m_pNetAppShare[iShare].JunctionName = pObjVolumeInfoList[i].junction_path;
+                                ObjLogReader.m_pNetAppShare[iShare].lVolCreationTime = pObjVolumeInfoList[i].creation_time;
 
-                                String strshareVolumePath = "/" + ObjLogReader.m_pNetAppShare[ha].strNetAppVolPath;
+                                String strshareVolumePath = "/" + ObjLogReader.m_pNetAppShare[iShare].strNetAppVolPath;
 
-                                ObjLogReader.m_pNetAppShare[ha].strNetAppVolPath = strshareVolumePath.Replace(pObjVolumeInfoList[i].junction_path + "/", pObjVolumeInfoList[i].name + "/");
+                                ObjLogReader.m_pNetAppShare[iShare].strNetAppVolPath = strshareVolumePath.Replace(pObjVolumeInfoList[i].junction_path + "/", pObjVolumeInfoList[i].name + "/");
                             }
                         }
                     }
 
 
-                    for (int ha = 0; ha < ObjLogReader.m_pNetAppShare.Count(); ha++)
+                    for (int iShare = 0; iShare < ObjLogReader.m_pNetAppShare.Count(); iShare++)
                     {
-                        if (ObjLogReader.m_pNetAppShare[ha].junction_path == null)
+                        if (ObjLogReader.m_pNetAppShare[iShare].junction_path == null)
                         {
-                            ObjLogReader.m_pNetAppShare[ha].JunctionName = ObjLogReader.m_pNetAppShare[ha].strNetAppVolPath;
-                            ObjLogReader.m_pNetAppShare[ha].junction_path = ObjLogReader.m_pNetAppShare[ha].strNetAppVolPath;
-                            ObjLogReader.m_pNetAppShare[ha].lVolCreationTime = ObjLogReader.m_pNetAppShare[ha].lVolCreationTime;
+                            ObjLogReader.m_pNetAppShare[iShare].JunctionName = ObjLogReader.m_pNetAppShare[iShare].strNetAppVolPath;
+                            ObjLogReader.m_pNetAppShare[iShare].junction_path = ObjLogReader.m_pNetAppShare[iShare].strNetAppVolPath;
+                            ObjLogReader.m_pNetAppShare[iShare].lVolCreationTime = ObjLogReader.m_pNetAppShare[iShare].lVolCreationTime;
                         }
                         else
                         {
-                            ObjLogReader.m_pNetAppShare[ha].JunctionName = ObjLogReader.m_pNetAppShare[ha].JunctionName.TrimStart('/');
-                            ObjLogReader.m_pNetAppShare[ha].junction_path = ObjLogReader.m_pNetAppShare[ha].junction_path.TrimStart('/').Replace("/", "\\");
+                            ObjLogReader.m_pNetAppShare[iShare].JunctionName = ObjLogReader.m_pNetAppShare[iShare].JunctionName.TrimStart('/');
+                            ObjLogReader.m_pNetAppShare[iShare].junction_path = ObjLogReader.m_pNetAppShare[iShare].junction_path.TrimStart('/').Replace("/", "\\");
                         }
 
-                        if (ObjLogReader.m_pNetAppShare[ha].pMultiShare == null)
+                        if (ObjLogReader.m_pNetAppShare[iShare].pMultiShare == null)
                         {
                             List<String> pMultiShare = new List<String>();
-                            pMultiShare.Add(ObjLogReader.m_pNetAppShare[ha].strNetAppShareFullPath);
-                            ObjLogReader.m_pNetAppShare[ha].pMultiShare = pMultiShare;
+                            pMultiShare.Add(ObjLogReader.m_pNetAppShare[iShare].strNetAppShareFullPath);
+                            ObjLogReader.m_pNetAppShare[iShare].pMultiShare = pMultiShare;
 
                         }
                     }
@@ -1461,7 +1458,7 @@ namespace LogReader
                 {
                     Int32 nTotRule = m_ObjCRulesData.pRule.Count() - 1;
 
-                    List<String> lsDirectoryNamesis = new List<String>();
+                    List<String> lsDirectoryNames = new List<String>();
 
                     for (Int32 i = 0; i <= nTotRule; i++)
                     {
@@ -1522,7 +1519,7 @@ namespace LogReader
 
                                                 for (int iDirectory = 0; iDirectory <= nTotDirectoryCount; iDirectory++)
                                                 {
-                                                    if (!lsDirectoryNamesis.Contains(m_ObjCRulesData.pRule[i].User_Policy[j].Policy_Rule[iPolicyRule].Directories[iDirectories].Directory[iDirectory]))
+                                                    if (!lsDirectoryNames.Contains(m_ObjCRulesData.pRule[i].User_Policy[j].Policy_Rule[iPolicyRule].Directories[iDirectories].Directory[iDirectory]))
                                                     {
                                                         String[] strShareName = m_ObjCRulesData.pRule[i].User_Policy[j].Policy_Rule[iPolicyRule].Directories[iDirectories].Directory[iDirectory].Split('\\');
 
@@ -1763,19 +1760,18 @@ namespace LogReader
 
                         foreach (UnicastIPAddressInformation uipai in ipProps.UnicastAddresses)
                         {
-                            String SampleIP = uipai.Address.ToString();
                             if (uipai.Address.AddressFamily == AddressFamily.InterNetwork)
                             {
                                 Int32 iTotalgateway = IPAddresOFGateway.Count();
 
                                 for (int j = 0; j < iTotalgateway; j++)
                                 {
-                                    string strt = IPAddresOFGateway.ElementAt(j);
-                                    if (strt.LastIndexOf(".") == -1)
+                                    string strGateway = IPAddresOFGateway.ElementAt(j);
+                                    if (strGateway.LastIndexOf(".") == -1)
                                         continue;
-                                    string s = IPAddresOFGateway.ElementAt(j).Remove(IPAddresOFGateway.ElementAt(j).LastIndexOf("."));
+                                    string strGatewayPrefix = strGateway.Remove(strGateway.LastIndexOf("."));
 
-                                    if (uipai.Address.ToString().Contains(s))
+                                    if (uipai.Address.ToString().Contains(strGatewayPrefix))
                                     {
                                         listrIPString.Add(uipai.Address.ToString());
                                         break;

@@ -106,10 +106,10 @@ namespace LogReader
                     if (!m_Socket.Connected)
                     {
                         //Connection with localhost
-                        IPHostEntry hostInfo1 = System.Net.Dns.Resolve("localhost");
-                        IPAddress address1 = hostInfo1.AddressList[0];
-                        IPEndPoint remoteEP1 = new IPEndPoint(address1, nPort);
-                        try { m_Socket.Connect(remoteEP1); } catch (SocketException) { }
+                        IPHostEntry localhostInfo = System.Net.Dns.Resolve("localhost");
+                        IPAddress localhostAddress = localhostInfo.AddressList[0];
+                        IPEndPoint localhostEP = new IPEndPoint(localhostAddress, nPort);
+                        try { m_Socket.Connect(localhostEP); } catch (SocketException) { }
 
                         if (!m_Socket.Connected)
                         {
@@ -122,9 +122,9 @@ namespace LogReader
                             if (!m_Socket.Connected && (strOwnConnectionServer != strLocalIPAddress))
                             {
                                 //Connection with local ip
-                                IPAddress remoteIPAddress1 = IPAddress.Parse(strLocalIPAddress);
-                                IPEndPoint remoteEP2 = new IPEndPoint(remoteIPAddress1, nPort);
-                                m_Socket.Connect(remoteEP2);
+                                IPAddress localIPAddress = IPAddress.Parse(strLocalIPAddress);
+                                IPEndPoint localEP = new IPEndPoint(localIPAddress, nPort);
+                                m_Socket.Connect(localEP);
                             }
                         }
                     }
@@ -347,10 +347,10 @@ namespace LogReader
                     if (!m_Socket.Connected)
                     {
                         //Connection with localhost
-                        IPHostEntry hostInfo1 = System.Net.Dns.Resolve("localhost");
-                        IPAddress address1 = hostInfo1.AddressList[0];
-                        IPEndPoint remoteEP1 = new IPEndPoint(address1, nPort);
-                        try { m_Socket.Connect(remoteEP1); } catch (SocketException) { }
+                        IPHostEntry localhostInfo = System.Net.Dns.Resolve("localhost");
+                        IPAddress localhostAddress = localhostInfo.AddressList[0];
+                        IPEndPoint localhostEP = new IPEndPoint(localhostAddress, nPort);
+                        try { m_Socket.Connect(localhostEP); } catch (SocketException) { }
 
                         if (!m_Socket.Connected)
                         {
@@ -363,9 +363,9 @@ namespace LogReader
                             if (!m_Socket.Connected && (strOwnConnectionServer != strLocalIPAddress))
                             {
                                 //Connection with local ip
-                                IPAddress remoteIPAddress1 = IPAddress.Parse(strLocalIPAddress);
-                                IPEndPoint remoteEP2 = new IPEndPoint(remoteIPAddress1, nPort);
-                                m_Socket.Connect(remoteEP2);
+                                IPAddress localIPAddress = IPAddress.Parse(strLocalIPAddress);
+                                IPEndPoint localEP = new IPEndPoint(localIPAddress, nPort);
+                                m_Socket.Connect(localEP);
                             }
                         }
                     }
