@@ -83,8 +83,7 @@ namespace LogReader
                     bool bFilterResult = false;
                     string strContentType = "";
 
-                    List<string> listOfPolicyWrite = new List<string>();
-                    listOfPolicyWrite = GetListFromEventObject(pEventDetail, strrulesfile);
+                    List<string> listOfPolicyWrite = GetListFromEventObject(pEventDetail, strrulesfile);
 
                     if (listOfPolicyWrite[5].Contains("Security Change (Permissions)"))
                     {
@@ -119,8 +118,8 @@ namespace LogReader
                                         DateTime dtEventDate = DateTime.Parse(pEventDetail.dateTime);
                                         for (int k = 0; k < m_pNetAppShare[i].pMultiShare.Count(); k++)
                                         {
-                                            string strmulhtiModifyNewPath = m_pNetAppShare[i].pMultiShare[k] + strNewFilePath;
-                                            pEventDetail.NewPath = strmulhtiModifyNewPath;
+                                            string strMultiShareNewPath = m_pNetAppShare[i].pMultiShare[k] + strNewFilePath;
+                                            pEventDetail.NewPath = strMultiShareNewPath;
 
                                             if (pEventDetail.What == "Rename")
                                             {
@@ -149,8 +148,7 @@ namespace LogReader
                                                 string strMultiOldFilePath = pEventDetail.OldPath.Replace("/", "\\").TrimStart('/'); ;
                                                 string strMultiModifyNewPath = pEventDetail.NewPath.Replace("/", "\\").TrimStart('/');
                                                 
-                                                List<string> listOfPolicyWrite1 = new List<string>();
-                                                listOfPolicyWrite1 = GetListFromEventObject(pEventDetail, strrulesfile);
+                                                List<string> listOfPolicyWrite1 = GetListFromEventObject(pEventDetail, strrulesfile);
                                                 if(strrulesfile == "!RD")
                                                 {
                                                     strrulesfile = "!OP";
@@ -250,9 +248,9 @@ namespace LogReader
                                                         DDCInfo ExistsPDDCFFileOld = m_DDCInfoList.Find(dd => dd.FilePath == strMultiModifyNewPath && dd.ContentType == strContentType1 && dd.RiskLevel == strRiskLevel);
                                                         if (ExistsPDDCFFileOld == null)
                                                         {
-                                                            if (m_DDCInfoList.Count() > 10000)
+                                                            if (m_DDCInfoList.Count() > Macro.DDCInfoList)
                                                             {
-                                                                m_DDCInfoList.RemoveRange(0, 5000);
+                                                                m_DDCInfoList.RemoveRange(0, Macro.DDCInfoRemove);
                                                             }
                                                             m_DDCInfoList.Add(pDDCF);
                                                         }
@@ -285,9 +283,9 @@ namespace LogReader
                                                             pDDCF.ContentType = strContentType1;
                                                             pDDCF.RiskLevel = strRiskLevel;
 
-                                                            if (m_DDCInfoList.Count() > 10000)
+                                                            if (m_DDCInfoList.Count() > Macro.DDCInfoList)
                                                             {
-                                                                m_DDCInfoList.RemoveRange(0, 5000);
+                                                                m_DDCInfoList.RemoveRange(0, Macro.DDCInfoRemove);
                                                             }
                                                             m_DDCInfoList.Add(pDDCF);
                                                         }
@@ -419,8 +417,7 @@ namespace LogReader
                         strOldFilePath = pEventDetail.OldPath.Replace("/", "\\").TrimStart('/'); ;
                         string strModifyNewPath = pEventDetail.NewPath.Replace("/", "\\").TrimStart('/');
 
-                        List<string> listOfPolicyWrite1 = new List<string>();
-                        listOfPolicyWrite1 = GetListFromEventObject(pEventDetail, strrulesfile);
+                        List<string> listOfPolicyWrite1 = GetListFromEventObject(pEventDetail, strrulesfile);
 
                         if (strrulesfile == "!RD")
                         {
@@ -534,9 +531,9 @@ namespace LogReader
                                 DDCInfo ExistsPDDCFFileOld = m_DDCInfoList.Find(dd => dd.FilePath == strModifyNewPath && dd.ContentType == strContentType1 && dd.RiskLevel == strRiskLevel);
                                 if (ExistsPDDCFFileOld == null)
                                 {
-                                    if (m_DDCInfoList.Count() > 10000)
+                                    if (m_DDCInfoList.Count() > Macro.DDCInfoList)
                                     {
-                                        m_DDCInfoList.RemoveRange(0, 5000);
+                                        m_DDCInfoList.RemoveRange(0, Macro.DDCInfoRemove);
                                     }
                                     m_DDCInfoList.Add(pDDCF);
                                 }
@@ -570,9 +567,9 @@ namespace LogReader
                                     pDDCF.ContentType = strContentType1;
                                     pDDCF.RiskLevel = strRiskLevel;
 
-                                    if (m_DDCInfoList.Count() > 10000)
+                                    if (m_DDCInfoList.Count() > Macro.DDCInfoList)
                                     {
-                                        m_DDCInfoList.RemoveRange(0, 5000);
+                                        m_DDCInfoList.RemoveRange(0, Macro.DDCInfoRemove);
                                     }
                                     m_DDCInfoList.Add(pDDCF);
                                 }

@@ -51,11 +51,10 @@ namespace LogReader
                             strOldFilePathNoShare = objEventDetail.OldPath.Replace(strshareOld, "");
                         }
 
-                        bool bTemp = false;
+                        bool bFilterPass = false;
                         string strAdditionaltext = "";
 
-                        List<string> EventList = new List<string>();
-                        EventList = GetListFromEventObject(objEventDetail, strOperation);
+                        List<string> EventList = GetListFromEventObject(objEventDetail, strOperation);
 
                         if ((EventList[5].Contains("Security Change (Permissions)")))
                         {
@@ -80,7 +79,7 @@ namespace LogReader
                                 {
                                     if (m_pNetAppShare[i].pMultiShare.Count() == 1 && objEventDetail.NewPath.StartsWith(m_pNetAppShare[i].pMultiShare[0]))
                                     {
-                                        bTemp = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
+                                        bFilterPass = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
                                     }
                                     else if (m_pNetAppShare[i].pMultiShare.Count() > 1 && m_pNetAppShare[i].pMultiShare.Contains(strshare))
                                     {
@@ -94,9 +93,9 @@ namespace LogReader
                                                 objEventDetail.OldPath = strMultishareOldFilePath;
                                             }
 
-                                            bTemp = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
+                                            bFilterPass = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
 
-                                            if (bTemp)
+                                            if (bFilterPass)
                                             {
                                                 try
                                                 {
@@ -115,8 +114,7 @@ namespace LogReader
                                                 string strMultiModifyNewPath = objEventDetail.NewPath;
                                                 strMultiModifyNewPath = strMultiModifyNewPath.Replace("/", "\\").TrimStart('/');
 
-                                                List<string> EventListMultishare = new List<string>();
-                                                EventListMultishare = GetListFromEventObject(objEventDetail, strOperation);
+                                                List<string> EventListMultishare = GetListFromEventObject(objEventDetail, strOperation);
                                                 if (strOperation == "!RD")
                                                 {
                                                     strOperation = "!OP";
@@ -188,10 +186,10 @@ namespace LogReader
                                                 data_to_send += objEventDetail.ProcessName + "|" + strPriority + "|" + objEventDetail.Where + "|" + strPermissionChange + "#";
 
 
-                                                bool bOp = false;
+                                                bool bLockTaken = false;
                                                 try
                                                 {
-                                                    System.Threading.Monitor.Enter(DDCLock, ref bOp);
+                                                    System.Threading.Monitor.Enter(DDCLock, ref bLockTaken);
                                                     //Read PII file mime-type contain
                                                     if (strOperation == "MD" || strOperation == "CR" || strOperation == "MV" || strOperation == "RE")
                                                     {
@@ -205,9 +203,9 @@ namespace LogReader
                                                         DDCInfo DDCFileContent = m_DDCInfoList.Find(dd => dd.FilePath == strMultiModifyNewPath && dd.ContentType == strContentType && dd.RiskLevel == strRiskLevel);
                                                         if (DDCFileContent == null)
                                                         {
-                                                            if (m_DDCInfoList.Count() > 10000)
+                                                            if (m_DDCInfoList.Count() > Macro.DDCInfoList)
                                                             {
-                                                                m_DDCInfoList.RemoveRange(0, 5000);
+                                                                m_DDCInfoList.RemoveRange(0, Macro.DDCInfoRemove);
                                                             }
                                                             m_DDCInfoList.Add(objDDC);
                                                         }
@@ -235,9 +233,9 @@ namespace LogReader
                                                             objDDC.FilePath = strMultiModifyNewPath;
                                                             objDDC.ContentType = strNewContentType;
                                                             objDDC.RiskLevel = strNewRiskLevel;
-                                                            if (m_DDCInfoList.Count() > 10000)
+                                                            if (m_DDCInfoList.Count() > Macro.DDCInfoList)
                                                             {
-                                                                m_DDCInfoList.RemoveRange(0, 5000);
+                                                                m_DDCInfoList.RemoveRange(0, Macro.DDCInfoRemove);
                                                             }
                                                             m_DDCInfoList.Add(objDDC);
                                                         }
@@ -261,7 +259,7 @@ namespace LogReader
                                                         }
                                                     }
                                                 }
-                                                finally { if (bOp) { System.Threading.Monitor.Exit(DDCLock); } }
+                                                finally { if (bLockTaken) { System.Threading.Monitor.Exit(DDCLock); } }
 
                                                 lock (thisLockForEventInfo)
                                                 {
@@ -305,8 +303,8 @@ namespace LogReader
                                                                 string strNewFilename = m_ObjCommonTasks.GetNewFileLocation(strFileDumpName);
                                                                 File.Move(strFileDumpName, strNewFilename);
                                                             }
-                                                            double size2 = m_ObjCommonTasks.GetFileSizeInMB(strFileDumpNameTemp);
-                                                            if (size2 > 3)
+                                                            double sizeTemp = m_ObjCommonTasks.GetFileSizeInMB(strFileDumpNameTemp);
+                                                            if (sizeTemp > 3)
                                                             {
                                                                 string strNewFilename = m_ObjCommonTasks.GetNewFileLocation(strFileDumpNameTemp);
                                                                 File.Move(strFileDumpNameTemp, strNewFilename);
@@ -334,13 +332,13 @@ namespace LogReader
                         }
                         else if (!bIsMultiShareMapped)
                         {
-                            bTemp = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
+                            bFilterPass = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
                         }
                         if (objEventDetail != null && objEventDetail.bIsQtree.Equals("true", StringComparison.OrdinalIgnoreCase))
                         {
-                            bTemp = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
+                            bFilterPass = m_ObjCFilterEvents.IsFilterPass(m_ObjCRulesData, objEventDetail, ref strPriority, m_FileServerInfo);
                         }
-                        if (!bTemp)
+                        if (!bFilterPass)
                         {
                             objEventDetail = null;
                         }
@@ -364,8 +362,7 @@ namespace LogReader
                             string strModifyNewPath = objEventDetail.NewPath;
                             strModifyNewPath = objEventDetail.NewPath.Replace("/", "\\").TrimStart('/');
 
-                            List<string> EventDetailList = new List<string>();
-                            EventDetailList = GetListFromEventObject(objEventDetail, strOperation);
+                            List<string> EventDetailList = GetListFromEventObject(objEventDetail, strOperation);
 
                             string strPermissionChange = "";
                             if (strOperation == "!RD")
@@ -445,10 +442,10 @@ namespace LogReader
                             data_to_send += "CIFS|" + strPriority + "|" + objEventDetail.Where + "|" + strPermissionChange + "#";
 
 
-                            bool bOp = false;
+                            bool bLockTaken = false;
                             try
                             {
-                                System.Threading.Monitor.Enter(DDCLock, ref bOp);
+                                System.Threading.Monitor.Enter(DDCLock, ref bLockTaken);
                                 //Read PII file mime-type contain
                                 if (strOperation == "MD" || strOperation == "CR" || strOperation == "MV" || strOperation == "RE")
                                 {
@@ -464,9 +461,9 @@ namespace LogReader
                                     DDCInfo DDCFileContent = m_DDCInfoList.FindLast(dd => dd.FilePath == strModifyNewPath && dd.ContentType == strContentType && dd.RiskLevel == strRiskLevel);
                                     if (DDCFileContent == null)
                                     {
-                                        if (m_DDCInfoList.Count() > 10000)
+                                        if (m_DDCInfoList.Count() > Macro.DDCInfoList)
                                         {
-                                            m_DDCInfoList.RemoveRange(0, 5000);
+                                            m_DDCInfoList.RemoveRange(0, Macro.DDCInfoRemove);
                                         }
                                         m_DDCInfoList.Add(objDDC);
                                     }
@@ -493,9 +490,9 @@ namespace LogReader
                                         objDDC.FilePath = strModifyNewPath;
                                         objDDC.ContentType = strNewContentType;
                                         objDDC.RiskLevel = strNewRiskLevel;
-                                        if (m_DDCInfoList.Count() > 10000)
+                                        if (m_DDCInfoList.Count() > Macro.DDCInfoList)
                                         {
-                                            m_DDCInfoList.RemoveRange(0, 5000);
+                                            m_DDCInfoList.RemoveRange(0, Macro.DDCInfoRemove);
                                         }
                                         m_DDCInfoList.Add(objDDC);
                                     }
@@ -519,7 +516,7 @@ namespace LogReader
                                     }
                                 }
                             }
-                            finally { if (bOp) { System.Threading.Monitor.Exit(DDCLock); } }
+                            finally { if (bLockTaken) { System.Threading.Monitor.Exit(DDCLock); } }
 
                             lock (thisLockForEventInfo)
                             {
@@ -565,8 +562,8 @@ namespace LogReader
                                             string strNewFilename = m_ObjCommonTasks.GetNewFileLocation(strFileDumpName);
                                             File.Move(strFileDumpName, strNewFilename);
                                         }
-                                        double size2 = m_ObjCommonTasks.GetFileSizeInMB(strFileDumpNameTemp);
-                                        if (size2 > 3)
+                                        double sizeTemp = m_ObjCommonTasks.GetFileSizeInMB(strFileDumpNameTemp);
+                                        if (sizeTemp > 3)
                                         {
                                             string strNewFilename = m_ObjCommonTasks.GetNewFileLocation(strFileDumpNameTemp);
                                             File.Move(strFileDumpNameTemp, strNewFilename);

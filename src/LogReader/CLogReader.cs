@@ -79,7 +79,7 @@ namespace LogReader
         public List<DDCInfo> m_DDCInfoList = new List<DDCInfo>();
         string m_str_SecurityDetailFilePath = "";
         public int m_WriterThreadCount = 5;
-        private global::System.ComponentModel.Component component = new System.ComponentModel.Component();
+        private Component component = new Component();
         string m_NetAppFilerFolderPath = "";
         public Object thisLockForEventInfo = new Object();
         public Object thisLockForExtraEventInfo = new Object();
@@ -218,18 +218,18 @@ namespace LogReader
 
                     if (UserPermissionIOld.Count > UserPermissionINew.Count)
                     {
-                        bool _newUserAdded = false;
+                        bool bNewUserAdded = false;
                         
 
-                        foreach (CUserPermission _userPermData in UserPermissionIOld)
+                        foreach (CUserPermission objUserPermData in UserPermissionIOld)
                         {
                             bool deletedIntoNewFile = false;
-                            foreach(CUserPermission _newUserPermission in UserPermissionINew)
+                            foreach(CUserPermission objNewUserPermission in UserPermissionINew)
                             {
-                                if (_userPermData.CompareTo(_newUserPermission))
+                                if (objUserPermData.CompareTo(objNewUserPermission))
                                 {
                                     deletedIntoNewFile = true;
-                                    _newUserAdded = true;
+                                    bNewUserAdded = true;
                                     break;
                                 }
                             }
@@ -238,23 +238,23 @@ namespace LogReader
 
                             if (deletedIntoNewFile == false)
                             {
-                              if (!iTempUserNameNew.Contains(_userPermData.User_Name))
+                              if (!iTempUserNameNew.Contains(objUserPermData.User_Name))
                                 {
-                                    _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Removed_Permissions;
+                                    objUserPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Removed_Permissions;
                                 }
-                                else if (_userPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions)
+                                else if (objUserPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions)
                                 {
-                                    _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUser_NewPermission_Changed;
+                                    objUserPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUser_NewPermission_Changed;
                                 }
-                              UserPermissionList.Add(_userPermData);
+                              UserPermissionList.Add(objUserPermData);
                             }
                         }
-                        if (_newUserAdded == false)
+                        if (bNewUserAdded == false)
                         {
-                            foreach (CUserPermission _newUserPermission in UserPermissionINew)
+                            foreach (CUserPermission objNewUserPermission in UserPermissionINew)
                             {
-                                _newUserPermission.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Added_Permissions;
-                                UserPermissionList.Add(_newUserPermission);
+                                objNewUserPermission.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Added_Permissions;
+                                UserPermissionList.Add(objNewUserPermission);
                             }
                         }
 
@@ -286,12 +286,12 @@ namespace LogReader
                         {
                             UserPermissionList = new List<CUserPermission>();
 
-                            foreach (CUserPermission _userPermData in UserPermissionINew)
+                            foreach (CUserPermission objUserPermData in UserPermissionINew)
                             {
                                 bool deletedIntoNewFile = false;
-                                foreach (CUserPermission _newUserPermission in UserPermissionIOld)
+                                foreach (CUserPermission objNewUserPermission in UserPermissionIOld)
                                 {
-                                    if (_userPermData.CompareTo(_newUserPermission))
+                                    if (objUserPermData.CompareTo(objNewUserPermission))
                                     {
                                         deletedIntoNewFile = true;
                                         break;
@@ -299,43 +299,43 @@ namespace LogReader
                                 }
                                 if (deletedIntoNewFile == false)
                                 {
-                                    if (!iTempUserNameOld.Contains(_userPermData.User_Name))
+                                    if (!iTempUserNameOld.Contains(objUserPermData.User_Name))
                                     {
-                                        _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Added_Permissions;
+                                        objUserPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Added_Permissions;
                                     }
-                                    else if (_userPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions
-                                        || _userPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Added_Permissions)
+                                    else if (objUserPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions
+                                        || objUserPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Added_Permissions)
                                     {
-                                        _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUserWithNewPermission_Changed;
+                                        objUserPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUserWithNewPermission_Changed;
                                     }
-                                    UserPermissionList.Add(_userPermData);
+                                    UserPermissionList.Add(objUserPermData);
                                 }
                             }
 
 
                         }
 
-                        int _iMatchCount = 0;
-                        foreach(CUserPermission _newUserPermission in UserPermissionINew)
+                        int iMatchCount = 0;
+                        foreach(CUserPermission objNewUserPermission in UserPermissionINew)
                         {
-                            for(int _count=0;_count < UserPermissionList.Count();_count++)
+                            for(int iUserIndex=0;iUserIndex < UserPermissionList.Count();iUserIndex++)
                             {
-                                if (_newUserPermission.User_Name == UserPermissionList[_count].User_Name)
+                                if (objNewUserPermission.User_Name == UserPermissionList[iUserIndex].User_Name)
                                 {
-                                    _iMatchCount++;
+                                    iMatchCount++;
                                 }
                             }
                         }
 
-                        if (_iMatchCount != UserPermissionINew.Count())
+                        if (iMatchCount != UserPermissionINew.Count())
                         {
-                            foreach (CUserPermission _userPermData in UserPermissionIOld)
+                            foreach (CUserPermission objUserPermData in UserPermissionIOld)
                             {
 
                                 bool deletedIntoNewFile = false;
-                                foreach (CUserPermission _newUserPermission in UserPermissionINew)
+                                foreach (CUserPermission objNewUserPermission in UserPermissionINew)
                                 {
-                                    if (_userPermData.CompareTo(_newUserPermission))
+                                    if (objUserPermData.CompareTo(objNewUserPermission))
                                     {
                                         deletedIntoNewFile = true;
                                         break;
@@ -343,15 +343,15 @@ namespace LogReader
                                 }
                                 if (deletedIntoNewFile == false)
                                 {
-                                    if (!iTempUserNameNew.Contains(_userPermData.User_Name))
+                                    if (!iTempUserNameNew.Contains(objUserPermData.User_Name))
                                     {
-                                        _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Removed_Permissions;
+                                        objUserPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Removed_Permissions;
                                     }
-                                    else if (_userPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions)
+                                    else if (objUserPermData.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions)
                                     {
-                                        _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUser_NewPermission_Changed;
+                                        objUserPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUser_NewPermission_Changed;
                                     }
-                                    UserPermissionList = AddPermissionDetailInList(UserPermissionList, _userPermData);
+                                    UserPermissionList = AddPermissionDetailInList(UserPermissionList, objUserPermData);
                                 }
                             }
                         }
@@ -360,49 +360,49 @@ namespace LogReader
                     {
 
                        
-                        bool _userPermFound = false;
-                        foreach (CUserPermission _newUserPermission in UserPermissionINew)
+                        bool bUserPermFound = false;
+                        foreach (CUserPermission objNewUserPermission in UserPermissionINew)
                         {
                             bool deletedIntoNewFile = false;
-                            foreach (CUserPermission _userPermData in UserPermissionIOld)
+                            foreach (CUserPermission objUserPermData in UserPermissionIOld)
                             {
-                                if (_newUserPermission.CompareTo(_userPermData))
+                                if (objNewUserPermission.CompareTo(objUserPermData))
                                 {
-                                    _userPermFound = true;
+                                    bUserPermFound = true;
                                     deletedIntoNewFile = true;
                                     break;
                                 }
                             }
                             if (deletedIntoNewFile == false)
                             {
-                                if (!iTempUserNameOld.Contains(_newUserPermission.User_Name))
+                                if (!iTempUserNameOld.Contains(objNewUserPermission.User_Name))
                                 {
-                                    _newUserPermission.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Added_Permissions;
+                                    objNewUserPermission.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Added_Permissions;
                                 }
-                                else if (_newUserPermission.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions)
+                                else if (objNewUserPermission.iNewUserAdded == ManageOntap.NaSecurity.PermissionType.Removed_Permissions)
                                 {
-                                    _newUserPermission.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUserWithNewPermission_Changed;
+                                    objNewUserPermission.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.NewUserWithNewPermission_Changed;
                                 }
-                                UserPermissionList.Add(_newUserPermission);
+                                UserPermissionList.Add(objNewUserPermission);
                              }
                         }
-                        if (_userPermFound == false)
+                        if (bUserPermFound == false)
                         {
-                            foreach (CUserPermission _userPermData in UserPermissionIOld)
+                            foreach (CUserPermission objUserPermData in UserPermissionIOld)
                             {
-                                bool _newUserFoundFlag = false;
+                                bool bNewUserFound = false;
                                 for (int iCount = 0; iCount < UserPermissionList.Count(); iCount++)
                                 {
-                                    if (_userPermData.User_Name == UserPermissionList[iCount].User_Name)
+                                    if (objUserPermData.User_Name == UserPermissionList[iCount].User_Name)
                                     {
-                                        _newUserFoundFlag = true;
+                                        bNewUserFound = true;
                                         break;
                                     }
                                 }
-                                if (_newUserFoundFlag == false)
+                                if (bNewUserFound == false)
                                 {
-                                    _userPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Removed_Permissions;
-                                    UserPermissionList.Add(_userPermData);
+                                    objUserPermData.iNewUserAdded = ManageOntap.NaSecurity.PermissionType.Removed_Permissions;
+                                    UserPermissionList.Add(objUserPermData);
                                 }
                             }
                         }
@@ -640,10 +640,10 @@ namespace LogReader
         {
             try
             {
-                for (int _count = 0; _count < pUserPermissionNotFound.Count(); _count++)
+                for (int iUserIndex = 0; iUserIndex < pUserPermissionNotFound.Count(); iUserIndex++)
                 {
-                    if (pUserPermissionNotFound[_count].Permission_Type.Trim().Equals(ObjUserPermission.Permission_Type.Trim(), StringComparison.OrdinalIgnoreCase) &&
-                        pUserPermissionNotFound[_count].User_Name.Trim().Equals(ObjUserPermission.User_Name.Trim(), StringComparison.OrdinalIgnoreCase))
+                    if (pUserPermissionNotFound[iUserIndex].Permission_Type.Trim().Equals(ObjUserPermission.Permission_Type.Trim(), StringComparison.OrdinalIgnoreCase) &&
+                        pUserPermissionNotFound[iUserIndex].User_Name.Trim().Equals(ObjUserPermission.User_Name.Trim(), StringComparison.OrdinalIgnoreCase))
                         return pUserPermissionNotFound;
                 }
                 pUserPermissionNotFound.Add(ObjUserPermission);
