@@ -59,24 +59,24 @@ namespace LogReader
                 {
                     CUser_Policy ObjCUserPolicy = ObjCRules.User_Policy[j];
                     string strPolicyUser = ObjCUserPolicy.Users;
-                    strPolicyUser = strPolicyUser.Split('\\').Last<string>();
+                    strPolicyUser = strPolicyUser.Split('\\').Last();
                     string strEventUser = ObjCEventDetail.UserName;
                     if (strEventUser.Contains("/"))
                     {
                         strEventUser = strEventUser.Replace("/", @"\");
                     }
-                    strEventUser = strEventUser.Split('\\').Last<string>();
+                    strEventUser = strEventUser.Split('\\').Last();
                     strPolicyUser = strPolicyUser.ToLower();
                     strEventUser = strEventUser.ToLower();
                     bIncludeUser = false;
                     if (ObjCUserPolicy.User_Identity == "3")
                     {
                         int iMUser_Policy = (ObjCRules.User_Policy).Count();
-                        for (int M = 0; M < iMUser_Policy; M++)
+                        for (int iDefaultUserPolicy = 0; iDefaultUserPolicy < iMUser_Policy; iDefaultUserPolicy++)
                         {
-                            CUser_Policy ObjDefaultCUserPolicy = ObjCRules.User_Policy[M];
+                            CUser_Policy ObjDefaultCUserPolicy = ObjCRules.User_Policy[iDefaultUserPolicy];
                             string strMPolicyUser = ObjDefaultCUserPolicy.Users;
-                            strMPolicyUser = strMPolicyUser.Split('\\').Last<string>();
+                            strMPolicyUser = strMPolicyUser.Split('\\').Last();
                             if (strMPolicyUser.Equals(strEventUser, StringComparison.OrdinalIgnoreCase))
                             {
                                 bIncludeUser = true;
@@ -299,8 +299,8 @@ namespace LogReader
 				iDirectory = (ObjCDirectories.Directory).Count();
 				for (int i = 0; i < iDirectory; i++)
 				{
-					string str1 = ObjCEventDetail.NewPath.ToLower().TrimEnd('\\');
-                    if (str1 == ObjCDirectories.Directory[i].ToLower().TrimEnd('\\'))
+					string strNewPathLower = ObjCEventDetail.NewPath.ToLower().TrimEnd('\\');
+                    if (strNewPathLower == ObjCDirectories.Directory[i].ToLower().TrimEnd('\\'))
                     {
                         bIsDirectory = true;
                     }
@@ -310,8 +310,8 @@ namespace LogReader
 					}
                     if (ObjCEventDetail.NewPath.StartsWith(@"\\"))
                     {
-                        string[] strPath1 = ObjCEventDetail.NewPath.Split('\\');
-                        string strRemove = @"\\" + strPath1[2];
+                        string[] strNewPathParts = ObjCEventDetail.NewPath.Split('\\');
+                        string strRemove = @"\\" + strNewPathParts[2];
                         string strFilePath = System.Text.RegularExpressions.Regex.Replace(ObjCEventDetail.NewPath, strRemove, "");
                         if (strFilePath.StartsWith(@"\\"))
                         {
@@ -479,8 +479,8 @@ namespace LogReader
                                 }
                                 else if (strListName.EndsWith("*"))
                                 {
-                                    string strlistname1 = strListName.Split('*').First();
-                                    if (strOldFile.StartsWith(strlistname1, StringComparison.OrdinalIgnoreCase) || strNewFile.StartsWith(strlistname1, StringComparison.OrdinalIgnoreCase))
+                                    string strListNamePrefix = strListName.Split('*').First();
+                                    if (strOldFile.StartsWith(strListNamePrefix, StringComparison.OrdinalIgnoreCase) || strNewFile.StartsWith(strListNamePrefix, StringComparison.OrdinalIgnoreCase))
                                     {
                                         bIsMatch = true;
                                         break;
@@ -540,13 +540,13 @@ namespace LogReader
                         {
                             if (strOldFile.Contains('/') || strNewFile.Contains('/'))
                             {
-                                strOldFile = strOldFile.Split('/').Last<string>();
-                                strNewFile = strNewFile.Split('/').Last<string>();
+                                strOldFile = strOldFile.Split('/').Last();
+                                strNewFile = strNewFile.Split('/').Last();
                             }
                             else
                             {
-                                strOldFile = strOldFile.Split('\\').Last<string>();
-                                strNewFile = strNewFile.Split('\\').Last<string>();
+                                strOldFile = strOldFile.Split('\\').Last();
+                                strNewFile = strNewFile.Split('\\').Last();
                             }
                             Wildcard ObjWildcard = new Wildcard(strListName, RegexOptions.IgnoreCase);
                             if (ObjWildcard.IsMatch(strOldFile))
@@ -584,8 +584,8 @@ namespace LogReader
                             }
                             else if (strListName.StartsWith("*"))
                             {
-                                string strlistname2 = strListName.Split('*').Last();
-                                if (strOldFile.EndsWith(strlistname2, StringComparison.OrdinalIgnoreCase) || strNewFile.EndsWith(strlistname2, StringComparison.OrdinalIgnoreCase))
+                                string strListNameSuffix = strListName.Split('*').Last();
+                                if (strOldFile.EndsWith(strListNameSuffix, StringComparison.OrdinalIgnoreCase) || strNewFile.EndsWith(strListNameSuffix, StringComparison.OrdinalIgnoreCase))
                                 {
                                     bIsMatch = true;
                                     break;
@@ -597,8 +597,8 @@ namespace LogReader
                             }
                             else if (strListName.EndsWith("*"))
                             {
-                                string strlistname3 = strListName.Split('*').First();
-                                if (strOldFile.StartsWith(strlistname3, StringComparison.OrdinalIgnoreCase) || strNewFile.StartsWith(strlistname3, StringComparison.OrdinalIgnoreCase))
+                                string strListNamePrefix = strListName.Split('*').First();
+                                if (strOldFile.StartsWith(strListNamePrefix, StringComparison.OrdinalIgnoreCase) || strNewFile.StartsWith(strListNamePrefix, StringComparison.OrdinalIgnoreCase))
                                 {
                                     bIsMatch = true;
                                     break;
