@@ -258,7 +258,6 @@ namespace LogReader
 
                     if (results.Count() > 0)
                     {
-                        objOldEvent = new CEventDetail();
                         objOldEvent = results.Last();
                         objOldEvent.dateTime = objOldEvent.dateTime.Replace("'", "").Replace("T", " ");
 
@@ -303,8 +302,7 @@ namespace LogReader
                         var results = IREExtAttributeList.Where(Ev => Ev.NewPath == ObjNewEvent.NewPath).OrderBy(Ev => Ev.dateTime);
                         if (results.Count() > 0)
                         {
-                            CEventDetail objOldEvent = new CEventDetail();
-                            objOldEvent = results.Last();
+                            CEventDetail objOldEvent = results.Last();
                             objOldEvent.dateTime = objOldEvent.dateTime.Replace("'", "").Replace("T", " ");
 
                             TimeSpan diff = (DateTime.Parse(ObjNewEvent.dateTime) - DateTime.Parse(objOldEvent.dateTime));
@@ -327,8 +325,7 @@ namespace LogReader
                         var results = IREExtAttributeList.Where(Ev => Ev.NewPath == ObjNewEvent.NewPath).OrderBy(Ev => Ev.dateTime);
                         if (results.Count() > 0)
                         {
-                            CEventDetail objOldEvent = new CEventDetail();
-                            objOldEvent = results.Last();
+                            CEventDetail objOldEvent = results.Last();
                             objOldEvent.dateTime = objOldEvent.dateTime.Replace("'", "").Replace("T", " ");
 
                             TimeSpan diff = (DateTime.Parse(ObjNewEvent.dateTime) - DateTime.Parse(objOldEvent.dateTime));

@@ -28,16 +28,16 @@ namespace LogReader
                         GetNetShares.BuildNetShareEnumList("");
                     }
                     string[] array_FilePath = System.Text.RegularExpressions.Regex.Split(strFilePath, ";/");
-                    string strRemainFilePath = array_FilePath.Last<string>();
+                    string strRemainFilePath = array_FilePath.Last();
                     string strVolSharePath = array_FilePath.First().Replace("(", "").Replace(")", "");
-                    int iCount = m_pNetAppShare.Count<NetAppShare>();
+                    int iCount = m_pNetAppShare.Count();
                     if (m_iNetAppVersion< 8 && str_Event== "CR")
                     {
-                        for (int iTemp = 0; iTemp < m_pNetAppShare.Count<NetAppShare>(); iTemp++)
+                        for (int iTemp = 0; iTemp < m_pNetAppShare.Count(); iTemp++)
                         {
                             if (bIsFile == false)
                             {
-                                string strFullPath = m_pNetAppShare[iTemp].strNetAppShareFullPath + "\\" +array_FilePath.Last<string>();
+                                string strFullPath = m_pNetAppShare[iTemp].strNetAppShareFullPath + "\\" +array_FilePath.Last();
                                 if (strFullPath.Contains("/"))
                                 {
                                     strFullPath = strFullPath.Replace("/", "\\");
@@ -45,11 +45,10 @@ namespace LogReader
                                 if (File.Exists(strFullPath))
                                 {
                                     FileInfo objFile = new FileInfo(strFullPath);
-                                    DateTime str_CreationTime = objFile.CreationTime;
-                                    DateTime dt2 = DateTime.Parse(str_DateTime);
-                                    TimeSpan objditffenr = dt2 - str_CreationTime;
-                                    double dsaec = objditffenr.TotalSeconds;
-                                    if (Math.Abs(dsaec) < 10)
+                                    DateTime dCreationTime = objFile.CreationTime;
+                                    DateTime dEventTime = DateTime.Parse(str_DateTime);
+                                    double dDiffSeconds = (dEventTime - dCreationTime).TotalSeconds;
+                                    if (Math.Abs(dDiffSeconds) < 10)
                                     {
                                         str_ActualFullFilePath = strFullPath;
                                         return str_ActualFullFilePath;
@@ -59,7 +58,7 @@ namespace LogReader
 
                             else
                             {
-                                string strFullPath = m_pNetAppShare[iTemp].strNetAppShareFullPath + "\\" + array_FilePath.Last<string>();
+                                string strFullPath = m_pNetAppShare[iTemp].strNetAppShareFullPath + "\\" + array_FilePath.Last();
                                 if (strFullPath.Contains("/"))
                                 {
                                     strFullPath = strFullPath.Replace("/", "\\");
@@ -67,10 +66,10 @@ namespace LogReader
                                 if (Directory.Exists(strFullPath))
                                 {
                                     DirectoryInfo objDirFolder = new DirectoryInfo(strFullPath);
-                                    DateTime str_CreationTime = objDirFolder.CreationTime;
-                                    DateTime dt2 = DateTime.Parse(str_DateTime);
-                                    double dsaec = (dt2 - str_CreationTime).TotalSeconds;
-                                    if (Math.Abs(dsaec) < 10)
+                                    DateTime dCreationTime = objDirFolder.CreationTime;
+                                    DateTime dEventTime = DateTime.Parse(str_DateTime);
+                                    double dDiffSeconds = (dEventTime - dCreationTime).TotalSeconds;
+                                    if (Math.Abs(dDiffSeconds) < 10)
                                     {
                                         str_ActualFullFilePath = strFullPath;
                                         return str_ActualFullFilePath;
@@ -90,7 +89,7 @@ namespace LogReader
                         {
                             if (netAppObj1.Count() == 1)
                             {
-                                str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj1.First().strNetAppShareName;
+                                str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj1.First().strNetAppShareName;
                                 string strtempFilePath = strVolSharePath + "/" + strRemainFilePath;
                                 if (strtempFilePath.StartsWith(netAppObj1.First().strNetAppVolPath))
                                 {
@@ -104,7 +103,7 @@ namespace LogReader
                              from item in m_pNetAppShare
                              where strtempFilePath.StartsWith(item.strNetAppVolPath)
                              select item;
-                                    str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName;
+                                    str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName;
                                 }
 
                                 str_ActualFullFilePath = str_ActualFullFilePath + "\\" + strRemainFilePath;
@@ -124,11 +123,11 @@ namespace LogReader
                              select item;
                                     if (netAppObj2.Count() > 0)
                                     {
-                                        str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + strRemainFilePath;
+                                        str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + strRemainFilePath;
                                     }
                                     else
                                     {
-                                        str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj1.First().strNetAppShareName + "\\" + strRemainFilePath;
+                                        str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj1.First().strNetAppShareName + "\\" + strRemainFilePath;
                                     }
                                 }
                                 if (str_ActualFullFilePath.Contains("/"))
@@ -139,7 +138,7 @@ namespace LogReader
                         }
                         else
                         {
-                            str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last<string>();
+                            str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last();
                             if (str_ActualFullFilePath.Contains("/"))
                             {
                                 str_ActualFullFilePath = str_ActualFullFilePath.Replace("/", "\\");
@@ -160,16 +159,16 @@ namespace LogReader
                                  select item;
                                     if (netAppObj3.Count() > 0)
                                     {
-                                        str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + strRemainFilePath;
+                                        str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + strRemainFilePath;
                                     }
                                     else
                                     {
-                                        str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName + "\\" + strRemainFilePath;
+                                        str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName + "\\" + strRemainFilePath;
                                     }
                                 }
                                 else
                                 {
-                                    str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName + "\\" + strRemainFilePath;
+                                    str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName + "\\" + strRemainFilePath;
                                 }
                                 if (str_ActualFullFilePath.Contains("/"))
                                 {
@@ -188,7 +187,7 @@ namespace LogReader
                         {
                             if (netAppObj2.First().JunctionName + "/" + netAppObj2.First().strNetAppShareName!= netAppObj2.First().strNetAppVolPath)
                             {
-                                str_ActualFullFilePath = str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj2.First().strNetAppShareName;
+                                str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj2.First().strNetAppShareName;
                                 string strtempFilePath = strVolSharePath + "/" + strRemainFilePath;
                                 if (strtempFilePath.StartsWith(netAppObj2.First().strNetAppVolPath))
                                 {
@@ -202,7 +201,7 @@ namespace LogReader
                              from item in m_pNetAppShare
                              where strtempFilePath.StartsWith(item.strNetAppVolPath)
                              select item;
-                                    str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName;
+                                    str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName;
                                 }
 
                                 str_ActualFullFilePath = str_ActualFullFilePath + "\\" + strRemainFilePath;
@@ -213,7 +212,7 @@ namespace LogReader
                             }
                             else
                             {
-                                str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last<string>();
+                                str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last();
                                 if (str_ActualFullFilePath.Contains("/"))
                                 {
                                     str_ActualFullFilePath = str_ActualFullFilePath.Replace("/", "\\");
@@ -234,16 +233,16 @@ namespace LogReader
                                      select item;
                                         if (netAppObj3.Count() > 0)
                                         {
-                                            str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + strRemainFilePath;
+                                            str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + strRemainFilePath;
                                         }
                                         else
                                         {
-                                            str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName + "\\" + strRemainFilePath;
+                                            str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName + "\\" + strRemainFilePath;
                                         }
                                     }
                                     else
                                     {
-                                        str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName + "\\" + strRemainFilePath;
+                                        str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj.First().strNetAppShareName + "\\" + strRemainFilePath;
                                     }
                                     if (str_ActualFullFilePath.Contains("/"))
                                     {
@@ -252,7 +251,7 @@ namespace LogReader
                                 }
                                 if (str_ActualFullFilePath != "" && !str_ActualFullFilePath.Contains(netAppObj2.First().strNetAppShareName))
                                 {
-                                    str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj2.First().strNetAppShareName + "\\" + array_FilePath.Last<string>();
+                                    str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj2.First().strNetAppShareName + "\\" + array_FilePath.Last();
                                 }
                             }
                         }
@@ -288,7 +287,7 @@ namespace LogReader
                                 }
                                 else
                                 {
-                                    str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last<string>();
+                                    str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last();
                                     if (str_ActualFullFilePath.Contains("/"))
                                     {
                                         str_ActualFullFilePath = str_ActualFullFilePath.Replace("/", "\\");
@@ -314,7 +313,7 @@ namespace LogReader
                                     }
                                     else
                                     {
-                                        str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last<string>();
+                                        str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last();
                                         if (str_ActualFullFilePath.Contains("/"))
                                         {
                                             str_ActualFullFilePath = str_ActualFullFilePath.Replace("/", "\\");
@@ -340,12 +339,12 @@ namespace LogReader
                             {
                                 if (netAppObj1_1.First().JunctionName + "/" + netAppObj1_1.First().strNetAppShareName != netAppObj1_1.First().strNetAppVolPath)
                                 {
-                                    string[] array_FilePath_ = System.Text.RegularExpressions.Regex.Split(TempstrFilePath, netAppObj1_1.First().strNetAppVolPath);
-                                    str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj1_1.First().strNetAppShareName + array_FilePath_.Last<string>().Replace("/", "\\");
+                                    string[] array_VolRemainPath = System.Text.RegularExpressions.Regex.Split(TempstrFilePath, netAppObj1_1.First().strNetAppVolPath);
+                                    str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + netAppObj1_1.First().strNetAppShareName + array_VolRemainPath.Last().Replace("/", "\\");
                                 }
                                 else
                                 {
-                                    str_ActualFullFilePath = @str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last<string>();
+                                    str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last();
                                     if (str_ActualFullFilePath.Contains("/"))
                                     {
                                         str_ActualFullFilePath = str_ActualFullFilePath.Replace("/", "\\");
@@ -357,7 +356,7 @@ namespace LogReader
                         }
                         if (m_iNetAppVersion< 8 && str_Event == "CR" && str_ActualFullFilePath=="")
                         {
-                            str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last<string>();
+                            str_ActualFullFilePath = "\\\\" + m_FileServerInfo.FileServerIPOrName + "\\" + array_FilePath.Last();
                         }
                     }                    
 
@@ -387,7 +386,7 @@ namespace LogReader
                 {
                     GetNetShares.BuildNetShareEnumList("");
                 }
-                int m_iUNCPathCount = m_pNetAppShare.Count<NetAppShare>();
+                int iUNCPathCount = m_pNetAppShare.Count();
                 string strtempFilePath = strFilePath;
 
                 if (strtempFilePath.StartsWith("("))
@@ -396,7 +395,7 @@ namespace LogReader
                     strtempFilePath = strtempFilePath.Replace(");", "");
                     strtempFilePath = strtempFilePath.Replace("/", "\\");
                 }
-                for (int iCount = 0; iCount < m_iUNCPathCount; iCount++)
+                for (int iCount = 0; iCount < iUNCPathCount; iCount++)
                 {
                     if (strtempFilePath.StartsWith(m_pNetAppShare[iCount].strNetAppVolPath))
                     {
@@ -427,8 +426,8 @@ namespace LogReader
                             {
 
                                 string[] str_HandleID_Array = str_HandleID.Split(';');
-                                string str_HandleID_ = str_HandleID_Array.First<string>();
-                                if (m_pNetAppShare[iCount].strNetAppShareHandleID == str_HandleID_)
+                                string str_FirstHandleID = str_HandleID_Array.First();
+                                if (m_pNetAppShare[iCount].strNetAppShareHandleID == str_FirstHandleID)
                                 {
                                     if (!lstfinalPath.Contains(m_pNetAppShare[iCount].strNetAppShareFullPath + "\\" + strFilePath.Replace('/', '\\').TrimStart(new Char[] { '\\' })))
                                         lstfinalPath.Add(m_pNetAppShare[iCount].strNetAppShareFullPath + "\\" + strFilePath.Replace('/', '\\').TrimStart(new Char[] { '\\' }));
@@ -438,8 +437,8 @@ namespace LogReader
                         else
                         {
                             string[] str_HandleID_Array = str_HandleID.Split(';');
-                            string str_HandleID_ = str_HandleID_Array.First<string>();
-                            if (m_pNetAppShare[iCount].strNetAppShareHandleID == str_HandleID_)
+                            string str_FirstHandleID = str_HandleID_Array.First();
+                            if (m_pNetAppShare[iCount].strNetAppShareHandleID == str_FirstHandleID)
                             {
                                 if (!lstfinalPath.Contains(m_pNetAppShare[iCount].strNetAppShareFullPath + "\\" + strFilePath.Replace('/', '\\').TrimStart(new Char[] { '\\' })))
                                     lstfinalPath.Add(m_pNetAppShare[iCount].strNetAppShareFullPath + "\\" + strFilePath.Replace('/', '\\').TrimStart(new Char[] { '\\' }));
@@ -467,8 +466,8 @@ namespace LogReader
                             {
 
                                 string[] str_HandleID_Array = str_HandleID.Split(';');
-                                string str_HandleID_ = str_HandleID_Array.First<string>();
-                                if (m_pNetAppShare[iCount].strNetAppShareHandleID == str_HandleID_)
+                                string str_FirstHandleID = str_HandleID_Array.First();
+                                if (m_pNetAppShare[iCount].strNetAppShareHandleID == str_FirstHandleID)
                                 {
                                     if (!lstfinalPath.Contains(m_pNetAppShare[iCount].strNetAppShareFullPath + "\\" + strFilePath.Replace('/', '\\').TrimStart(new Char[] { '\\' })))
                                         lstfinalPath.Add(m_pNetAppShare[iCount].strNetAppShareFullPath + "\\" + strFilePath.Replace('/', '\\').TrimStart(new Char[] { '\\' }));
@@ -478,8 +477,8 @@ namespace LogReader
                         else
                         {
                             string[] str_HandleID_Array = str_HandleID.Split(';');
-                            string str_HandleID_ = str_HandleID_Array.First<string>();
-                            if (m_pNetAppShare[iCount].strNetAppShareHandleID == str_HandleID_)
+                            string str_FirstHandleID = str_HandleID_Array.First();
+                            if (m_pNetAppShare[iCount].strNetAppShareHandleID == str_FirstHandleID)
                             {
                                 if (!lstfinalPath.Contains(m_pNetAppShare[iCount].strNetAppShareFullPath + "\\" + strFilePath.Replace('/', '\\').TrimStart(new Char[] { '\\' })))
                                     lstfinalPath.Add(m_pNetAppShare[iCount].strNetAppShareFullPath + "\\" + strFilePath.Replace('/', '\\').TrimStart(new Char[] { '\\' }));
@@ -489,11 +488,11 @@ namespace LogReader
                     }
                 }
 
-                if (lstfinalPath.Count<string>() == 0)
+                if (lstfinalPath.Count() == 0)
                 {
                     return strFilePath;
                 }
-                else if (lstfinalPath.Count<string>() >= 1)
+                else if (lstfinalPath.Count() >= 1)
                 {
                     return lstfinalPath[0];
                 }

@@ -73,10 +73,10 @@ namespace LogReader
                 }
                 
 
-                var strDataPath1 = m_FileServerInfo.DllCurrentPath + "\\DumpData";
-                if (!Directory.Exists(strDataPath1))
+                var strDumpFolderPath = m_FileServerInfo.DllCurrentPath + "\\DumpData";
+                if (!Directory.Exists(strDumpFolderPath))
                 {
-                    Directory.CreateDirectory(strDataPath1);
+                    Directory.CreateDirectory(strDumpFolderPath);
                 }
 
                 if (File.Exists(strDataDumpFile) == false)
@@ -200,7 +200,7 @@ namespace LogReader
 
                             if (m_FileServerInfo.bDataDump == true)
                             {
-                                int iFileCount1 = 0;
+                                int iFileCount = 0;
                                 bDataFromFolder = true;
                                 
                                 DirectoryInfo dir = new DirectoryInfo(strDataDumpPath);
@@ -212,20 +212,20 @@ namespace LogReader
                                 foreach (FileInfo file in lstFiles)
                                 {
 
-                                    iFileCount1 += 1;
+                                    iFileCount += 1;
 
                                     string strData = File.ReadAllText(file.FullName);
 
-                                    string[] dataArr124 = Regex.Split(strData, "<#LEPSEP#>");
-                                    for (int iTot = 0; iTot < dataArr124.Count(); iTot++)
+                                    string[] strEventXmlArray = Regex.Split(strData, Macro.SEPRATOR);
+                                    for (int iTot = 0; iTot < strEventXmlArray.Count(); iTot++)
                                     {
 
-                                        if (dataArr124[iTot] != "" && dataArr124[iTot].EndsWith("</netapp>"))
+                                        if (strEventXmlArray[iTot] != "" && strEventXmlArray[iTot].EndsWith("</netapp>"))
                                         {
                                             XmlSerializer serializer1 = new XmlSerializer(typeof(CEventDetail));
                                             try
                                             {
-                                            using (StringReader reader1 = new StringReader(dataArr124[iTot].Replace("&", "&amp;")))
+                                            using (StringReader reader1 = new StringReader(strEventXmlArray[iTot].Replace("&", "&amp;")))
                                             {
                                                 m_pEventDetail.Enqueue((CEventDetail)serializer1.Deserialize(reader1));
                                             }
@@ -241,7 +241,7 @@ namespace LogReader
                                     File.Delete(file.FullName);
                                     
 
-                                    if (iFileCount1 > 50)
+                                    if (iFileCount > 50)
                                     {
                                         bBreakFor = true;
                                         break;
@@ -262,7 +262,7 @@ namespace LogReader
                             {
                                 if (bDataFromFolder == true)
                                 {
-                                    int iFileCount1 = 0;
+                                    int iFileCount = 0;
                                   
 
 
@@ -278,15 +278,15 @@ namespace LogReader
 
                                         string strData = File.ReadAllText(file.FullName);
 
-                                        string[] dataArr124 = Regex.Split(strData, "<#LEPSEP#>");
-                                        for (int iTot = 0; iTot < dataArr124.Count(); iTot++)
+                                        string[] strEventXmlArray = Regex.Split(strData, Macro.SEPRATOR);
+                                        for (int iTot = 0; iTot < strEventXmlArray.Count(); iTot++)
                                         {
 
-                                            if (dataArr124[iTot] != "" && dataArr124[iTot].EndsWith("</netapp>"))
+                                            if (strEventXmlArray[iTot] != "" && strEventXmlArray[iTot].EndsWith("</netapp>"))
                                             {
                                                 XmlSerializer serializer1 = new XmlSerializer(typeof(CEventDetail));
                                                 using (StringReader reader1 =
-                                                    new StringReader(dataArr124[iTot].Replace("&", "&amp;")))
+                                                    new StringReader(strEventXmlArray[iTot].Replace("&", "&amp;")))
                                                 {
                                                     m_pEventDetail.Enqueue(
                                                         (CEventDetail) serializer1.Deserialize(reader1));
@@ -299,7 +299,7 @@ namespace LogReader
                                         File.Delete(file.FullName);
                                         bDataFromFolder = false;
 
-                                        if (iFileCount1 > 50)
+                                        if (iFileCount > 50)
                                         {
                                             bBreakFor = true;
                                             break;

@@ -25,13 +25,13 @@ namespace LogReader
 
                 String strBuffer = "";
                 int iBufferCount = 0;
-                string sConcurrent = m_FileServerInfo?.DllCurrentPath + "\\DumpData";
-                string sFilePath = sConcurrent + ".txt";
+                string sDumpFolder = m_FileServerInfo?.DllCurrentPath + "\\DumpData";
+                string sFilePath = sDumpFolder + ".txt";
                 if (m_FileServerInfo != null)
                 {
-                    if (!Directory.Exists(sConcurrent))
+                    if (!Directory.Exists(sDumpFolder))
                     {
-                        Directory.CreateDirectory(sConcurrent);
+                        Directory.CreateDirectory(sDumpFolder);
                     }
                 }
 
@@ -341,9 +341,9 @@ namespace LogReader
                                                         _DDCInfo.FilePath = ObjRawEventDetail.NewPath;
                                                         _DDCInfo.ContentType = ContentType;
                                                         _DDCInfo.RiskLevel = RiskType;
-                                                        if (m_DDCInfoList.Count() > 10000)
+                                                        if (m_DDCInfoList.Count() > Macro.DDCInfoList)
                                                         {
-                                                            m_DDCInfoList.RemoveRange(0, 5000);
+                                                            m_DDCInfoList.RemoveRange(0, Macro.DDCInfoRemove);
                                                         }
                                                         m_DDCInfoList.Add(_DDCInfo);
                                                     }
@@ -360,9 +360,9 @@ namespace LogReader
                                                         _DDCInfo.FilePath = ObjRawEventDetail.NewPath;
                                                         _DDCInfo.ContentType = ContentType;
                                                         _DDCInfo.RiskLevel = RiskType;
-                                                        if (m_DDCInfoList.Count() > 10000)
+                                                        if (m_DDCInfoList.Count() > Macro.DDCInfoList)
                                                         {
-                                                            m_DDCInfoList.RemoveRange(0, 5000);
+                                                            m_DDCInfoList.RemoveRange(0, Macro.DDCInfoRemove);
                                                         }
                                                         m_DDCInfoList.Add(_DDCInfo);
                                                     }
@@ -419,13 +419,13 @@ namespace LogReader
                                                 {
                                                     iBufferCount++;
 
-                                                    strBuffer = strBuffer + "<#LEPSEP#>" + "<netapp><ndt>" + objEventDetail.dateTime + "</ndt><nen>" + objEventDetail.str_EventName + "</nen><nw>" + objEventDetail.What + "</nw><ns>" + objEventDetail.Status + "</ns><npn>" + objEventDetail.ProcessName + "</npn><nop>" + objEventDetail.OldPath + "</nop><nnp>" + objEventDetail.NewPath + "</nnp><nun>" + objEventDetail.UserName + "</nun><nos>" + objEventDetail.OldSecurity + "</nos><nns>" + objEventDetail.NewSecurity + "</nns><nwhe>" + objEventDetail.Where + "</nwhe><nidr>" + objEventDetail.bIsDir + "</nidr><nise>" + objEventDetail.bIsShareEvent + "</nise><niqt>" + objEventDetail.bIsQtree.ToString() + "</niqt></netapp>";
+                                                    strBuffer = strBuffer + Macro.SEPRATOR + "<netapp><ndt>" + objEventDetail.dateTime + "</ndt><nen>" + objEventDetail.str_EventName + "</nen><nw>" + objEventDetail.What + "</nw><ns>" + objEventDetail.Status + "</ns><npn>" + objEventDetail.ProcessName + "</npn><nop>" + objEventDetail.OldPath + "</nop><nnp>" + objEventDetail.NewPath + "</nnp><nun>" + objEventDetail.UserName + "</nun><nos>" + objEventDetail.OldSecurity + "</nos><nns>" + objEventDetail.NewSecurity + "</nns><nwhe>" + objEventDetail.Where + "</nwhe><nidr>" + objEventDetail.bIsDir + "</nidr><nise>" + objEventDetail.bIsShareEvent + "</nise><niqt>" + objEventDetail.bIsQtree.ToString() + "</niqt></netapp>";
 
                                                     if (iBufferCount > 50)
                                                     {
                                                         if (strBuffer.Length > 20)
                                                         {
-                                                            File.AppendAllText(sConcurrent + "\\" + DateTime.Now.Ticks.ToString() + ".netapp", strBuffer);
+                                                            File.AppendAllText(sDumpFolder + "\\" + DateTime.Now.Ticks.ToString() + ".netapp", strBuffer);
                                                         }
                                                         strBuffer = "";
                                                         iBufferCount = 0;
@@ -460,7 +460,7 @@ namespace LogReader
                 {
                     if (strBuffer.Length > 20)
                     {
-                        File.AppendAllText(sConcurrent + "\\" + DateTime.Now.Ticks.ToString() + ".netapp", strBuffer);
+                        File.AppendAllText(sDumpFolder + "\\" + DateTime.Now.Ticks.ToString() + ".netapp", strBuffer);
                     }
 
                 }

@@ -391,18 +391,18 @@ namespace LogReader
 
                     string strFileNameWithOutExt = str_RequiredFileName.Replace(str_RequiredFileExtention, "");
 
-                    int strNewWord = str_FileLocation.LastIndexOf(strFileNameWithOutExt);
-                    if (strNewWord > 0)
+                    int iFileNameIndex = str_FileLocation.LastIndexOf(strFileNameWithOutExt);
+                    if (iFileNameIndex > 0)
                     {
 
                         int iLength = strFileNameWithOutExt.Length;
-                        str_FileLocation = str_FileLocation.Remove(strNewWord, iLength + 4);
+                        str_FileLocation = str_FileLocation.Remove(iFileNameIndex, iLength + 4);
                     }
-                    string str_FilderNumber = (m_iFolder - 1).ToString();
-                    int strNewWord1 = strFileNameWithOutExt.IndexOf(str_FilderNumber);
-                    if (strNewWord1 > 0)
+                    string str_FolderNumber = (m_iFolder - 1).ToString();
+                    int iFolderNumberIndex = strFileNameWithOutExt.IndexOf(str_FolderNumber);
+                    if (iFolderNumberIndex > 0)
                     {
-                        string strOriginalWord = strFileNameWithOutExt.Remove(strNewWord1);
+                        string strOriginalWord = strFileNameWithOutExt.Remove(iFolderNumberIndex);
                         str_FileLocation = str_FileLocation + strOriginalWord + m_iFolder + str_RequiredFileExtention;
                     }
                     else

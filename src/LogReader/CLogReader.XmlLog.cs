@@ -122,7 +122,6 @@ namespace LogReader
         private bool ReadXMLContent(string strFileContent)
         {
             bool bIsSuccess = true;
-            List<CEventDetail> pDetial = new List<CEventDetail>();
             if (m_pEventDetail == null)
                 m_pEventDetail = Queue.Synchronized(new Queue());
             try
@@ -237,7 +236,6 @@ namespace LogReader
                 m_pEventDetail = Queue.Synchronized(new Queue());
 
 
-            List<CEventDetail> pDetial = new List<CEventDetail>();
 
             try
             {
@@ -321,7 +319,7 @@ namespace LogReader
 
         private string TryReplaceInvaludTag(string strFileContent, XmlException exas)
         {
-            string strnull = "";
+            string strReturnContent = "";
             bool bIsRemoved = false;
             try
             {
@@ -358,19 +356,19 @@ namespace LogReader
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(strFileContent);
 
-                strnull = strFileContent;
+                strReturnContent = strFileContent;
 
             }
             catch (XmlException exa1)
             {
                 if (bIsRemoved == false)
                 {
-                    return strnull;
+                    return strReturnContent;
                 }
                 string strResult = TryReplaceInvaludTag(strFileContent, exa1);
                 return strResult;
             }
-            return strnull;
+            return strReturnContent;
         }
 
 
