@@ -28,7 +28,7 @@ namespace LogReader
                 string strA2Value = "";
                 string strA3Value = "";
                 string strCWD = "";
-                string strpath7 = "";
+                string strWhere = "";
                 string strOldSec = "";
                 string strNewSec = "";
                 int items = 0;
@@ -360,7 +360,7 @@ namespace LogReader
                     objEventDetail_out.Status = strStatusValue;
                     objEventDetail_out.UserName = strUserNameValue;
                     objEventDetail_out.What = strSysCallValue;
-                    objEventDetail_out.Where = strpath7;
+                    objEventDetail_out.Where = strWhere;
                 }
                 else
                 {

@@ -18,7 +18,7 @@ namespace LogReader
             {
                 bool bOnlyFirstTimeRead = true;
                 m_ObjCommonTasks.WriteNetAppLog("Enter M_ReaderWorkerProcessForLinux_DoWork ", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
-                string conPathRetrun = "";
+                string strConnectedPath = "";
                 bool bConnectionCreated = false;
                 CCommSett objCCommSett = new CCommSett();
                 CommonTasks objCommonTasks = new CommonTasks(m_FileServerInfo.DllCurrentPath);
@@ -30,58 +30,58 @@ namespace LogReader
                         WriteStatus("m_ReaderWorkerProcess.CancellationPending -> True");
                         break;
                     }
-                    int iConnFIRST = -1;
-                    if (conPathRetrun == "")
+                    int iLogonStatus = -1;
+                    if (strConnectedPath == "")
                     {
-                        string getIPOrHost = m_FileServerInfo.FileServerIPOrName;
+                        string strIPOrName = m_FileServerInfo.FileServerIPOrName;
                         //Check connection  here with true parameter
                         if (objCommonTasks.CheckOrCreateConnection(m_FileServerInfo.FileServerIPOrName, m_FileServerInfo.LogVolumeName,
-                            m_FileServerInfo.DomainName, ref getIPOrHost, m_FileServerInfo.DomainUserName, m_FileServerInfo.DomainPassword,
-                            ref iConnFIRST, ref conPathRetrun) == false)
+                            m_FileServerInfo.DomainName, ref strIPOrName, m_FileServerInfo.DomainUserName, m_FileServerInfo.DomainPassword,
+                            ref iLogonStatus, ref strConnectedPath) == false)
                         {
                             string strErroMessage = "";
-                            if (iConnFIRST == -1)
+                            if (iLogonStatus == -1)
                             {
-                                strErroMessage = "Ping failed : " + m_FileServerInfo.FileServerIPOrName + " or " + getIPOrHost;
+                                strErroMessage = "Ping failed : " + m_FileServerInfo.FileServerIPOrName + " or " + strIPOrName;
                             }
-                            else if (iConnFIRST == 0)
+                            else if (iLogonStatus == 0)
                             {
-                                strErroMessage = "Connectionm make but LFSAgent folder access failed with " + m_FileServerInfo.FileServerIPOrName + " or " + getIPOrHost;
+                                strErroMessage = "Connectionm make but LFSAgent folder access failed with " + m_FileServerInfo.FileServerIPOrName + " or " + strIPOrName;
                             }
                             else
                             {
-                                strErroMessage = "M_ReaderWorkerProcess_DoWork->CheckOrCreateConnection-> FirstAttempt->ErrorCode:" + iConnFIRST;
+                                strErroMessage = "M_ReaderWorkerProcess_DoWork->CheckOrCreateConnection-> FirstAttempt->ErrorCode:" + iLogonStatus;
                             }
                             objCommonTasks.WriteNetAppLog(strErroMessage, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
-                            if (iConnFIRST == 1326 || iConnFIRST == 86 || iConnFIRST == 1330 || iConnFIRST == 1331 || iConnFIRST == 1327 || iConnFIRST == 1325 || iConnFIRST == 1324 || iConnFIRST == 1323)
+                            if (iLogonStatus == 1326 || iLogonStatus == 86 || iLogonStatus == 1330 || iLogonStatus == 1331 || iLogonStatus == 1327 || iLogonStatus == 1325 || iLogonStatus == 1324 || iLogonStatus == 1323)
                             {
                                 m_bIsLogonConnectionFail = true;
                             }
                             bConnectionCreated = false;
-                            conPathRetrun = "";
+                            strConnectedPath = "";
                             Thread.Sleep(30000);
 
                             continue;
                         }
                         else
                         {
-                            objCommonTasks.WriteNetAppLog("GetIP or Host:  " + getIPOrHost, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
-                            objCommonTasks.WriteNetAppLog("Connection make successfully with " + conPathRetrun, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                            objCommonTasks.WriteNetAppLog("GetIP or Host:  " + strIPOrName, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                            objCommonTasks.WriteNetAppLog("Connection make successfully with " + strConnectedPath, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
                             m_bIsLogonConnectionFail = false;
                             bConnectionCreated = true;
                             if (m_FileServerInfo.FileServerIPOrName == "")
                             {
-                                m_FileServerInfo.FileServerIPOrName = getIPOrHost;
+                                m_FileServerInfo.FileServerIPOrName = strIPOrName;
                             }
                           
                         }
                     }
                     else
                     {
-                        if (Directory.Exists(conPathRetrun) == false)
+                        if (Directory.Exists(strConnectedPath) == false)
                         {
-                            objCommonTasks.WriteNetAppLog("Connection not found with " + conPathRetrun, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
-                            conPathRetrun = "";
+                            objCommonTasks.WriteNetAppLog("Connection not found with " + strConnectedPath, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                            strConnectedPath = "";
                             bConnectionCreated = false;
                             Thread.Sleep(30000);
                             continue;
@@ -89,10 +89,10 @@ namespace LogReader
                     }
                     if (bConnectionCreated)
                     {
-                        string strFullCopyPathAccumulatedLogs = conPathRetrun.TrimEnd(new char[] { '\\' }) + "\\AuditLogs";
+                        string strFullCopyPathAccumulatedLogs = strConnectedPath.TrimEnd(new char[] { '\\' }) + "\\AuditLogs";
                         string strFilePathOfAccumulatedLogs = m_FileServerInfo.DllCurrentPath;
 
-                        if (Directory.Exists(conPathRetrun))
+                        if (Directory.Exists(strConnectedPath))
                         {
                             if (Directory.Exists(strFullCopyPathAccumulatedLogs) == false)
                             {
@@ -130,13 +130,13 @@ namespace LogReader
                                 break;
                             }
                         }
-                        string idxCommettFilePath = conPathRetrun.TrimEnd(new char[] { '\\' }) + "\\CommSett.txt";
-                        if (CheckCommSettFileUpdate(idxCommettFilePath))
+                        string strCommSettFilePath = strConnectedPath.TrimEnd(new char[] { '\\' }) + "\\CommSett.txt";
+                        if (CheckCommSettFileUpdate(strCommSettFilePath))
                         {
                             objCommonTasks.WriteNetAppLog("Comm SettFile updated found ", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
                             try
                             {
-                                objCCommSett = objCommonTasks.ReadCommSettFile(idxCommettFilePath);
+                                objCCommSett = objCommonTasks.ReadCommSettFile(strCommSettFilePath);
                                 if (string.IsNullOrEmpty(objCCommSett.str_IPCOUNT) == false)
                                 {
                                     objCommonTasks.WriteNetAppLog("IPCOUNT found in Commsett.txt  " + objCCommSett.str_IPCOUNT, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
@@ -146,9 +146,9 @@ namespace LogReader
                                     if (objCCommSett.List_IP.Contains(strLocalENIP) == false)
                                     {
                                         objCommonTasks.WriteNetAppLog("Local System IP not found in CommSett.txt in linux Machine Share going to compare all IP list " + strLocalENIP, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
-                                        List<string> pNamess = objCommonTasks.GetAllLocalIPAddress();
-                                        var myC = objCCommSett.List_IP.Intersect(pNamess);
-                                        int iAnyIPFoundOrNot = myC.Count();
+                                        List<string> pLocalIPs = objCommonTasks.GetAllLocalIPAddress();
+                                        var pMatchedIPs = objCCommSett.List_IP.Intersect(pLocalIPs);
+                                        int iAnyIPFoundOrNot = pMatchedIPs.Count();
                                         if (iAnyIPFoundOrNot == 0)
                                         {
                                             objCommonTasks.WriteNetAppLog("local ip not found or Any local system ip not found in commsett.txt", m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
@@ -175,8 +175,8 @@ namespace LogReader
                                         {
                                             iIndex = 0;
                                         }
-                                        string commettFilePath = conPathRetrun.TrimEnd(new char[] { '\\' }) + "\\ServerCommIP.txt";
-                                        using (var writer = new BinaryWriter(File.Open(commettFilePath, FileMode.Create)))
+                                        string strServerCommIPFilePath = strConnectedPath.TrimEnd(new char[] { '\\' }) + "\\ServerCommIP.txt";
+                                        using (var writer = new BinaryWriter(File.Open(strServerCommIPFilePath, FileMode.Create)))
                                         {
                                             writer.Write(iIndex);
                                         }
@@ -200,7 +200,7 @@ namespace LogReader
                                 bOnlyFirstTimeRead = false;
                                 if (File.Exists(ruleFile) == false)
                                 {
-                                    string ruleFileLinuxShare = conPathRetrun.TrimEnd(new char[] { '\\' }) + "\\Sett.ndr";
+                                    string ruleFileLinuxShare = strConnectedPath.TrimEnd(new char[] { '\\' }) + "\\Sett.ndr";
                                     bool bnCopy = File.Exists(ruleFileLinuxShare);
                                     if (bnCopy == true)
                                     {
@@ -262,17 +262,17 @@ namespace LogReader
                                 if (bDecompress)
                                 {
                                     string strNormalLogName = strFullPath.TrimEnd(new char[] { '\\' }) + "\\" + strOnlyFileWithoutExt + ".log";
-                                    string strInterplatedLogName = strFullPath.TrimEnd(new char[] { '\\' }) + "\\" + strOnlyFileWithoutExt + "i.log";
+                                    string strInterpretedLogName = strFullPath.TrimEnd(new char[] { '\\' }) + "\\" + strOnlyFileWithoutExt + "i.log";
                                     //read decompressed file
                                     if (File.Exists(strNormalLogName))
                                     {
-                                        if (File.Exists(strInterplatedLogName))
+                                        if (File.Exists(strInterpretedLogName))
                                         {
                                             FileInfo fiFirst = new FileInfo(strNormalLogName);
-                                            FileInfo fiSecond = new FileInfo(strInterplatedLogName);
+                                            FileInfo fiSecond = new FileInfo(strInterpretedLogName);
                                             if (fiFirst.Length > 0 && fiSecond.Length > 0)
                                             {
-                                                ReadLinuxLogAndFillQueue(strNormalLogName, strInterplatedLogName);
+                                                ReadLinuxLogAndFillQueue(strNormalLogName, strInterpretedLogName);
                                             }
                                             else
                                             {
@@ -281,7 +281,7 @@ namespace LogReader
                                         }
                                         else
                                         {
-                                            objCommonTasks.WriteNetAppLog("Interpreted File Exist failed so not go to ReadLinuxLogAndFillQueue:- " + strInterplatedLogName, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
+                                            objCommonTasks.WriteNetAppLog("Interpreted File Exist failed so not go to ReadLinuxLogAndFillQueue:- " + strInterpretedLogName, m_FileServerInfo.FileServerIPOrName, OperatingSystem.Linux, m_FileServerInfo.str_ErrorFilePath);
                                         }
                                     }
                                     else

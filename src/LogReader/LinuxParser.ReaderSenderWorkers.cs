@@ -254,20 +254,20 @@ namespace LogReader
                                         ObjLogReader.m_pNetAppShare = new List<NetAppShare>();
                                     }
                                 }
-                                for (int strFileReadAllIndex = 0; strFileReadAllIndex < strlist.Count(); strFileReadAllIndex++)
+                                for (int iLineIndex = 0; iLineIndex < strlist.Count(); iLineIndex++)
                                 {
-                                    if (strlist[strFileReadAllIndex] != "")
+                                    if (strlist[iLineIndex] != "")
                                     {
                                         if (strlist[0].Split('#').Count() == 3)
                                         {
 
-                                            if (!strMultiShareCheck.Contains(strlist[strFileReadAllIndex].Split('#')[0].Trim()))
+                                            if (!strMultiShareCheck.Contains(strlist[iLineIndex].Split('#')[0].Trim()))
                                             {
-                                                strMultiShareCheck.Add(strlist[strFileReadAllIndex].Split('#')[0].Trim());
+                                                strMultiShareCheck.Add(strlist[iLineIndex].Split('#')[0].Trim());
                                                 NetAppShare objNetAppShare = new NetAppShare();
-                                                objNetAppShare.strNetAppVolPath = strlist[strFileReadAllIndex].Split('#').First().Trim();
-                                                objNetAppShare.junction_path = strlist[strFileReadAllIndex].Split('#')[1].Trim();
-                                                objNetAppShare.strNetAppShareName = strlist[strFileReadAllIndex].Split('#').Last().Trim();
+                                                objNetAppShare.strNetAppVolPath = strlist[iLineIndex].Split('#').First().Trim();
+                                                objNetAppShare.junction_path = strlist[iLineIndex].Split('#')[1].Trim();
+                                                objNetAppShare.strNetAppShareName = strlist[iLineIndex].Split('#').Last().Trim();
                                                 //Folder full path
                                                 objNetAppShare.strNetAppShareFullPath = @"\\" + m_FileServerInfo.FileServerIPOrName + @"\" + objNetAppShare.strNetAppShareName;
                                                 if (!ObjLogReader.m_pNetAppShare.Contains(objNetAppShare)) // for not fill duplicate values
@@ -288,18 +288,18 @@ namespace LogReader
                                 {
                                     for (int iIndex = 0; iIndex < ObjLogReader.m_pNetAppShare.Count(); iIndex++)
                                     {
-                                        List<string> strBrodcast = new List<string>();
-                                        for (int strFileReadAllIndex = 0; strFileReadAllIndex < strlist.Count(); strFileReadAllIndex++)
+                                        List<string> pMultiSharePaths = new List<string>();
+                                        for (int iLineIndex = 0; iLineIndex < strlist.Count(); iLineIndex++)
                                         {
-                                            if (strlist[strFileReadAllIndex] != "")
+                                            if (strlist[iLineIndex] != "")
                                             {
-                                                if (ObjLogReader.m_pNetAppShare[iIndex].strNetAppVolPath == strlist[strFileReadAllIndex].Split('#')[0].Trim())
+                                                if (ObjLogReader.m_pNetAppShare[iIndex].strNetAppVolPath == strlist[iLineIndex].Split('#')[0].Trim())
                                                 {
-                                                    strBrodcast.Add(@"\\" + m_FileServerInfo.FileServerIPOrName + @"\" + strlist[strFileReadAllIndex].Split('#').Last().Trim());
+                                                    pMultiSharePaths.Add(@"\\" + m_FileServerInfo.FileServerIPOrName + @"\" + strlist[iLineIndex].Split('#').Last().Trim());
                                                 }
                                             }
                                         }
-                                        ObjLogReader.m_pNetAppShare[iIndex].pMultiShare = strBrodcast;
+                                        ObjLogReader.m_pNetAppShare[iIndex].pMultiShare = pMultiSharePaths;
                                     }
                                 }
                             }

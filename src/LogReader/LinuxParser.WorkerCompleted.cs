@@ -373,13 +373,13 @@ namespace LogReader
 
         private bool CheckTimeIntervalInMin(int iTimeIntervalInMin, ref DateTime dLastWriteTime)
         {
-            bool m_CompliedChecked = false;
+            bool bIntervalExceeded = false;
             try
             {
 
                 if ((DateTime.Now - dLastWriteTime).TotalMinutes > iTimeIntervalInMin)
                 {
-                    m_CompliedChecked = true;
+                    bIntervalExceeded = true;
                     dLastWriteTime = DateTime.Now;
                 }
 
@@ -388,7 +388,7 @@ namespace LogReader
             {
                 m_ObjCommonTasks.WriteNetAppLog("Catch CheckRuleFileUpdate Error -> " + e.Message, "", OperatingSystem.NetApp, "");
             }
-            return m_CompliedChecked;
+            return bIntervalExceeded;
         }
 
         private string GetSecurityStringToNumber(string str_Security)
@@ -418,12 +418,12 @@ namespace LogReader
                 if (str_Security.Length == 9)
                 {
                     string strFirst = str_Security.Substring(0, 3);
-                    var userThree = Convert.ToByte(strFirst, 2);
+                    var Owner = Convert.ToByte(strFirst, 2);
                     string strSecond = str_Security.Substring(3, 3);
-                    var userSevan = Convert.ToByte(strSecond, 2);
+                    var Group = Convert.ToByte(strSecond, 2);
                     string strThird = str_Security.Substring(6, 3);
                     var Everyone = Convert.ToByte(strThird, 2);
-                    strSecurity = userThree.ToString() + userSevan.ToString() + Everyone.ToString();
+                    strSecurity = Owner.ToString() + Group.ToString() + Everyone.ToString();
                 }
             }
             catch (Exception Ex)

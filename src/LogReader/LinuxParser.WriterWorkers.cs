@@ -623,9 +623,9 @@ namespace LogReader
                             catch (Exception)
                             { }
 
-                            bool rtr = objFilterEvent.IsFilterPass(m_ObjCRulesData, objEventDetail, ref sSrvAuditType, m_FileServerInfo);
+                            bool bFilterPass = objFilterEvent.IsFilterPass(m_ObjCRulesData, objEventDetail, ref sSrvAuditType, m_FileServerInfo);
 
-                            if (!rtr)
+                            if (!bFilterPass)
                             {
                                 objEventDetail = null;
                                 continue;
@@ -690,7 +690,7 @@ namespace LogReader
                             {
                                 strWhat = strWhat + "Z";
                             }
-                            string objStr = objEventDetail.dateTime + "|" +
+                            string strRecord = objEventDetail.dateTime + "|" +
                                                                 objEventDetail.UserName + "|" +
                                                                  strWhat + "|" +
                                                                  sNewOldPath + "|" +
@@ -719,7 +719,7 @@ namespace LogReader
                                 strFileNameToWrite = m_FileServerInfo.DllCurrentPath + "\\DebugLogs\\WriteOutput.txt";
                                 if (Directory.Exists(m_FileServerInfo.DllCurrentPath + "\\DebugLogs"))
                                 {
-                                    System.IO.File.AppendAllText(strFileNameToWrite, objStr + Environment.NewLine);
+                                    System.IO.File.AppendAllText(strFileNameToWrite, strRecord + Environment.NewLine);
                                 }
                             }
                             catch (Exception ex)
@@ -727,19 +727,19 @@ namespace LogReader
 
                             try
                             {
-                                int iCount = objStr.Length;
+                                int iCount = strRecord.Length;
                                 using (BinaryWriter binWtr = new BinaryWriter(File.Open(EventFileLocation, System.IO.FileMode.Append)))
                                 {
                                     binWtr.Write(iCount);
 
-                                    byte[] barrWritable = Encoding.Unicode.GetBytes(objStr);
+                                    byte[] barrWritable = Encoding.Unicode.GetBytes(strRecord);
                                     binWtr.Write(barrWritable);
                                 }
                                 objEventDetail = null;
                             }
                             catch (Exception appendEx)
                             {
-                                objCommonTasks.WriteNetAppLog(objStr + " File not Write for send ERROR: " + appendEx.Message, m_FileServerInfo.FileServerIPOrName, m_FileServerInfo.ServerOperatingSystem, "");
+                                objCommonTasks.WriteNetAppLog(strRecord + " File not Write for send ERROR: " + appendEx.Message, m_FileServerInfo.FileServerIPOrName, m_FileServerInfo.ServerOperatingSystem, "");
                             }
 
                             if (!m_FileServerInfo.ThreadRunning)

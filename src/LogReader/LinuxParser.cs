@@ -18,7 +18,7 @@ namespace LogReader
     {
         public object thisLockForWriteLog = new object();
 
-        #region Varibale
+        #region Variable
 
         private CReadRules m_ObjCCReadRules = new CReadRules();
         private CRulesData m_ObjCRulesData = new CRulesData();
@@ -53,7 +53,7 @@ namespace LogReader
         #endregion
 
 
-        #region Thread Varibale
+        #region Thread Variable
         private bool m_bStopFunCall = false;
 
         private bool m_bReaderThreadRunning = false;
@@ -329,12 +329,12 @@ namespace LogReader
             try
             {
                 CommonTasks objCommonTasks = new CommonTasks(m_FileServerInfo.DllCurrentPath);
-                string strLastError = "";
+                string strServerIPOrName = "";
                 int iLastError = 0;
-                string errorDesc = "";
-                if (objCommonTasks.CheckOrCreateConnection(objFileServerInfo.FileServerIPOrName, "c$\\" + objFileServerInfo.LogVolumeName, objFileServerInfo.DomainName, ref strLastError, objFileServerInfo.DomainUserName, objFileServerInfo.DomainPassword, ref iLastError, ref errorDesc) == false)
+                string strConnectedPath = "";
+                if (objCommonTasks.CheckOrCreateConnection(objFileServerInfo.FileServerIPOrName, "c$\\" + objFileServerInfo.LogVolumeName, objFileServerInfo.DomainName, ref strServerIPOrName, objFileServerInfo.DomainUserName, objFileServerInfo.DomainPassword, ref iLastError, ref strConnectedPath) == false)
                 {
-                    int iERLastError = iLastError;
+                    int iFirstAttemptError = iLastError;
                     m_ObjErrorDetail.strErrorMessage = iLastError.ToString();
                     if (iLastError == 64)
                     {
@@ -343,11 +343,11 @@ namespace LogReader
                     }
                     else
                     {
-                        bIsExist = objCommonTasks.CheckOrCreateConnection(objFileServerInfo.FileServerIPOrName, objFileServerInfo.LogVolumeName, objFileServerInfo.DomainName, ref strLastError, objFileServerInfo.DomainUserName, objFileServerInfo.DomainPassword, ref iLastError, ref errorDesc);
+                        bIsExist = objCommonTasks.CheckOrCreateConnection(objFileServerInfo.FileServerIPOrName, objFileServerInfo.LogVolumeName, objFileServerInfo.DomainName, ref strServerIPOrName, objFileServerInfo.DomainUserName, objFileServerInfo.DomainPassword, ref iLastError, ref strConnectedPath);
                         if (iLastError != 0)
                         {
                             m_ObjErrorDetail.bIsSuccess = false;
-                            m_ObjErrorDetail.strErrorMessage = "Error code : " + iERLastError.ToString() + "  NetApp file server or Volume is not accessible";
+                            m_ObjErrorDetail.strErrorMessage = "Error code : " + iFirstAttemptError.ToString() + "  NetApp file server or Volume is not accessible";
                         }
  
                     }

@@ -1,5 +1,5 @@
 // Stand-in for the maker's bundled extractor 7zg.exe, which can't be had here; the Linux reader starts it from
-// DllCurrentPath as `7zg.exe x "ARCHIVE" -o"FOLDER"` and kills it after about a second.
+// DllCurrentPath as `7zg.exe x "ARCHIVE" -o"FOLDER"` and kills it once it finds the markers.
 // ARCHIVE.tgz: unpacks the gzip layer (GZipStream) to FOLDER/NAME.tar and writes the marker NAME.tarsucess
 // (NAME.tarfail when it can't). ARCHIVE.tar: hands on to Debian's tar and writes, for each file it extracted,
 // the marker FILEsucess (FILEfail when tar fails), e.g. NAME.logsucess and NAMEi.logsucess.
