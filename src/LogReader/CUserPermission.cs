@@ -144,13 +144,9 @@ namespace LogReader
 
                     List<string> ListFalseTrue;
 
-                    var differenceQuery = objUserPermission.User_Permission.Trim().Replace("User Permission :-", "").Split('|').Distinct().Except(User_Permission.Trim().Replace("User Permission :-", "").Split('|').Distinct());
+                    ListFalseTrue = objUserPermission.User_Permission.Trim().Replace("User Permission :-", "").Split('|').Distinct().Except(User_Permission.Trim().Replace("User Permission :-", "").Split('|').Distinct()).ToList();
 
-                    ListFalseTrue = differenceQuery.ToList();
-
-                    var differenceQuery1 = User_Permission.Trim().Replace("User Permission :-", "").Split('|').Distinct().Except(objUserPermission.User_Permission.Trim().Replace("User Permission :-", "").Split('|').Distinct());
-
-                    ListTrueFalse = differenceQuery1.ToList();
+                    ListTrueFalse = User_Permission.Trim().Replace("User Permission :-", "").Split('|').Distinct().Except(objUserPermission.User_Permission.Trim().Replace("User Permission :-", "").Split('|').Distinct()).ToList();
 
 
 

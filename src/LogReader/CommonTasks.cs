@@ -594,16 +594,16 @@ namespace LogReader
                 {
                     strTemporaryPath = Regex.Replace(strTemporaryPath, ".tgz", "");
 
-                    String strSucessFileLocation = strTemporaryPath + ".tarsucess";
-                    String strFailFileLocation = strTemporaryPath + ".tarfail";
+                    String strTarSucessLocation = strTemporaryPath + ".tarsucess";
+                    String strTarFailLocation = strTemporaryPath + ".tarfail";
 
-                    if (System.IO.File.Exists(strSucessFileLocation) || System.IO.File.Exists(strFailFileLocation))
+                    if (System.IO.File.Exists(strTarSucessLocation) || System.IO.File.Exists(strTarFailLocation))
                     {
                         oProcess.Kill();
                     }
                     else
                     {
-                        while (!System.IO.File.Exists(strSucessFileLocation) && !System.IO.File.Exists(strFailFileLocation) && !oProcess.WaitForExit(1000)) { }
+                        while (!System.IO.File.Exists(strTarSucessLocation) && !System.IO.File.Exists(strTarFailLocation) && !oProcess.WaitForExit(1000)) { }
                         if (oProcess.HasExited == false)
                             oProcess.Kill();
                     }
@@ -618,30 +618,30 @@ namespace LogReader
 
                 oProcess = Process.Start(oProcessStartInfo);
 
-                String strFileSucessLocation = strTemporaryPath + ".logsucess";
-                String strFileFailLocation = strTemporaryPath + ".logfail";
+                String strLogSucessLocation = strTemporaryPath + ".logsucess";
+                String strLogFailLocation = strTemporaryPath + ".logfail";
 
-                String strFileISucessLocation = strTemporaryPath + "i.logsucess";
-                String strFileIFailLocation = strTemporaryPath + "i.logfail";
+                String strILogSucessLocation = strTemporaryPath + "i.logsucess";
+                String strILogFailLocation = strTemporaryPath + "i.logfail";
 
                 if (oProcess.HasExited == false)
                 {
-                    if ((System.IO.File.Exists(strFileSucessLocation) || System.IO.File.Exists(strFileFailLocation)))
+                    if ((System.IO.File.Exists(strLogSucessLocation) || System.IO.File.Exists(strLogFailLocation)))
                     {
-                        if (System.IO.File.Exists(strFileISucessLocation) || System.IO.File.Exists(strFileIFailLocation))
+                        if (System.IO.File.Exists(strILogSucessLocation) || System.IO.File.Exists(strILogFailLocation))
                         {
                             oProcess.Kill();
                         }
                         else
                         {
-                            while (!System.IO.File.Exists(strFileISucessLocation) && !System.IO.File.Exists(strFileIFailLocation) && !oProcess.WaitForExit(1000)) { }
+                            while (!System.IO.File.Exists(strILogSucessLocation) && !System.IO.File.Exists(strILogFailLocation) && !oProcess.WaitForExit(1000)) { }
                             if (oProcess.HasExited == false)
                                 oProcess.Kill();
                         }
                     }
                     else
                     {
-                        while (!((System.IO.File.Exists(strFileSucessLocation) || System.IO.File.Exists(strFileFailLocation)) && (System.IO.File.Exists(strFileISucessLocation) || System.IO.File.Exists(strFileIFailLocation))) && !oProcess.WaitForExit(1000)) { }
+                        while (!((System.IO.File.Exists(strLogSucessLocation) || System.IO.File.Exists(strLogFailLocation)) && (System.IO.File.Exists(strILogSucessLocation) || System.IO.File.Exists(strILogFailLocation))) && !oProcess.WaitForExit(1000)) { }
                         if (oProcess.HasExited == false)
                             oProcess.Kill();
                     }
@@ -654,7 +654,7 @@ namespace LogReader
                 if (File.Exists(strExtractFileLocation.Trim('"')))
                     File.Delete(strExtractFileLocation.Trim('"'));
 
-                if (File.Exists(strFileSucessLocation) && File.Exists(strFileISucessLocation))
+                if (File.Exists(strLogSucessLocation) && File.Exists(strILogSucessLocation))
                 {
                     bIsSuccess = true;
                 }
