@@ -288,20 +288,20 @@ namespace LogReader
                     var str_OldPath = ObjRawEventDetail.OldPath;
                     var str_NewPath = ObjRawEventDetail.NewPath;
 
-                    string strWord = str_OldPath.Split('\\').Last();
-                    string strNewWord = str_NewPath.Split('\\').Last();
+                    string strOldName = str_OldPath.Split('\\').Last();
+                    string strNewName = str_NewPath.Split('\\').Last();
 
-                    var iIndex = str_OldPath.LastIndexOf(strWord);
+                    var iIndex = str_OldPath.LastIndexOf(strOldName);
                     if (iIndex > 0)
                     {
-                        var iLength = strWord.Length;
+                        var iLength = strOldName.Length;
                         str_OldPath = str_OldPath.Remove(iIndex, iLength);
                     }
 
-                    var iNewIndex = str_NewPath.LastIndexOf(strNewWord);
+                    var iNewIndex = str_NewPath.LastIndexOf(strNewName);
                     if (iNewIndex > 0)
                     {
-                        var iLength = strNewWord.Length;
+                        var iLength = strNewName.Length;
                         str_NewPath = str_NewPath.Remove(iNewIndex, iLength);
                     }
 
